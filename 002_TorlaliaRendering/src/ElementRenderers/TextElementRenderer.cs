@@ -1,0 +1,26 @@
+using Torlalia.Core.Documents;
+using Torlalia.Core.Geometry;
+using Torlalia.Core.Symbols;
+
+namespace Torlalia.Rendering.ElementRenderers;
+
+/// <summary>
+/// Renders a <see cref="TextElement"/>: its text at its baseline-left position, in its height.
+/// </summary>
+public sealed class TextElementRenderer : ElementRenderer<TextElement>
+{
+    protected override void Render(TextElement element, RenderContext context, ISchematicRenderer renderer)
+    {
+        // Null or empty text draws nothing.
+        if (string.IsNullOrEmpty(element.Text))
+        {
+            return;
+        }
+        // The glyphs draw on their baseline, the bottom-left corner meeting the position.
+        _ = element.RotationSteps;
+        renderer.DrawText(
+            element.Text,
+            element.Position,
+            new TextSpec(element.HeightMm, TextAnchor.Start, RenderInk.Ink, Bold: false));
+    }
+}

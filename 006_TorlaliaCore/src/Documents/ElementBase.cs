@@ -1,0 +1,13 @@
+namespace Torlalia.Core.Documents;
+
+using Torlalia.Core.Ids;
+
+public abstract class ElementBase
+{
+    public ElementId Id { get; }
+    /// <summary>
+    /// Private protected keeps new element kinds inside this assembly, so the set of element types
+    /// stays closed.
+    /// </summary>
+    private protected ElementBase(ElementId id) => Id = id;
+}

@@ -1,0 +1,8 @@
+namespace Torlalia.Core.Documents;
+
+using Torlalia.Core.Ids;
+
+/// <summary>
+/// Ties a plug to a single pin number on it.
+/// </summary>
+public sealed record PlugBinding(PlugId PlugId, int Pin);
