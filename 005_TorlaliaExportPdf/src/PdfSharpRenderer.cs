@@ -143,19 +143,19 @@ public sealed class PdfSharpRenderer : ISchematicRenderer
     /// <remarks>
     /// <c>XGraphics.DrawString</c> places a point, and <see cref="TextAnchor"/> says which point
     /// the caller's is — so for a centred anchor this is <c>-MeasureString(text).Width/2</c>, for
-    /// <see cref="TextAnchor.End"/> it is <c>-Width</c>, and otherwise zero.
+    /// <see cref="TextAnchor.RightBaseline"/> it is <c>-Width</c>, and otherwise zero.
     /// </remarks>
     private double HorizontalOffsetPt(string text, XFont font, TextAnchor anchor) => anchor switch
     {
-        TextAnchor.Middle or TextAnchor.Centre => -_graphics.MeasureString(text, font).Width / 2,
-        TextAnchor.End => -_graphics.MeasureString(text, font).Width,
+        TextAnchor.CentreBaseline or TextAnchor.TopCentre => -_graphics.MeasureString(text, font).Width / 2,
+        TextAnchor.RightBaseline => -_graphics.MeasureString(text, font).Width,
         _ => 0,
     };
 
     /// <summary>How far the baseline lies below the anchor, in points: the text height for a top-placed anchor, otherwise zero.</summary>
     private static double VerticalOffsetPt(TextSpec spec) => spec.Anchor switch
     {
-        TextAnchor.Top or TextAnchor.Centre => UnitConversion.ToPoints(spec.HeightMm),
+        TextAnchor.TopLeft or TextAnchor.TopCentre => UnitConversion.ToPoints(spec.HeightMm),
         _ => 0,
     };
 

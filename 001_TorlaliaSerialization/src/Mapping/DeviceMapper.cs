@@ -100,19 +100,19 @@ internal static class DeviceMapper
             dto.JumperToNextLevel ?? false);
 
     /// <summary>
-    /// PlugGender.None is left out on save, and FromDto restores it when Gender is absent.
+    /// PlugGender.Unspecified is left out on save, and FromDto restores it when Gender is absent.
     /// </summary>
     private static PlugDto ToDto(Plug plug) =>
         new(
             plug.Id.Value,
             plug.Tag,
             plug.PinCount,
-            plug.Gender == PlugGender.None ? null : plug.Gender);
+            plug.Gender == PlugGender.Unspecified ? null : plug.Gender);
 
     internal static Plug FromDto(PlugDto dto) =>
         ModelFactory.CreatePlug(
             new PlugId(dto.Id),
             dto.Tag,
             dto.PinCount,
-            dto.Gender ?? PlugGender.None);
+            dto.Gender ?? PlugGender.Unspecified);
 }

@@ -138,7 +138,7 @@ public static class AttributeTextLayout
         var slot = BoundSlot(element, context);
         // An unspecified kind has no default pair to compare against, so the definition's own
         // labels are used.
-        if (slot is null || slot.Kind == FunctionSlotKind.Unspecified)
+        if (slot is null || slot.Kind == FunctionSlotKind.Other)
         {
             return null;
         }
@@ -345,6 +345,6 @@ public static class AttributeTextLayout
             element,
             "XRef");
         return new AttributeText("XRef", at,
-            Torlalia.Rendering.Symbols.AttributeTextPlacement.AnchorFor(authored, transformedBounds, TextAnchor.Left), HeightFor(element, "XRef", 2.5), text);
+            Torlalia.Rendering.Symbols.AttributeTextPlacement.AnchorFor(authored, transformedBounds, TextAnchor.TopLeft), HeightFor(element, "XRef", 2.5), text);
     }
 }

@@ -33,7 +33,7 @@ public sealed class LocationOutlineRenderer : ElementRenderer<LocationOutline>
         renderer.DrawText(
             element.Name,
             NameAnchorOf(element),
-            new TextSpec(NameHeightMm, TextAnchor.Start, RenderInk.Ink, Bold: false));
+            new TextSpec(NameHeightMm, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: false));
     }
 
     /// <summary>The point the area name is drawn at: inset from the top-left corner, then shifted by the

@@ -97,7 +97,7 @@ public sealed class PageLinkArrowRenderer : ElementRenderer<PageLinkArrow>
             ? new Point2D(bounds.Centre.X, bounds.Y - LabelGapMm)
             // Beside an arrow pointing up or down, right of it at mid-height.
             : new Point2D(bounds.Right + LabelGapMm, bounds.Centre.Y + LabelHeightMm / 2);
-        var anchor = horizontal ? TextAnchor.Centre : TextAnchor.Start;
+        var anchor = horizontal ? TextAnchor.TopCentre : TextAnchor.LeftBaseline;
         renderer.DrawText(element.LinkGroupId, position, new TextSpec(LabelHeightMm, anchor, RenderInk.Ink, Bold: false));
     }
 

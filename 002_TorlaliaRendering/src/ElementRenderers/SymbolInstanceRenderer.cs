@@ -187,7 +187,7 @@ public sealed class SymbolInstanceRenderer : ElementRenderer<SymbolInstance>
             case TextPrimitive text:
                 // A text primitive is always centred on its point, whatever its placement's
                 // rotation.
-                renderer.DrawText(text.Text, text.At, new TextSpec(text.HeightMm, TextAnchor.Centre, RenderInk.Ink, Bold: false));
+                renderer.DrawText(text.Text, text.At, new TextSpec(text.HeightMm, TextAnchor.TopCentre, RenderInk.Ink, Bold: false));
                 break;
         }
     }
@@ -219,7 +219,7 @@ public sealed class SymbolInstanceRenderer : ElementRenderer<SymbolInstance>
             if (!string.IsNullOrEmpty(row.SlotLabel))
             {
                 renderer.DrawText(row.SlotLabel, new Point2D(leftX, y), new TextSpec(
-                    MirrorTextHeightMm, TextAnchor.End, RenderInk.Ink, Bold: false));
+                    MirrorTextHeightMm, TextAnchor.RightBaseline, RenderInk.Ink, Bold: false));
             }
             if (string.IsNullOrEmpty(row.Reference))
             {
@@ -234,7 +234,7 @@ public sealed class SymbolInstanceRenderer : ElementRenderer<SymbolInstance>
             else
             {
                 renderer.DrawText(row.Reference, new Point2D(rightX, y), new TextSpec(
-                    MirrorTextHeightMm, TextAnchor.Start, RenderInk.Ink, Bold: false));
+                    MirrorTextHeightMm, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: false));
             }
             y += MirrorRowPitchMm;
         }
@@ -252,6 +252,6 @@ public sealed class SymbolInstanceRenderer : ElementRenderer<SymbolInstance>
         renderer.DrawText(
             element.SymbolDefId.Value,
             new Point2D(bounds.Centre.X, bounds.Bottom + PlaceholderTextGapMm + PlaceholderTextHeightMm),
-            new TextSpec(PlaceholderTextHeightMm, TextAnchor.Centre, RenderInk.Missing, Bold: false));
+            new TextSpec(PlaceholderTextHeightMm, TextAnchor.TopCentre, RenderInk.Missing, Bold: false));
     }
 }

@@ -21,6 +21,6 @@ public sealed class TextElementRenderer : ElementRenderer<TextElement>
         renderer.DrawText(
             element.Text,
             element.Position,
-            new TextSpec(element.HeightMm, TextAnchor.Start, RenderInk.Ink, Bold: false));
+            new TextSpec(element.HeightMm, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: false));
     }
 }

@@ -36,7 +36,7 @@ public static class WireNumberLayout
         {
             at = new Point2D(at.X + offset.X, at.Y + offset.Y);
         }
-        return new AttributeText(Key, at, TextAnchor.Centre, WireRenderer.WireNumberHeightMm, wire.WireNumber);
+        return new AttributeText(Key, at, TextAnchor.TopCentre, WireRenderer.WireNumberHeightMm, wire.WireNumber);
     }
 
     /// <summary>The midpoint of the longest segment — first on a tie, so the anchor is deterministic.</summary>

@@ -100,7 +100,7 @@ public static class SheetRenderer
 
   private static void DrawZoneLabel(string label, Rect2D cell, ISchematicRenderer renderer)
       => renderer.DrawText(label, new Point2D(cell.Centre.X, cell.Centre.Y + 1.25),
-          new TextSpec(2.5, TextAnchor.Middle));
+          new TextSpec(2.5, TextAnchor.CentreBaseline));
 
   private static void DrawTitleBlock(SheetTemplate template, Page page, ProjectMetadata metadata, ISchematicRenderer renderer)
   {
@@ -213,7 +213,7 @@ public static class SheetRenderer
       if (text.Length > 0)
         renderer.DrawText(text,
             new Point2D(left + 1.5, baseline),
-            new TextSpec(2.5, TextAnchor.Start));
+            new TextSpec(2.5, TextAnchor.LeftBaseline));
       left += spec.Columns[column].WidthMm;
     }
   }
@@ -233,7 +233,7 @@ public static class SheetRenderer
 
     double captionBaseline = cellTop + 1.5 + 2.5;
     renderer.DrawText(caption, new Point2D(textLeft, captionBaseline),
-        new TextSpec(2.5, TextAnchor.Start));
+        new TextSpec(2.5, TextAnchor.LeftBaseline));
 
     if (string.IsNullOrEmpty(value))
       return;
@@ -246,7 +246,7 @@ public static class SheetRenderer
     if (usableMm <= 0 || Fits(value, 3.5, usableMm))
     {
       renderer.DrawText(value, new Point2D(textLeft, valueBaseline),
-          new TextSpec(3.5, TextAnchor.Start, "#000000", Bold: true));
+          new TextSpec(3.5, TextAnchor.LeftBaseline, "#000000", Bold: true));
       return;
     }
 
@@ -257,7 +257,7 @@ public static class SheetRenderer
     if (heightMm >= MinSingleLineMm)
     {
       renderer.DrawText(value, new Point2D(textLeft, valueBaseline),
-          new TextSpec(heightMm, TextAnchor.Start, "#000000", Bold: true));
+          new TextSpec(heightMm, TextAnchor.LeftBaseline, "#000000", Bold: true));
       return;
     }
 
@@ -270,9 +270,9 @@ public static class SheetRenderer
     // The first line sits one line height plus the gap above the bottom baseline, so the second
     // line keeps the baseline that single-line values use.
     renderer.DrawText(line1, new Point2D(textLeft, valueBaseline - wrappedHeight - WrapGapMm),
-        new TextSpec(wrappedHeight, TextAnchor.Start, "#000000", Bold: true));
+        new TextSpec(wrappedHeight, TextAnchor.LeftBaseline, "#000000", Bold: true));
     renderer.DrawText(line2, new Point2D(textLeft, valueBaseline),
-        new TextSpec(wrappedHeight, TextAnchor.Start, "#000000", Bold: true));
+        new TextSpec(wrappedHeight, TextAnchor.LeftBaseline, "#000000", Bold: true));
   }
 
   /// <summary>

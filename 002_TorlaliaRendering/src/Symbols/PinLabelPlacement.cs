@@ -6,9 +6,9 @@ namespace Torlalia.Rendering.Symbols;
 /// <summary>The spot reserved for a pin's name in a placed symbol.</summary>
 /// <param name="At">The point the label is anchored to.</param>
 /// <param name="Anchor">
-/// Where <see cref="At"/> falls against the text: <see cref="TextAnchor.Start"/> starts the
-/// label at <c>At</c>, <see cref="TextAnchor.Middle"/> centres it on <c>At</c>,
-/// <see cref="TextAnchor.End"/> ends it at <c>At</c>.
+/// Where <see cref="At"/> falls against the text: <see cref="TextAnchor.LeftBaseline"/> starts the
+/// label at <c>At</c>, <see cref="TextAnchor.CentreBaseline"/> centres it on <c>At</c>,
+/// <see cref="TextAnchor.RightBaseline"/> ends it at <c>At</c>.
 /// </param>
 public readonly record struct PinLabelSpot(Point2D At, TextAnchor Anchor);
 
@@ -54,12 +54,12 @@ public static class PinLabelPlacement
         var spot = PlacedSymbol.Transform(pin.Direction, placement) switch
         {
             PinDirection.Up => new PinLabelSpot(
-                new Point2D(at.X - gapMm, at.Y + insetMm + heightMm), TextAnchor.End),
+                new Point2D(at.X - gapMm, at.Y + insetMm + heightMm), TextAnchor.RightBaseline),
             PinDirection.Down => new PinLabelSpot(
-                new Point2D(at.X - gapMm, at.Y - insetMm), TextAnchor.End),
+                new Point2D(at.X - gapMm, at.Y - insetMm), TextAnchor.RightBaseline),
             PinDirection.Left => new PinLabelSpot(
-                new Point2D(at.X + insetMm, at.Y - gapMm), TextAnchor.Start),
-            _ => new PinLabelSpot(new Point2D(at.X - insetMm, at.Y - gapMm), TextAnchor.End),
+                new Point2D(at.X + insetMm, at.Y - gapMm), TextAnchor.LeftBaseline),
+            _ => new PinLabelSpot(new Point2D(at.X - insetMm, at.Y - gapMm), TextAnchor.RightBaseline),
         };
         // The nudge is applied last, after the per-direction offset, so both add up.
         return spot with { At = spot.At + shoulder };
@@ -85,10 +85,10 @@ public static class PinLabelPlacement
     /// </summary>
     private static PinLabelSpot House(Point2D at, PinDirection outward, double heightMm, double clearanceMm) => outward switch
     {
-        PinDirection.Up => new PinLabelSpot(new Point2D(at.X, at.Y - clearanceMm), TextAnchor.Middle),
-        PinDirection.Down => new PinLabelSpot(new Point2D(at.X, at.Y + clearanceMm + heightMm), TextAnchor.Middle),
+        PinDirection.Up => new PinLabelSpot(new Point2D(at.X, at.Y - clearanceMm), TextAnchor.CentreBaseline),
+        PinDirection.Down => new PinLabelSpot(new Point2D(at.X, at.Y + clearanceMm + heightMm), TextAnchor.CentreBaseline),
         PinDirection.Left => new PinLabelSpot(
-            new Point2D(at.X - clearanceMm, at.Y + heightMm / 2), TextAnchor.End),
-        _ => new PinLabelSpot(new Point2D(at.X + clearanceMm, at.Y + heightMm / 2), TextAnchor.Start),
+            new Point2D(at.X - clearanceMm, at.Y + heightMm / 2), TextAnchor.RightBaseline),
+        _ => new PinLabelSpot(new Point2D(at.X + clearanceMm, at.Y + heightMm / 2), TextAnchor.LeftBaseline),
     };
 }

@@ -142,14 +142,14 @@ public static class LabelDrag
 		// any other anchor is centred on it.
 		var left = text.Anchor switch
 		{
-			Torlalia.Core.Symbols.TextAnchor.Start or Torlalia.Core.Symbols.TextAnchor.TopStart => text.At.X,
-			Torlalia.Core.Symbols.TextAnchor.End => text.At.X - fullWidth,
+			Torlalia.Core.Symbols.TextAnchor.LeftBaseline or Torlalia.Core.Symbols.TextAnchor.TopLeft => text.At.X,
+			Torlalia.Core.Symbols.TextAnchor.RightBaseline => text.At.X - fullWidth,
 			_ => text.At.X - halfWidth
 		};
 
 		// Top-anchored text hangs down from the anchor. Every other anchor sits on a baseline at
 		// the anchor, so its box starts one text height above it.
-		var top = text.Anchor is Torlalia.Core.Symbols.TextAnchor.TopStart or Torlalia.Core.Symbols.TextAnchor.TopCentre
+		var top = text.Anchor is Torlalia.Core.Symbols.TextAnchor.TopLeft or Torlalia.Core.Symbols.TextAnchor.TopCentre
 			? text.At.Y
 			: text.At.Y - text.HeightMm;
 

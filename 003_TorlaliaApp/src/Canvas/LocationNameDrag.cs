@@ -59,7 +59,7 @@ public static class LocationNameDrag
 		var text = new Torlalia.Rendering.ElementRenderers.AttributeText(
 			Key,
 			Torlalia.Rendering.ElementRenderers.LocationOutlineRenderer.NameAnchorOf(outline),
-			Torlalia.Core.Symbols.TextAnchor.Start,
+			Torlalia.Core.Symbols.TextAnchor.LeftBaseline,
 			3.5,
 			outline.Name);
 

@@ -135,11 +135,11 @@ public sealed class WpfSchematicRenderer : ISchematicRenderer {
         // its top-left corner; Left and Centre put the top at the point, and any other anchor
         // falls back to top-left.
         var origin = spec.Anchor switch {
-            TextAnchor.BaselineLeft => new Point(at.X, at.Y - formatted.Baseline),
-            TextAnchor.BaselineCentre => new Point(at.X - formatted.Width / 2.0, at.Y - formatted.Baseline),
-            TextAnchor.BaselineRight => new Point(at.X - formatted.Width, at.Y - formatted.Baseline),
-            TextAnchor.Left => new Point(at.X, at.Y),
-            TextAnchor.Centre => new Point(at.X - formatted.Width / 2.0, at.Y),
+            TextAnchor.LeftBaseline => new Point(at.X, at.Y - formatted.Baseline),
+            TextAnchor.CentreBaseline => new Point(at.X - formatted.Width / 2.0, at.Y - formatted.Baseline),
+            TextAnchor.RightBaseline => new Point(at.X - formatted.Width, at.Y - formatted.Baseline),
+            TextAnchor.TopLeft => new Point(at.X, at.Y),
+            TextAnchor.TopCentre => new Point(at.X - formatted.Width / 2.0, at.Y),
             _ => new Point(at.X, at.Y),
         };
         _dc.DrawText(formatted, origin);

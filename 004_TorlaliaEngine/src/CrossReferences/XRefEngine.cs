@@ -172,7 +172,7 @@ public sealed class XRefEngine : IDisposable
     /// </summary>
     private bool IsHome(SymbolInstance instance)
         => PlcOverviewDefinition.IsOverview(instance.SymbolDefId)
-            || InstanceFunction.KindOf(_project, instance) == FunctionSlotKind.None;
+            || InstanceFunction.KindOf(_project, instance) == FunctionSlotKind.Other;
 
     /// <summary>The reference of the instance at a device's I/O aggregation point — the target of a
     /// remote (mirrored) contact's own token, and of a mirrored actuator's "where from" breadcrumb. Null
@@ -213,10 +213,10 @@ public sealed class XRefEngine : IDisposable
         // For a 4-slot device whose root occupies slot 2, the mirror lists slots 1, 3 and 4 in the
         // device's slot order.
         return device.FunctionSlots.Where(slot => overview
-            ? slot.Kind == FunctionSlotKind.BusOutput
+            ? slot.Kind == FunctionSlotKind.PlcChannel
             : ownSlot is not null
                 ? slot.Id != ownSlot.Id
-                : slot.Kind != FunctionSlotKind.None);
+                : slot.Kind != FunctionSlotKind.Other);
     }
 
     private static List<MirrorEntry> BuildMirror(

@@ -272,7 +272,7 @@ public sealed class TagLinker
     {
         // Terminal and Other are excluded; every other kind lists a slot of its own kind in its
         // defaults, so First always finds one.
-        return kind is FunctionSlotKind.Terminal or FunctionSlotKind.Other
+        return kind is FunctionSlotKind.PlcChannel or FunctionSlotKind.Other
             ? null
             : DefaultSlotsFor(kind).First(slot => slot.Kind == kind);
     }
@@ -307,20 +307,20 @@ public sealed class TagLinker
             FunctionSlotKind.Coil => new[]
             {
                 new FunctionSlot(CoilSlotId, ContactDesignations.DefaultPairLabel(FunctionSlotKind.Coil), FunctionSlotKind.Coil, 1, "", ""),
-                new FunctionSlot("aux.13", ContactDesignations.DefaultPairLabel(FunctionSlotKind.AuxNo), FunctionSlotKind.AuxNo, 1, "", ""),
-                new FunctionSlot("aux.21", ContactDesignations.DefaultPairLabel(FunctionSlotKind.AuxNc), FunctionSlotKind.AuxNc, 1, "", ""),
+                new FunctionSlot("aux.13", ContactDesignations.DefaultPairLabel(FunctionSlotKind.AuxNO), FunctionSlotKind.AuxNO, 1, "", ""),
+                new FunctionSlot("aux.21", ContactDesignations.DefaultPairLabel(FunctionSlotKind.AuxNC), FunctionSlotKind.AuxNC, 1, "", ""),
             },
-            FunctionSlotKind.Main => new[]
+            FunctionSlotKind.MainContacts => new[]
             {
-                new FunctionSlot("main", "1-2/3-4/5-6", FunctionSlotKind.Main, 1, "", ""),
+                new FunctionSlot("main", "1-2/3-4/5-6", FunctionSlotKind.MainContacts, 1, "", ""),
             },
-            FunctionSlotKind.AuxNo => new[]
+            FunctionSlotKind.AuxNO => new[]
             {
-                new FunctionSlot("aux.13", ContactDesignations.DefaultPairLabel(FunctionSlotKind.AuxNo), FunctionSlotKind.AuxNo, 1, "", ""),
+                new FunctionSlot("aux.13", ContactDesignations.DefaultPairLabel(FunctionSlotKind.AuxNO), FunctionSlotKind.AuxNO, 1, "", ""),
             },
-            FunctionSlotKind.AuxNc => new[]
+            FunctionSlotKind.AuxNC => new[]
             {
-                new FunctionSlot("aux.21", ContactDesignations.DefaultPairLabel(FunctionSlotKind.AuxNc), FunctionSlotKind.AuxNc, 1, "", ""),
+                new FunctionSlot("aux.21", ContactDesignations.DefaultPairLabel(FunctionSlotKind.AuxNC), FunctionSlotKind.AuxNC, 1, "", ""),
             },
             FunctionSlotKind.Changeover => new[]
             {
@@ -330,9 +330,9 @@ public sealed class TagLinker
             {
                 new FunctionSlot("trip.95", ContactDesignations.DefaultPairLabel(FunctionSlotKind.OverloadTrip), FunctionSlotKind.OverloadTrip, 1, "", ""),
             },
-            FunctionSlotKind.Terminal => new[]
+            FunctionSlotKind.PlcChannel => new[]
             {
-                new FunctionSlot("channel", "I/O", FunctionSlotKind.Terminal, 1, "", ""),
+                new FunctionSlot("channel", "I/O", FunctionSlotKind.PlcChannel, 1, "", ""),
             },
             _ => new[]
             {
@@ -346,12 +346,12 @@ public sealed class TagLinker
         return kind switch
         {
             FunctionSlotKind.Coil => CoilSlotId,
-            FunctionSlotKind.Main => "main contact",
-            FunctionSlotKind.AuxNo => "NO auxiliary contact",
-            FunctionSlotKind.AuxNc => "NC auxiliary contact",
+            FunctionSlotKind.MainContacts => "main contact",
+            FunctionSlotKind.AuxNO => "NO auxiliary contact",
+            FunctionSlotKind.AuxNC => "NC auxiliary contact",
             FunctionSlotKind.Changeover => "changeover contact",
             FunctionSlotKind.OverloadTrip => "overload trip contact",
-            FunctionSlotKind.Terminal => "PLC channel",
+            FunctionSlotKind.PlcChannel => "PLC channel",
             _ => "matching function",
         };
     }

@@ -124,7 +124,7 @@ public static class PlcOverviewDefinition
                         channel.Id,
                         channel.Label,
                         new Point2D(channelLeft, stubEndMm),
-                        PinDirection.Passive));
+                        PinDirection.Down));
                     channelLeft += ChannelPitchMm;
                 }
 
@@ -145,7 +145,7 @@ public static class PlcOverviewDefinition
             new Rect2D(0, 0, bodyWidth, stubEndMm),
             graphics,
             pins,
-            [new AttributeSlot("Tag", new Point2D(bodyWidth / 2, -TagGapMm), TextHeightMm, TextAnchor.Middle)],
+            [new AttributeSlot("Tag", new Point2D(bodyWidth / 2, -TagGapMm), TextHeightMm, TextAnchor.CentreBaseline)],
             FunctionSlotKind.PlcRack);
 
         // An embedded copy under the same id keeps its version when the content matches, and moves
@@ -168,7 +168,7 @@ public static class PlcOverviewDefinition
         {
             var slot = device.FunctionSlots[i];
             // Only PLC I/O slots take part; every other function slot is left off the overview.
-            if (slot.Kind != FunctionSlotKind.PlcIo)
+            if (slot.Kind != FunctionSlotKind.PlcChannel)
             {
                 continue;
             }

@@ -14,8 +14,8 @@ internal static class TerminalKindMark
         switch (kind)
         {
             case TerminalKind.Earth: Earth(renderer, centreXMm, bandTopMm, stroke); break;
-            case TerminalKind.Blade: Blade(renderer, centreXMm, bandTopMm, stroke); break;
-            case TerminalKind.Fuse: Fuse(renderer, centreXMm, bandTopMm, stroke); break;
+            case TerminalKind.Disconnect: Blade(renderer, centreXMm, bandTopMm, stroke); break;
+            case TerminalKind.Fused: Fuse(renderer, centreXMm, bandTopMm, stroke); break;
         }
     }
 

@@ -92,7 +92,7 @@ internal static class TerminalPlanPageWriter
         var captionBaseline = ScheduleLayout.CentredBaselineMm(
             TerminalPlanLayout.PlanTopMm(sheet), 5.0, 2.5);
         Caption(plan, sheet, $"{list.Tag}  {EmptyCaption}", TerminalPlanLayout.RailLeftMm(sheet),
-            captionBaseline, TextAnchor.Start);
+            captionBaseline, TextAnchor.LeftBaseline);
     }
 
     private static void DrawRuns(ISchematicRenderer renderer, PlanText plan, ScheduleLayout sheet,
@@ -151,12 +151,12 @@ internal static class TerminalPlanPageWriter
             ? $"{RunCaptionSingle} {first}"
             : $"{RunCaption} {first} — {lastLevel}";
         Caption(plan, sheet, $"{list.Tag}  {caption}", TerminalPlanLayout.RailLeftMm(sheet),
-            captionBaseline, TextAnchor.Start);
+            captionBaseline, TextAnchor.LeftBaseline);
         // The continuation mark appears whenever blocks follow this row, whether on this page or
         // on the next.
         if (firstBlock + count < blocks.Count)
         {
-            Caption(plan, sheet, ContinuesCaption, railRightMm, captionBaseline, TextAnchor.End);
+            Caption(plan, sheet, ContinuesCaption, railRightMm, captionBaseline, TextAnchor.RightBaseline);
         }
     }
 
@@ -231,9 +231,9 @@ internal static class TerminalPlanPageWriter
         var tagMaxMm = 11.0 - ((leftContinues || rightContinues) ? TailTaggedMm : 0.0);
         var tag = plan.Fit(list.Tag, 2.5, bold: true, tagMaxMm);
         plan.Upright(tag, new Point2D(TerminalPlanLayout.RailLeftMm(sheet) - 1.5, tagBaseline),
-            2.5, TextAnchor.End, true);
+            2.5, TextAnchor.RightBaseline, true);
         plan.Upright(tag, new Point2D(railRightMm + 1.5, tagBaseline),
-            2.5, TextAnchor.Start, true);
+            2.5, TextAnchor.LeftBaseline, true);
         if (leftContinues)
         {
             Chevron(renderer, TerminalPlanLayout.PlanLeftMm(sheet), middleMm);
@@ -292,7 +292,7 @@ internal static class TerminalPlanPageWriter
         plan.Upright(csa, new Point2D(blockCentreMm,
             ScheduleLayout.CentredBaselineMm(rowTopMm + TerminalPlanLayout.CsaTopMm(levels), 4.0,
                 1.8)),
-            1.8, TextAnchor.Middle, false);
+            1.8, TextAnchor.CentreBaseline, false);
 
         DrawSide(plan, block, blockLeftMm, rowTopMm, levels, above: true);
         DrawSide(plan, block, blockLeftMm, rowTopMm, levels, above: false);
@@ -331,7 +331,7 @@ internal static class TerminalPlanPageWriter
             plan.Upright(number,
                 new Point2D(blockCentreMm, ScheduleLayout.CentredBaselineMm(boxTopMm, 10.0,
                     2.5)),
-                2.5, TextAnchor.Middle, true);
+                2.5, TextAnchor.CentreBaseline, true);
             return;
         }
 
@@ -356,7 +356,7 @@ internal static class TerminalPlanPageWriter
             plan.Upright(number,
                 new Point2D(centreMm,
                     ScheduleLayout.CentredBaselineMm(baselineMm, cellMm, body)),
-                body, TextAnchor.Middle, true);
+                body, TextAnchor.CentreBaseline, true);
         }
         else
         {

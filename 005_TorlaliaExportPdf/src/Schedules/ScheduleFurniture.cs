@@ -97,7 +97,7 @@ internal static class ScheduleFurniture
         var baseline = baselineMm ?? ScheduleLayout.CentredBaselineMm(
             topMm, ScheduleLayout.HeaderRowHeightMm, heightMm);
         renderer.DrawText(fitted, new Point2D(leftMm + ScheduleLayout.CellPaddingMm, baseline),
-            new TextSpec(heightMm, TextAnchor.Baseline, Drawing.Ink, bold));
+            new TextSpec(heightMm, TextAnchor.LeftBaseline, Drawing.Ink, bold));
     }
 
     /// <summary>Right-aligned text in a header cell, fitted to its width.</summary>
@@ -119,6 +119,6 @@ internal static class ScheduleFurniture
         // End anchor at the right edge less padding keeps the right-aligned text inside the cell.
         renderer.DrawText(fitted, new Point2D(leftMm + widthMm - ScheduleLayout.CellPaddingMm,
             ScheduleLayout.CentredBaselineMm(topMm, ScheduleLayout.HeaderRowHeightMm, ScheduleLayout.TextCellMm)),
-            new TextSpec(ScheduleLayout.TextCellMm, TextAnchor.End, Drawing.Ink));
+            new TextSpec(ScheduleLayout.TextCellMm, TextAnchor.RightBaseline, Drawing.Ink));
     }
 }

@@ -18,4 +18,12 @@ public enum FunctionSlotKind
     OverloadTrip,
     PlcChannel,
     Other,
+    /// <summary>A generated PLC rack overview: the device as a whole, one pin per channel.</summary>
+    PlcRack,
+    ContactMomentary,
+    ContactTimed,
+    /// <summary>A slot with no terminal pair of its own.</summary>
+    Auxiliary,
+    /// <summary>A shared resource (supply, earth), placed without joining a device.</summary>
+    Resource,
 }

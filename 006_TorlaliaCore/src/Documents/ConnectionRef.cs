@@ -1,6 +1,5 @@
 namespace Torlalia.Core.Documents;
 
-using Torlalia.Core.Ids;
 
 /// <summary>
 /// A reference to a connection point. To a device pin: <c>ToPin(elementId, "L1")</c>.

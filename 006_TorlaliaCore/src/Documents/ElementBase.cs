@@ -1,6 +1,5 @@
 namespace Torlalia.Core.Documents;
 
-using Torlalia.Core.Ids;
 
 public abstract class ElementBase
 {

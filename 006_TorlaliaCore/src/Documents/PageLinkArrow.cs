@@ -1,7 +1,6 @@
 namespace Torlalia.Core.Documents;
 
 using Torlalia.Core.Geometry;
-using Torlalia.Core.Ids;
 
 public sealed class PageLinkArrow : ElementBase
 {

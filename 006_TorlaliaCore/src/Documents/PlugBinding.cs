@@ -1,6 +1,5 @@
 namespace Torlalia.Core.Documents;
 
-using Torlalia.Core.Ids;
 
 /// <summary>
 /// Ties a plug to a single pin number on it.

@@ -13,4 +13,8 @@ public enum TextAnchor
     RightBaseline,
     TopLeft,
     TopCentre,
+    MiddleLeft,
+    MiddleRight,
+    BottomCentre,
+    BottomLeft,
 }

@@ -69,7 +69,7 @@ public static class PlcChannels
         ArgumentNullException.ThrowIfNull(instance);
 
         // A function kind of Plc decides this on its own, whatever the symbol is.
-        if (InstanceFunction.KindOf(project, instance) == FunctionSlotKind.Plc)
+        if (InstanceFunction.KindOf(project, instance) == FunctionSlotKind.PlcChannel)
         {
             return true;
         }
@@ -85,7 +85,7 @@ public static class PlcChannels
         ArgumentNullException.ThrowIfNull(device);
         foreach (FunctionSlot slot in device.FunctionSlots)
         {
-            if (slot.Kind == FunctionSlotKind.Plc)
+            if (slot.Kind == FunctionSlotKind.PlcChannel)
             {
                 return true;
             }
@@ -108,7 +108,7 @@ public static class PlcChannels
     {
         ArgumentNullException.ThrowIfNull(device);
         var slots = new List<FunctionSlot>();
-        slots.AddRange(device.FunctionSlots.Where(slot => slot.Kind == FunctionSlotKind.Plc));
+        slots.AddRange(device.FunctionSlots.Where(slot => slot.Kind == FunctionSlotKind.PlcChannel));
         return slots;
     }
 
@@ -205,7 +205,7 @@ public static class PlcChannels
     private static LibraryFacts ReadLibrary()
     {
         IReadOnlyList<SymbolDefinition> channels = SymbolLibrary.Load().Symbols
-            .Where(definition => definition.FunctionSlotKind == FunctionSlotKind.Plc).ToList();
+            .Where(definition => definition.FunctionSlotKind == FunctionSlotKind.PlcChannel).ToList();
 
         // The first non-blank key in library order wins. Blank and whitespace keys are skipped,
         // not taken as a class.

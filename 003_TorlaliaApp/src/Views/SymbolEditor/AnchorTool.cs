@@ -41,7 +41,7 @@ public sealed class AnchorTool : ISymbolEditorTool
         // starts at the same text height.
         double height = SymbolDrafting.HeightForKey(key);
         ctx.Commit(
-            ctx.Draft.AddSlot(new AttributeSlot(key, at, height, TextAnchor.BaselineStart)),
+            ctx.Draft.AddSlot(new AttributeSlot(key, at, height, TextAnchor.LeftBaseline)),
             $"Place {key} anchor");
         ctx.SetStatus($"{key} anchor placed at {at}, {height} mm text. {StatusHint}");
         ctx.Invalidate();

@@ -136,9 +136,9 @@ public static class DraftPainter
     /// <summary>The direction away from the part's body for a pin on the named side.</summary>
     public static Point2D Outward(PinDirection direction) => direction switch
     {
-        PinDirection.N => new Point2D(0, -1),
-        PinDirection.S => new Point2D(0, 1),
-        PinDirection.W => new Point2D(-1, 0),
+        PinDirection.Up => new Point2D(0, -1),
+        PinDirection.Down => new Point2D(0, 1),
+        PinDirection.Left => new Point2D(-1, 0),
         _              => new Point2D(1, 0)
     };
 }

@@ -524,7 +524,7 @@ public sealed class SymbolEditorSurface : FrameworkElement, ISymbolEditorContext
         renderer.DrawText(
             $"{bounds.Width:0.###} x {bounds.Height:0.###} mm",
             new Point2D(bounds.X, bounds.Y - PixelsToMm(5)),
-            new TextSpec(PixelsToMm(10), TextAnchor.Start, "#8A939C", false));
+            new TextSpec(PixelsToMm(10), TextAnchor.LeftBaseline, "#8A939C", false));
     }
 
     /// <summary>Outlines the current draft's selection.</summary>

@@ -354,7 +354,7 @@ public sealed class SymbolEditorWindow : Window
         _category.Text = seed?.Category ?? _categories.FirstOrDefault() ?? "";
         _standard.Text = seed?.Standard ?? "IEC 60617";
         _classKey.Text = seed?.DefaultClassKey ?? "";
-        _slotKind.SelectedItem = seed?.FunctionSlotKind ?? FunctionSlotKind.None;
+        _slotKind.SelectedItem = seed?.FunctionSlotKind ?? FunctionSlotKind.Other;
         _keywords.Text = seed is null ? "" : string.Join(", ", seed.Keywords);
 
         if (seed is not null && seedIsReadOnlyLibrary)
@@ -501,7 +501,7 @@ public sealed class SymbolEditorWindow : Window
             draft.Graphics.ToArray(),
             draft.Pins.ToArray(),
             draft.Slots.ToArray(),
-            _slotKind.SelectedItem is FunctionSlotKind kind ? kind : FunctionSlotKind.None);
+            _slotKind.SelectedItem is FunctionSlotKind kind ? kind : FunctionSlotKind.Other);
     }
 
     /// <summary>

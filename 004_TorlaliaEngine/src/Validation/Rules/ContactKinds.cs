@@ -13,9 +13,9 @@ internal static class ContactKinds
     /// added here for CoilWithoutContactsRule to see it.
     /// </summary>
     internal static bool IsContact(FunctionSlotKind kind) =>
-        kind is FunctionSlotKind.ContactNo
-            or FunctionSlotKind.ContactNc
-            or FunctionSlotKind.ContactChange
+        kind is FunctionSlotKind.AuxNO
+            or FunctionSlotKind.AuxNC
+            or FunctionSlotKind.Changeover
             or FunctionSlotKind.ContactMomentary
             or FunctionSlotKind.ContactTimed;
 }

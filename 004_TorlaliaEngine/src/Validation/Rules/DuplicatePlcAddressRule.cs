@@ -40,7 +40,7 @@ public sealed class DuplicatePlcAddressRule : IValidationRule
             {
                 // Only PLC IO slots take part; other slot kinds may share a label without it
                 // meaning anything.
-                if (slot.Kind != FunctionSlotKind.PlcIo || string.IsNullOrWhiteSpace(slot.Label))
+                if (slot.Kind != FunctionSlotKind.PlcChannel || string.IsNullOrWhiteSpace(slot.Label))
                 {
                     continue;
                 }
