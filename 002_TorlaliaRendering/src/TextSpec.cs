@@ -7,5 +7,10 @@ namespace Torlalia.Rendering;
 public readonly record struct TextSpec(
     double HeightMm,
     TextAnchor Anchor,
-    string ColourHex,
-    bool Bold = false);
+    string ColourHex = RenderInk.Ink,
+    bool Bold = false)
+{
+    /// <summary>Line height as a multiple of <see cref="HeightMm"/>: Arial's 1.15 em line over its
+    /// 0.716 cap ratio.</summary>
+    public double LineSpacing { get; init; } = 1.6;
+}

@@ -24,7 +24,7 @@ public sealed class LocationOutlineRenderer : ElementRenderer<LocationOutline>
     {
         // The outline is drawn first so the name caption lands over it. A null fill leaves the
         // area's contents visible.
-        renderer.DrawRect(element.Bounds, new StrokeSpec(RenderInk.Ink, WeightMm, LineStyle.Dashed), fillColour: null);
+        renderer.DrawRect(element.Bounds, new StrokeSpec(RenderInk.Ink, WeightMm, LineStyle.Dashed), fillHex: null);
         // An empty name draws no caption, but the outline is still drawn.
         if (element.Name.Length == 0)
         {

@@ -58,7 +58,7 @@ public sealed class PageLinkArrowRenderer : ElementRenderer<PageLinkArrow>
     {
         // The origin, the tail's midpoint, lands on position. Since there is no mirror, result
         // point i always comes from library point i.
-        var placement = new Placement(position, QuarterTurnsFor(direction), mirrorX: false);
+        var placement = new Placement(position, QuarterTurnsFor(direction), MirrorX: false);
         return Array.ConvertAll(Outline, placement.Apply);
     }
 

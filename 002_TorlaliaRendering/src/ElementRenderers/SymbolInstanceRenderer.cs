@@ -248,7 +248,7 @@ public sealed class SymbolInstanceRenderer : ElementRenderer<SymbolInstance>
         var at = element.Placement.At;
         var bounds = new Rect2D(at.X - half, at.Y - half, PlaceholderSizeMm, PlaceholderSizeMm);
         var stroke = new StrokeSpec(RenderInk.Missing, PlaceholderWeightMm, LineStyle.Solid);
-        renderer.DrawRect(bounds, stroke, fillColour: null);
+        renderer.DrawRect(bounds, stroke, fillHex: null);
         renderer.DrawText(
             element.SymbolDefId.Value,
             new Point2D(bounds.Centre.X, bounds.Bottom + PlaceholderTextGapMm + PlaceholderTextHeightMm),

@@ -31,8 +31,8 @@ public static class SheetTemplates
             new TitleBlockRow([Client(110), Designer(30), Status(40)]),
             new TitleBlockRow([SheetNumber(110), SheetSize(70)]),
         ],
-        GridRef: new GridRefSpec(FrameLetters: "ABCDEFGH", FrameNumbers: "12345678"),
-        RevisionTable: new RevisionTableSpec(
+        GridRef: new GridRefSpec(Columns: 8, Rows: 8, LabelsOnAllEdges: true),
+        RevisionTable: new RevisionTableSpec(8,
         [
             RevColumn(15), DescriptionColumn(55), DateColumn(30), ByColumn(20),
         ]));
@@ -49,8 +49,8 @@ public static class SheetTemplates
             new TitleBlockRow([Client(61.2), Designer(25.2), Status(37.2)]),
             new TitleBlockRow([SheetNumber(61.2), SheetSize(62.4)]),
         ],
-        GridRef: new GridRefSpec(FrameLetters: "ABCDEFGHIJKL", FrameNumbers: "123456789012"),
-        RevisionTable: new RevisionTableSpec(
+        GridRef: new GridRefSpec(Columns: 12, Rows: 12, LabelsOnAllEdges: true),
+        RevisionTable: new RevisionTableSpec(5,
         [
             RevColumn(15), DescriptionColumn(55), DateColumn(30), ByColumn(20),
         ]));
