@@ -112,6 +112,22 @@ internal static class ModelFactory
     internal static LocationOutline CreateLocationOutline(ElementId id, Rect2D bounds, string? name, Point2D? nameOffset = null) =>
         new(id, bounds, name) { NameOffset = nameOffset };
 
+    internal static SymbolDefinition CreateSymbol(
+        SymbolDefId id,
+        int version,
+        string name,
+        string category,
+        string standard,
+        string defaultClassKey,
+        IReadOnlyList<string> keywords,
+        Rect2D bounds,
+        IEnumerable<GraphicPrimitive> graphics,
+        IEnumerable<Pin> pins,
+        IEnumerable<AttributeSlot> attributeSlots,
+        FunctionSlotKind functionSlotKind) =>
+        new(id, version, name, category, standard, defaultClassKey, [.. keywords], bounds,
+            [.. graphics], [.. pins], [.. attributeSlots], functionSlotKind);
+
     internal static Device CreateDevice(
         DeviceId id,
         string tag,
