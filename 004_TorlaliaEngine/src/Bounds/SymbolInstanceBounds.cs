@@ -28,11 +28,11 @@ public sealed class SymbolInstanceBounds : IElementBounds
 
     /// <summary>The bounds of <paramref name="localRect"/> placed by <paramref name="placement"/>.</summary>
     public static Rect2D Of(Rect2D localRect, Placement placement) =>
-        GeometryMath.EnclosingRect(
+        GeometryMath.EnclosingRect([
             placement.Apply(new Point2D(localRect.X, localRect.Y)),
             placement.Apply(new Point2D(localRect.Right, localRect.Y)),
             placement.Apply(new Point2D(localRect.Right, localRect.Bottom)),
-            placement.Apply(new Point2D(localRect.X, localRect.Bottom)));
+            placement.Apply(new Point2D(localRect.X, localRect.Bottom))]);
 
     /// <summary>The bounds of definition <paramref name="definition"/> placed by <paramref name="placement"/>.</summary>
     public static Rect2D Of(SymbolDefinition definition, Placement placement) =>

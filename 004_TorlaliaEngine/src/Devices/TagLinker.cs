@@ -184,8 +184,7 @@ public sealed class TagLinker
             "aux." + ContactDesignations.Tokens(next)[0],
             next,
             kind,
-            Instances: 1,
-            IecSymbol: "", Ansi: "");
+            Max: 1);
     }
 
     /// <summary>No existing device carries the tag: give the graphic a device to become part of.</summary>

@@ -8,6 +8,33 @@ using System.Linq;
 namespace Torlalia.Engine.Numbering;
 
 /// <summary>
+/// One net of a wire-number plan: what its wires carry now and what the plan calls it.
+/// </summary>
+/// <param name="PageNumber">The first page the net is drawn on; null when it is on none.</param>
+/// <param name="OldNumbers">The distinct numbers the net's wires carry now, in wire order.</param>
+/// <param name="NewNumber">The number the plan gives the net; a conflicting net keeps what it says.</param>
+/// <param name="Changed">Whether the plan writes to at least one of the net's wires.</param>
+/// <param name="HasConflict">The wires already say two things, so the net is left alone.</param>
+public sealed record WireNumberChange(
+    int? PageNumber,
+    NetId Net,
+    IReadOnlyList<ElementId> Wires,
+    IReadOnlyList<string> OldNumbers,
+    string NewNumber,
+    bool Changed,
+    bool HasConflict)
+{
+    /// <summary>The old numbers joined with ", "; empty for an unnumbered net.</summary>
+    public string OldNumberText => string.Join(", ", OldNumbers);
+
+    /// <inheritdoc />
+    public override string ToString() => $"{Net}: {OldNumberText} → {NewNumber}";
+}
+
+/// <summary>One wire's new number, as the apply step writes it.</summary>
+public sealed record WireNumberAssignment(ElementId WireId, string Number);
+
+/// <summary>
 /// A net that already carries several distinct wire numbers where a renumbering scheme
 /// would force a choice. These are reported and left alone rather than silently merged.
 /// </summary>

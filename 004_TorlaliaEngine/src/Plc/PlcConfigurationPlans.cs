@@ -71,3 +71,28 @@ public sealed record PlcExtendPlan(
             : $"extend: refused — {Refusal}";
     }
 }
+
+/// <summary>
+/// What re-applying the project's address patterns to an existing device would change.
+/// </summary>
+/// <remarks>
+/// <see cref="Preview"/> lists every channel the patterns cover, changed or not;
+/// <see cref="Updates"/> carries only the slots whose label actually changes.
+/// </remarks>
+public sealed record PlcReapplyPlan(
+    DeviceId DeviceId,
+    IReadOnlyList<PlcAddressChange> Preview,
+    IReadOnlyList<PlcSlotUpdate> Updates,
+    IReadOnlyList<PlcSkippedChannel> Skipped,
+    IReadOnlyList<string> Warnings)
+{
+    /// <summary>True when there is nothing to write back.</summary>
+    public bool IsNoOp => Updates.Count == 0;
+
+    /// <summary>How many channels would get a new address.</summary>
+    public int ChangedCount => Preview.Count(row => row.Changed);
+
+    /// <inheritdoc />
+    public override string ToString() =>
+        $"re-apply: {Preview.Count} channel(s), {ChangedCount} changed, {Skipped.Count} skipped";
+}

@@ -263,7 +263,7 @@ public sealed class PlcConfigurator
                 // The channel number passed is the index within the module, starting at 0, while
                 // NumberAt decides the running address number.
                 string label = PlcAddresser.Format(pattern.Pattern, module.Slot, within, module.NumberAt(within, pattern));
-                built.Add(new FunctionSlot(id, label, FunctionSlotKind.PlcChannel, Count: 1, description, PlcKind: pattern.Key));
+                built.Add(new FunctionSlot(id, label, FunctionSlotKind.PlcChannel, Max: 1, description, PlcKind: pattern.Key));
             }
         }
 

@@ -136,7 +136,7 @@ public static class PlcOverviewDefinition
 
         var generated = new SymbolDefinition(
             OverviewIdFor(device.Id),
-            version: 1,
+            Version: 1,
             Name,
             Category,
             "IEC 60617",

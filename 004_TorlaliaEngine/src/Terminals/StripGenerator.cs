@@ -30,11 +30,11 @@ public sealed class StripGenerator
         // Only symbols with no terminal are numbered; a null page is passed straight to the
         // lookup.
         var ordered = TerminalSymbols.On(project, page)
-            .Where(placed => placed.Symbol.Terminal is null)
+            .Where(placed => placed.Instance.Terminal is null)
             .OrderBy(placed => placed.Page.Number)
-            .ThenBy(placed => placed.Symbol.Placement.At.X)
-            .ThenBy(placed => placed.Symbol.Placement.At.Y)
-            .ThenBy(placed => placed.Symbol.Id.Value, StringComparer.Ordinal);
+            .ThenBy(placed => placed.Instance.Placement.At.X)
+            .ThenBy(placed => placed.Instance.Placement.At.Y)
+            .ThenBy(placed => placed.Instance.Id.Value, StringComparer.Ordinal);
         var steps = new List<TerminalBindStep>();
         var number = first;
         foreach (var (resolvedPage, instance) in ordered)

@@ -2,25 +2,6 @@ using Torlalia.Core;
 
 namespace Torlalia.Engine.Terminals;
 
-/// <summary>What a connection reaches along.</summary>
-public enum TerminalConnectionKind
-{
-    /// <summary>A wire line leaving a terminal.</summary>
-    Wire,
-
-    /// <summary>Anything else an element draws there: a folded symbol, or artwork of its own.</summary>
-    Graphic,
-
-    /// <summary>A global net label naming the net over a stretch of wire.</summary>
-    Net,
-
-    /// <summary>The label naming a cable's wire, over the wire an endpoint reaches along.</summary>
-    CableWire,
-
-    /// <summary>The <c>FUNC_TERMINAL_PIN_NAME</c> label the compiler folds onto a wire endpoint, a net or a cable wire's name.</summary>
-    PinName,
-}
-
 /// <summary>
 /// One thing reaching along a page-object: a wire, artwork an element draws there, or a horizontal graphics connection link.
 /// </summary>
@@ -45,17 +26,6 @@ public sealed record TerminalConnection(
     /// <inheritdoc />
     public override string ToString() => Text;
 }
-
-/// <summary>An instance of a terminal a strip instantiates but no element reaches: a dangling terminal list entry.</summary>
-/// <param name="PageId">Nullable: a strip of a netlist block rides with a cable, reach beyond the COPA (CableWire.cs).</param>
-public sealed record DanglingTerminalInstance(
-    PageId? PageId,
-    int PageNumber,
-    BlockId BlockId,
-    GroupId GroupId,
-    FluxrefId FluxrefId,
-    string Location,
-    string Name);
 
 /// <summary>
 /// A strip's terminal list: one row per instance of it the documentation pages place, each reached for what it names

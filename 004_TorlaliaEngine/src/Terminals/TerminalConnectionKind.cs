@@ -6,7 +6,7 @@ namespace Torlalia.Engine.Terminals;
 public enum TerminalConnectionKind
 {
     DevicePin,
-    Terminal,
+    StripTerminal,
     PageLink,
     Plug
 }

@@ -55,6 +55,9 @@ public sealed partial record TerminalListRow(
         _ => External,
     };
 
+    /// <summary>An instance on a page stands for this terminal: an unplaced row has no <see cref="InstanceId"/>.</summary>
+    public bool IsPlaced => InstanceId is not null;
+
     /// <summary>No wires on either side.</summary>
     public bool IsSpare => Internal.IsEmpty && External.IsEmpty;
 

@@ -1,5 +1,6 @@
 using Torlalia.Core.Documents;
 using Torlalia.Core.Symbols;
+using Torlalia.Engine.Devices;
 using Torlalia.Engine.Terminals;
 
 namespace Torlalia.Engine.Validation.Rules;
