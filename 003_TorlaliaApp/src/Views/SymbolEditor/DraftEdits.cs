@@ -167,7 +167,7 @@ public static class DraftEdits
         if (!TryParseOffset(typed, out double value))
         {
             return DraftEditResult.No(
-                $"A label nudge is a distance in millimetres — 0, 2.5, −1.25. Leave it blank for none, which puts the label back where the symbol prints it. It steps in {FormatWeight(DraftDrag.PinDragQuantumMm)} mm when dragged.");
+                $"A label nudge is a distance in millimetres — 0, 2.5, −1.25. Leave it blank for none, which puts the label back where the symbol prints it. It steps in {FormatWeight(SymbolDrafting.LabelNudgeSnapMm)} mm when dragged.");
         }
 
         Pin pin = draft.Pins[index];

@@ -171,7 +171,7 @@ public static class DraftGeometry
 
         // Nudges use a finer 0.25 mm step than moves; a delta under half a step rounds to nothing
         // and leaves the draft as it was.
-        var step = deltaMm.SnappedTo(0.25);
+        var step = deltaMm.SnappedTo(SymbolDrafting.LabelNudgeSnapMm);
         if (step == Point2D.Origin)
             return draft;
 
