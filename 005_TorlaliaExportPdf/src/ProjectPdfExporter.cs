@@ -1,5 +1,6 @@
 using PdfSharp.Drawing;
 using Torlalia.Core.Documents;
+using Torlalia.Export.Pdf.Fonts;
 using Torlalia.Export.Pdf.Schedules;
 using Torlalia.Rendering;
 using Torlalia.Rendering.Sheet;

@@ -71,7 +71,7 @@ public static class PdfFontRegistry
         EnsureRegistered();
         // The em size is scaled up from the requested cap height: a 2.5 mm cap at a 0.716 ratio
         // needs an em of about 3.49 mm.
-        return new XFont(FamilyName, Mm.Pt(capHeightMm / CapHeightRatio(bold)),
+        return new XFont(FamilyName, UnitConversion.ToPoints(capHeightMm / CapHeightRatio(bold)),
             bold ? XFontStyleEx.Bold : XFontStyleEx.Regular,
             new XPdfFontOptions(PdfSharp.Pdf.PdfFontEncoding.Unicode));
     }

@@ -59,7 +59,7 @@ internal sealed class PlanText
         }
 
         // The millimetre point becomes the page point that the rotation pivots on.
-        var at = Mm.Point(new Point2D(baselineXMm, rotationPoint));
+        var at = UnitConversion.Point(new Point2D(baselineXMm, rotationPoint));
         // The rotation is saved and restored so it never carries into later drawing on this page.
         var state = _graphics.Save();
         _graphics.RotateAtTransform(RotationDeg, at);

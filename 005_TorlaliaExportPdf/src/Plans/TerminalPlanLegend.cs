@@ -68,13 +68,13 @@ internal static class TerminalPlanLegend
         // LegendSpaceMm a page reserves.
         var baseline = ScheduleLayout.CentredBaselineMm(topMm, TerminalPlanLayout.LegendBandMm, size);
         var left = TerminalPlanLayout.PlanLeftMm(sheet);
-        plan.Upright(Heading, new Point2D(left, baseline), size);
+        plan.Upright(Heading, new Point2D(left, baseline), size, TextAnchor.LeftBaseline, bold: true);
 
         // The entries start after the bold heading's width plus the gap, so they never overlap it.
         var entriesLeft = plan.LengthMm(Heading, size, true) + HeadingGapMm;
         // The entries are fitted to the plan width minus the heading, so a long line is shortened,
         // not run past the right edge.
-        var fitted = plan.Fit(Line(blocks), size, false, width: TerminalPlanLayout.PlanWidthMm(sheet) - entriesLeft);
-        plan.Upright(fitted, new Point2D(left + entriesLeft, baseline), size, bold: false);
+        var fitted = plan.Fit(Line(blocks), size, false, maxLengthMm: TerminalPlanLayout.PlanWidthMm(sheet) - entriesLeft);
+        plan.Upright(fitted, new Point2D(left + entriesLeft, baseline), size, TextAnchor.LeftBaseline, bold: false);
     }
 }

@@ -43,8 +43,8 @@ internal static class TerminalPlanPageWriter
     {
         var (paperWidth, paperHeight) = sheet.Paper;
         var pdfPage = document.AddPage();
-        pdfPage.Width = Mm.Unit(paperWidth);
-        pdfPage.Height = Mm.Unit(paperHeight);
+        pdfPage.Width = UnitConversion.Unit(paperWidth);
+        pdfPage.Height = UnitConversion.Unit(paperHeight);
 
         var blocks = TerminalBlockRuns.Of(list);
         var levels = TerminalBlockRuns.LevelsOf(blocks);

@@ -33,19 +33,19 @@ internal static class ScheduleFurniture
         ProjectMetadata metadata, string title, string subtitle, int sheetNumber, int sheetCount)
     {
         // Sheet edge first, then the heavier frame inside the margins.
-        renderer.DrawRect(sheet.Sheet, new StrokeSpec(Drawing.Ink,
+        renderer.DrawRect(sheet.Sheet, new StrokeSpec(RenderInk.Ink,
             ScheduleLayout.SheetEdgeWeightMm, LineStyle.Solid));
-        renderer.DrawRect(sheet.Frame, new StrokeSpec(Drawing.Ink,
+        renderer.DrawRect(sheet.Frame, new StrokeSpec(RenderInk.Ink,
             ScheduleLayout.FrameWeightMm, LineStyle.Solid));
 
         var band = sheet.HeaderBand;
-        renderer.DrawRect(band, new StrokeSpec(Drawing.Ink,
+        renderer.DrawRect(band, new StrokeSpec(RenderInk.Ink,
             ScheduleLayout.TableOuterWeightMm, LineStyle.Solid));
 
         // Splits the band into the title row and the project row, each HeaderRowHeightMm high.
         var divider = band.Y + ScheduleLayout.HeaderRowHeightMm;
         renderer.DrawLine(new Point2D(band.X, divider), new Point2D(band.Right, divider),
-            new StrokeSpec(Drawing.Ink, ScheduleLayout.HeadingRuleWeightMm, LineStyle.Solid));
+            new StrokeSpec(RenderInk.Ink, ScheduleLayout.HeadingRuleWeightMm, LineStyle.Solid));
 
         // With HeaderTitleFraction 0.75 the title gets three quarters of the band; the sheet count
         // is right-aligned in the rest.
@@ -97,7 +97,7 @@ internal static class ScheduleFurniture
         var baseline = baselineMm ?? ScheduleLayout.CentredBaselineMm(
             topMm, ScheduleLayout.HeaderRowHeightMm, heightMm);
         renderer.DrawText(fitted, new Point2D(leftMm + ScheduleLayout.CellPaddingMm, baseline),
-            new TextSpec(heightMm, TextAnchor.LeftBaseline, Drawing.Ink, bold));
+            new TextSpec(heightMm, TextAnchor.LeftBaseline, RenderInk.Ink, bold));
     }
 
     /// <summary>Right-aligned text in a header cell, fitted to its width.</summary>
@@ -119,6 +119,6 @@ internal static class ScheduleFurniture
         // End anchor at the right edge less padding keeps the right-aligned text inside the cell.
         renderer.DrawText(fitted, new Point2D(leftMm + widthMm - ScheduleLayout.CellPaddingMm,
             ScheduleLayout.CentredBaselineMm(topMm, ScheduleLayout.HeaderRowHeightMm, ScheduleLayout.TextCellMm)),
-            new TextSpec(ScheduleLayout.TextCellMm, TextAnchor.RightBaseline, Drawing.Ink));
+            new TextSpec(ScheduleLayout.TextCellMm, TextAnchor.RightBaseline, RenderInk.Ink));
     }
 }

@@ -132,7 +132,7 @@ internal sealed class ScheduleLayout
             // Rect2D is copied and only its height is changed, so the band shares the frame's top,
             // left and width.
             var band = Frame;
-            band.Height = HeaderBandHeightMm;
+            band = band with { Height = HeaderBandHeightMm };
             return band;
         }
     }

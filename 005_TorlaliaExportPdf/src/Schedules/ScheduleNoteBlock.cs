@@ -24,7 +24,7 @@ internal static class ScheduleNoteBlock
         var left = sheet.TableLeftMm;
 
         renderer.DrawRect(new Rect2D(left, top, width, height),
-            new StrokeSpec(Drawing.Ink, ScheduleLayout.TableOuterWeightMm, LineStyle.Solid));
+            new StrokeSpec(RenderInk.Ink, ScheduleLayout.TableOuterWeightMm, LineStyle.Solid));
 
         Line(renderer, text, heading, left, top, width, bold: true);
         for (var index = 0; index < lines.Count; index++)

@@ -21,8 +21,8 @@ internal static class SchedulePageWriter
         var pdf = document.AddPage();
         // The paper size is given in millimetres and converted here, so every later coordinate on
         // this page can stay in millimetres.
-        pdf.Width = Mm.Unit(width);
-        pdf.Height = Mm.Unit(height);
+        pdf.Width = UnitConversion.Unit(width);
+        pdf.Height = UnitConversion.Unit(height);
 
         // The graphics context must be disposed before the page is returned; the using declaration
         // ends it when Write exits, after all drawing.
@@ -196,6 +196,6 @@ internal static class SchedulePageWriter
         // The 1.5 mm inset is half of the 3 mm reserved above, centring the allowance between the
         // two walls.
         renderer.DrawText(fitted, new(leftMm + 1.5, baselineMm),
-            new(2.5, Bold: cell.Bold));
+            new(2.5, TextAnchor.LeftBaseline, Bold: cell.Bold));
     }
 }

@@ -34,7 +34,7 @@ internal sealed class ScheduleText
     /// as 1 mm.
     /// </summary>
     public double WidthMm(string text, double capHeightMm, bool bold)    // Zero for nothing to measure.
-        => string.IsNullOrEmpty(text) ? 0 : _graphics.MeasureString(text, Font(capHeightMm, bold)).Width / Mm.Pt(1);
+        => string.IsNullOrEmpty(text) ? 0 : _graphics.MeasureString(text, Font(capHeightMm, bold)).Width / UnitConversion.ToPoints(1);
 
     /// <summary>The text as drawn, cut with an ellipsis once it no longer fits.</summary>
     /// <remarks>Where not even the ellipsis fits, the result is empty.</remarks>

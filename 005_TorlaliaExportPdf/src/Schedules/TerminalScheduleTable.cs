@@ -32,22 +32,22 @@ internal static class TerminalScheduleTable
             // One more than the base columns, leaving room for the level cell on a levelled strip.
             var cells = new List<ScheduleCell>(ScheduleLayout.TerminalColumns.Count + 1)
             {
-                new(row.Number, Emphasised: true),
+                new(row.Number, Bold: true),
             };
             // The cell order must match TerminalScheduleColumns.For, where the level column comes
             // second.
-            if (leveled) cells.Add(new(TerminalWording.Level(row), Emphasised: false));
+            if (leveled) cells.Add(new(TerminalWording.Level(row), Bold: false));
 
-            cells.Add(new(row.Kind.ToString(), Emphasised: false));
-            cells.Add(new(TerminalWording.Csa(row), Emphasised: false));
+            cells.Add(new(row.Kind.ToString(), Bold: false));
+            cells.Add(new(TerminalWording.Csa(row), Bold: false));
             // On a single-level strip this cell stays empty and the row's jumper flag draws the
             // ruling instead.
-            cells.Add(new(leveled ? Jumpers(blocks, row, index) : string.Empty, Emphasised: false));
-            cells.Add(new(ScheduleText.OrEmpty(row.Internal.Text), Emphasised: false));
-            cells.Add(new(ScheduleText.OrEmpty(row.Internal.WireNumberText), Emphasised: false));
-            cells.Add(new(ScheduleText.OrEmpty(row.External.Text), Emphasised: false));
-            cells.Add(new(ScheduleText.OrEmpty(row.External.WireNumberText), Emphasised: false));
-            cells.Add(new(ScheduleText.OrEmpty(row.Location), Emphasised: false));
+            cells.Add(new(leveled ? Jumpers(blocks, row, index) : string.Empty, Bold: false));
+            cells.Add(new(ScheduleText.OrEmpty(row.Internal.Text), Bold: false));
+            cells.Add(new(ScheduleText.OrEmpty(row.Internal.WireNumberText), Bold: false));
+            cells.Add(new(ScheduleText.OrEmpty(row.External.Text), Bold: false));
+            cells.Add(new(ScheduleText.OrEmpty(row.External.WireNumberText), Bold: false));
+            cells.Add(new(ScheduleText.OrEmpty(row.Location), Bold: false));
             rows.Add(new(cells, true, jumper));
         }
 
