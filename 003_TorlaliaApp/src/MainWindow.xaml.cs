@@ -247,7 +247,7 @@ public partial class MainWindow : Window
         PointerButton.IsChecked = Canvas.Tools.Active == Canvas.Tools.Pointer;
         WireButton.IsChecked = Canvas.Tools.Active == _wireTool;
         LocationButton.IsChecked = Canvas.Tools.Active is LocationTool;
-        TextButton.IsChecked = Canvas.Tools.Active is TextTool;
+        TextButton.IsChecked = Canvas.Tools.Active is Tools.TextTool;
         PageLinkButton.IsChecked = Canvas.Tools.Active is PageLinkTool;
         // A palette pick is consumed by the tool it turns on — un-highlight the
         // tile the moment it is finished or escaped.
@@ -1034,7 +1034,7 @@ public partial class MainWindow : Window
     /// carries over.
     /// </summary>
     private void OnLocationTool(object sender, RoutedEventArgs e) => Canvas.Tools.Activate(new LocationTool());
-    private void OnTextTool(object sender, RoutedEventArgs e) => Canvas.Tools.Activate(new TextTool());
+    private void OnTextTool(object sender, RoutedEventArgs e) => Canvas.Tools.Activate(new Tools.TextTool());
     private void OnPageLinkTool(object sender, RoutedEventArgs e) => Canvas.Tools.Activate(new PageLinkTool());
     private void OnPaletteSymbolChosen(SymbolDefinition definition) =>
         Canvas.Tools.Activate(new PlaceSymbolTool(definition));

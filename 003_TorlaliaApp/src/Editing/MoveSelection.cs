@@ -26,6 +26,10 @@ public static class MoveSelection
     public static Point2D? AnchorOf(ElementBase element, ElementMoverRegistry? movers = null) =>
         (movers ?? DefaultMovers).For(element)?.AnchorOf(element);
 
+    /// <summary>Whether a mover moves <paramref name="element"/>, i.e. whether <see cref="For"/> plans a move for it.</summary>
+    public static bool Moves(ElementBase element, ElementMoverRegistry? movers = null) =>
+        (movers ?? DefaultMovers).For(element) is not null;
+
     public static Plan For(
         PageContext ctx,
         IReadOnlySet<ElementId> selection,

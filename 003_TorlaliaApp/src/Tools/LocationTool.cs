@@ -58,8 +58,8 @@ public sealed class LocationTool : ITool
 
         // Cleared before returning to the pointer, so a reused tool starts from its first corner.
         _firstCorner = null;
-        ctx.SetStatus("Location drawn — rename \"LOCATION\" in the properties panel.");
         ctx.ReturnToPointer();
+        ctx.SetStatus("Location drawn — rename \"LOCATION\" in the properties panel.");
     }
 
     public void OnMouseMove(IToolContext ctx, Point2D atMm)

@@ -277,6 +277,64 @@ public sealed partial class PointerTool : ITool
     }
 
     /// <summary>
+    /// The release settles the gesture the press began: a travelled drag commits what its preview showed, a
+    /// marquee selects, and a grip that never travelled is a click.
+    /// </summary>
+    public void OnMouseUp(IToolContext ctx, Point2D atMm)
+    {
+        // A release whose press went to another tool, or was cancelled, finishes nothing.
+        if (!_mouseDown)
+        {
+            return;
+        }
+
+        var gesture = _gesture;
+        var dragged = _dragging;
+        _mouseDown = false;
+        _dragging = false;
+        _gesture = Gesture.None;
+
+        switch (gesture)
+        {
+            case Gesture.Marquee:
+                ApplyMarquee(ctx, atMm, dragged, _extendSelection);
+                break;
+            case Gesture.Move when dragged:
+                CommitMove(ctx, _delta);
+                break;
+            case Gesture.WireEnd when dragged:
+                if (_wireEnd is { } wireId && _wireEndDrop is { } drop)
+                {
+                    CommitWireEnd(ctx, wireId, _wireEndAtStart, drop);
+                }
+                break;
+            case Gesture.Label when dragged:
+                if (_labelInstance is { } instanceId && _labelKey is { } key)
+                {
+                    CommitLabel(ctx, instanceId, key, _labelDelta);
+                }
+                break;
+            case Gesture.WireNumber when dragged:
+                if (_wireNumber is { } numberWireId)
+                {
+                    CommitWireNumber(ctx, numberWireId, _wireNumberDelta);
+                }
+                break;
+            case Gesture.LocationName when dragged:
+                if (_locationName is { } outlineId)
+                {
+                    CommitLocationName(ctx, outlineId, _locationNameDelta);
+                }
+                break;
+            case Gesture.WireEnd or Gesture.Label or Gesture.WireNumber or Gesture.LocationName:
+                ClickSelect(ctx, atMm, _extendSelection);
+                break;
+        }
+
+        ctx.InvalidateOverlay();
+    }
+
+    /// <summary>
     /// Starts a wire drawn from where the double-click landed, if anything can start one there. Returns
     /// whether a wire was started.
     /// </summary>
@@ -530,6 +588,24 @@ public sealed partial class PointerTool : ITool
             // A square 6 px across at any zoom, centred on the end.
             renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), red);
         }
+    }
+
+    /// <summary>Shows the route the wire would take and where its end would land, so the snap is something the architect sees rather than feels.</summary>
+    private void DrawWireEndPreview(IToolContext ctx, ISchematicRenderer renderer)
+    {
+        if (_wireEnd is not { } id
+            || ctx.Document.CurrentPage.FindElement(id) is not Wire wire
+            || _wireEndDrop is not { } drop)
+        {
+            return;
+        }
+
+        var plan = WireEndDrag.For(wire, _wireEndAtStart, drop);
+        var red = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
+        renderer.DrawPolyline(plan.Vertices, red);
+        var end = plan.EndAt(_wireEndAtStart);
+        var half = ctx.PixelsToMm(3);
+        renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), red);
     }
 
     /// <summary>

@@ -1,0 +1,115 @@
+using Torlalia.Core.Commands.Edits;
+using Torlalia.Core.Documents;
+using Torlalia.Core.Geometry;
+using Torlalia.Core.Symbols;
+using Torlalia.Rendering;
+
+namespace Torlalia.App.Tools;
+
+// The wire tool. Each click adds a snapped point; the wire ends on the
+// click that lands on a pin, a junction or a page connector, or on a
+// double-click, which leaves its end loose. Each end is bound to what it
+// lands on. The window keeps one instance, so every wire starts afresh.
+public sealed class WireTool : ITool
+{
+    private const double SnapTolerancePx = 8;
+
+    private readonly List<Point2D> _vertices = [];
+    private ConnectionRef? _startRef;
+    private Point2D _cursor;
+    private bool _cursorBinds;
+
+    public string Name => "Draw wire";
+
+    public string StatusHint =>
+        "Click to start a wire, click again for each corner; it ends on a pin, a junction or a "
+        + "connector, or where you double-click. Right-click drops it, Esc stops drawing.";
+
+    public void OnMouseDown(IToolContext ctx, Point2D atMm, bool shift)
+    {
+        var (at, reference) = SnapAt(ctx, atMm);
+        if (_vertices.Count == 0)
+        {
+            _vertices.Add(at);
+            _startRef = reference;
+            _cursor = at;
+            ctx.SetStatus("Click each corner; click a pin, a junction or a connector, or double-click, to finish.");
+            ctx.InvalidateOverlay();
+            return;
+        }
+
+        // A second press on the last point (the first half of a double-click) adds no zero-length leg.
+        if (at == _vertices[^1])
+        {
+            return;
+        }
+
+        _vertices.Add(at);
+        if (reference is not null)
+        {
+            Commit(ctx, reference);
+            return;
+        }
+        ctx.InvalidateOverlay();
+    }
+
+    public void OnMouseMove(IToolContext ctx, Point2D atMm)
+    {
+        if (_vertices.Count == 0) return;
+        var (at, reference) = SnapAt(ctx, atMm);
+        _cursor = at;
+        _cursorBinds = reference is not null;
+        ctx.InvalidateOverlay();
+    }
+
+    public void OnMouseUp(IToolContext ctx, Point2D atMm)
+    {
+    }
+
+    /// <summary>Ends the wire at its last point, loose; a wire of one point is kept drawing.</summary>
+    public void OnDoubleClick(IToolContext ctx, Point2D atMm)
+    {
+        if (_vertices.Count < 2) return;
+        Commit(ctx, null);
+    }
+
+    public void Cancel(IToolContext ctx)
+    {
+        _vertices.Clear();
+        _startRef = null;
+        _cursorBinds = false;
+        ctx.InvalidateOverlay();
+    }
+
+    public void DrawOverlay(IToolContext ctx, ISchematicRenderer renderer)
+    {
+        if (_vertices.Count == 0) return;
+        var stroke = new StrokeSpec("#2F5E8D", ctx.PixelsToMm(1.2), LineStyle.Dashed);
+        renderer.DrawPolyline([.. _vertices, _cursor], stroke);
+
+        // A square on the cursor says the next click binds the end and finishes the wire.
+        if (!_cursorBinds) return;
+        var half = ctx.PixelsToMm(3);
+        renderer.DrawRect(new Rect2D(_cursor.X - half, _cursor.Y - half, 2 * half, 2 * half),
+            new StrokeSpec("#2F8F3B", ctx.PixelsToMm(1.2), LineStyle.Solid));
+    }
+
+    private static (Point2D At, ConnectionRef? Reference) SnapAt(IToolContext ctx, Point2D atMm) =>
+        ctx.Snap(atMm, ctx.PixelsToMm(SnapTolerancePx)) is { } snap
+            ? (snap.Point, SnapRefs.ConnectionFor(snap))
+            : (atMm.SnappedTo(ctx.Document.Project.Settings.BaseGridMm), null);
+
+    // The wire takes the project's default type, the one the ribbon's picker sets.
+    private void Commit(IToolContext ctx, ConnectionRef? endRef)
+    {
+        var document = ctx.Document;
+        document.Stack.Execute(new AddWireCommand(document.CurrentPage.Id, _vertices.ToList(),
+            new WireStyle(document.Project.Settings.DefaultWireTypeId), _startRef, endRef));
+
+        // Cleared after the commit, since the same tool draws the next wire.
+        Cancel(ctx);
+        ctx.SetStatus(endRef is null
+            ? "Wire drawn with a loose end. Click to start the next wire."
+            : "Wire drawn and connected. Click to start the next wire.");
+    }
+}
