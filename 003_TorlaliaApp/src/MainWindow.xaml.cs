@@ -79,7 +79,7 @@ public partial class MainWindow : Window
             this,
             Regions,
             CentreHost,
-            new()
+            new Dictionary<PanelId, FrameworkElement>
             {
                 [PanelId.Palette] = _palette,
                 [PanelId.Properties] = _properties,

@@ -177,7 +177,7 @@ public static class LabelDrag
 		var text = grip.Text;
 		// The snapped delta is the total since the grab, added to the grip's captured position.
 		// The preview therefore always measures from where the drag began.
-		text.At = grip.Text.At + snappedDelta;
+		text = text with { At = grip.Text.At + snappedDelta };
 
 		return BoxOf(text);
 	}

@@ -96,7 +96,7 @@ public sealed class SchematicCanvas : FrameworkElement, IToolContext
 
     public SnapCandidate? Snap(Point2D cursorMm, double toleranceMm, params ElementId[] excluded) =>
         _document is null ? null
-            : _snapEngine.Snap(cursorMm, toleranceMm, new SnapContext(_document.Project, _document.CurrentPage, excluded));
+            : _snapEngine.Snap(cursorMm, toleranceMm, new SnapContext(new PageContext(_document.Project, _document.CurrentPage), excluded.ToHashSet()));
 
     public void InvalidateOverlay() => RedrawOverlay();
 

@@ -19,7 +19,7 @@ public static class SelectionCues
         }
         else
         {
-            renderer.DrawRect(inflatedBounds, stroke, fill: null);
+            renderer.DrawRect(inflatedBounds, stroke, fillHex: null);
         }
     }
 }

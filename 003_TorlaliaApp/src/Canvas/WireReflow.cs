@@ -88,12 +88,12 @@ public static class WireReflow
         // the rest of the route is untouched.
         if (Math.Abs(neighbour.X - end.X) < Epsilon)
         {
-            neighbour.X = target.X;
+            neighbour = neighbour with { X = target.X };
             vertices[neighbourIndex] = neighbour;
         }
         else if (Math.Abs(neighbour.Y - end.Y) < Epsilon)
         {
-            neighbour.Y = target.Y;
+            neighbour = neighbour with { Y = target.Y };
             vertices[neighbourIndex] = neighbour;
         }
         vertices[endIndex] = target;

@@ -1,4 +1,5 @@
 using Microsoft.CSharp.RuntimeBinder;
+using System.IO;
 using System.Reflection;
 using Velopack.Locators;
 

@@ -86,7 +86,7 @@ public sealed class LocationTool : ITool
         renderer.DrawRect(
             RectBetween(first, _cursor),
             new StrokeSpec("#2F5E8D", 0.25, LineStyle.Dashed),
-            filled: null);
+            fillHex: null);
     }
 
     // The commit reorders the corners, so the preview normalises the same

@@ -33,9 +33,9 @@ public sealed class PageLinkTool : ITool
         // id already placed.
         var next = _pairId ?? Views.PageLinkFields.SuggestLinkId(document.Project, "L");
 
-        // Both connectors of a pair are created as InConnector; the panel changes the direction.
+        // Both connectors of a pair are created pointing right; the panel changes the direction.
         var cmd = new AddPageLinkArrowCommand(document.CurrentPage.Id, at,
-            Core.Documents.LinkDirection.InConnector, next);
+            Core.Documents.LinkDirection.Right, next);
         document.Stack.Execute(cmd);
         document.SetSelection(new[] { cmd.ElementId });
 
@@ -76,7 +76,7 @@ public sealed class PageLinkTool : ITool
         // The same shared geometry the committed mark draws use, so the ghost
         // and the placed connector cannot drift apart.
         renderer.DrawPolyline(
-            PageLinkArrowRenderer.OutlineAt(_cursor, Core.Documents.LinkDirection.InConnector),
+            PageLinkArrowRenderer.OutlineAt(_cursor, Core.Documents.LinkDirection.Right),
             new StrokeSpec("#2F5E8D", 0.35, Core.Symbols.LineStyle.Solid));
     }
 }

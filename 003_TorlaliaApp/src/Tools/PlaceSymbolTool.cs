@@ -67,7 +67,7 @@ public sealed class PlaceSymbolTool : ITool
                 var plan = document.Linker.Plan(
                     placed, document.Tags.NextTag(Definition.DefaultClassKey));
                 var deviceId = plan.DeviceId;
-                if (plan.Action == TagLinkAction.CreateNew)
+                if (plan.Action == TagLinkAction.CreateDevice)
                 {
                     var create = new AddDeviceCommand(
                         plan.Tag, plan.ClassKey, plan.NewDeviceSlots);
@@ -168,7 +168,7 @@ public sealed class PlaceSymbolTool : ITool
             renderer.DrawRect(
                 new Rect2D(p.X - tick, p.Y - tick, 2 * tick, 2 * tick),
                 new StrokeSpec("#2F8F3B", ctx.PixelsToMm(1.2), LineStyle.Solid),
-                filled: null);
+                fillHex: null);
         }
     }
 

@@ -350,7 +350,7 @@ public sealed partial class PointerTool : ITool
         // Starting a wire from a pin, junction or connector wins over every reset below. A
         // double-click on a wire body is tried last, after the grips have had their turn.
         if (StartWireAt is not null
-            && hit is { Kind: HitKind.Pin or HitKind.Junction or HitKind.Connector }
+            && hit is { Kind: HitKind.Pin or HitKind.Junction or HitKind.PageLinkArrow }
             && StartWireAt(atMm))
         {
             return;
@@ -1089,9 +1089,9 @@ public sealed partial class PointerTool : ITool
 
     private static string Describe(SnapCandidate drop) => drop.Kind switch
     {
-        SnapKind.Pin => $"pin {drop.PinId}",
+        SnapKind.ConnectionPoint => $"pin {drop.PinId}",
         SnapKind.Junction => "the junction",
-        SnapKind.Connector => "the page connector",
+        SnapKind.PageLink => "the page connector",
         _ => "this point",
     };
 

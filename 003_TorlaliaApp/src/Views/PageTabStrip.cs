@@ -9,6 +9,7 @@ using Torlalia.Core.Commands;
 using Torlalia.Core.Commands.Edits;
 using Torlalia.Core.Documents;
 using Torlalia.Core.Events;
+using Page = Torlalia.Core.Documents.Page;
 
 namespace Torlalia.App.Views;
 

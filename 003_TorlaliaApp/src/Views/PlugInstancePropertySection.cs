@@ -156,7 +156,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
                 DeviceId? priorDevice = instance.DeviceId;
                 if (priorDevice is { } linked)
                 {
-                    stack.Execute(new AssignInstanceToDeviceCommand(instance.Id, null));
+                    stack.Execute(new AssignInstanceToDeviceCommand(instance.Id, null, null));
                 }
                 if (hasOverride)
                 {

@@ -97,10 +97,10 @@ public sealed class SymbolInstancePropertySection : IPropertySection
         // The plan is made once, outside Run. The label, the commands and the status line all read
         // the same decision.
         var plan = ctx.Document.Linker.Plan(instance, typed);
-        var label = plan.Action == TagLinkAction.Rename ? "Rename to " + plan.Tag : "Link to " + plan.Tag;
+        var label = plan.Action == TagLinkAction.RenameDevice ? "Rename to " + plan.Tag : "Link to " + plan.Tag;
         ctx.Run(label, stack =>
         {
-            if (plan.Action == TagLinkAction.Rename)
+            if (plan.Action == TagLinkAction.RenameDevice)
             {
                 // A rename changes only the device's tag. The instance is already linked, so no
                 // assign command follows.
@@ -110,7 +110,7 @@ public sealed class SymbolInstancePropertySection : IPropertySection
 
             // A new device is created with the plan's slots; an existing one gains them.
             DeviceId? device = plan.DeviceId;
-            if (plan.Action == TagLinkAction.Create)
+            if (plan.Action == TagLinkAction.CreateDevice)
             {
                 var created = new AddDeviceCommand(plan.Tag, plan.ClassKey, plan.NewDeviceSlots);
                 stack.Execute(created);
@@ -136,8 +136,8 @@ public sealed class SymbolInstancePropertySection : IPropertySection
         // A plan warning replaces the usual success message.
         ctx.SetStatus(plan.Warning ?? plan.Action switch
         {
-            TagLinkAction.Create => $"Created {plan.Tag} and linked this symbol to it.",
-            TagLinkAction.Rename => $"Renamed the device to {plan.Tag} — every graphic follows.",
+            TagLinkAction.CreateDevice => $"Created {plan.Tag} and linked this symbol to it.",
+            TagLinkAction.RenameDevice => $"Renamed the device to {plan.Tag} — every graphic follows.",
             _ when plan.NewDeviceSlots.Count > 0
                 => $"Linked to {plan.Tag} — added the {TagLinker.Describe(plan.Kind)} {plan.NewDeviceSlots[0].Label} to the device.",
             _ => $"Linked to {plan.Tag}.",

@@ -1,3 +1,4 @@
+using Torlalia.Core;
 using Torlalia.Core.Commands;
 using Torlalia.Core.Commands.Edits;
 using Torlalia.Core.Documents;

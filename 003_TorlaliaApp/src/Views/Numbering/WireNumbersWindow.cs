@@ -184,7 +184,7 @@ public sealed class WireNumbersWindow : Window
 
     /// <summary>The mode the window currently applies with.</summary>
     public WireNumberMode Mode =>
-        _renumberAll.IsChecked == true ? WireNumberMode.RenumberEverything : WireNumberMode.FillUnnumbered;
+        _renumberAll.IsChecked == true ? WireNumberMode.RenumberAll : WireNumberMode.FillUnnumbered;
 
     /// <summary>The plan the window currently shows. Never null once the window is open.</summary>
     public WireNumberPlan? Plan => _plan;
@@ -290,7 +290,7 @@ public sealed class WireNumbersWindow : Window
 
         if (plan.IsNoOp)
         {
-            return Mode == WireNumberMode.RenumberEverything
+            return Mode == WireNumberMode.RenumberAll
                 ? "Every net already carries exactly the number a renumber would give it."
                 : "Every net that carries a wire is already numbered.";
         }

@@ -229,13 +229,13 @@ public sealed class PalettePanel : UserControl
             _menu.SetCategoryTarget(category,
                 canMoveUp: index > 0,
                 canMoveDown: index >= 0 && index < _categories.Count - 1,
-                canReset: _preferences?.CategoryOrder is { Count: > 0 });
+                hasCustomOrder: _preferences?.CategoryOrder is { Count: > 0 });
             return;
         }
 
         var symbol = PaletteContextMenu.SymbolUnder(source);
         _menu.SetTarget(symbol,
-            canDelete: symbol is not null && _userSymbolIds.Contains(symbol.Id),
+            isUserSymbol: symbol is not null && _userSymbolIds.Contains(symbol.Id),
             isFavourite: symbol is not null && _preferences?.IsFavourite(symbol.Id) == true);
     }
 

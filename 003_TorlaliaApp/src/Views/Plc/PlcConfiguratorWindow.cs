@@ -849,7 +849,7 @@ public sealed class PlcConfiguratorWindow : Window
     {
         // The definition is built fresh from the device as it is now. Its Version is compared with
         // the embedded copy to decide between re-embedding, reporting "current" and updating.
-        PlcOverviewDefinition overviewDefinition =
+        SymbolDefinition overviewDefinition =
             PlcOverviewDefinition.For(_document.Project, device);
         // Embed-missing first: a project carrying the graphic without
         // its definition must re-embed it, since there is nothing to
@@ -953,7 +953,7 @@ public sealed class PlcConfiguratorWindow : Window
                 // The assignment uses the ElementId of the placement command that has just
                 // executed. That is why it must come after the placement inside the same
                 // transaction.
-                stack.Execute(new AssignInstanceToDeviceCommand(placement.ElementId, device.Id));
+                stack.Execute(new AssignInstanceToDeviceCommand(placement.ElementId, device.Id, null));
             }))
         {
             return;

@@ -58,7 +58,7 @@ public sealed class CircleTool : ISymbolEditorTool
         }
 
         ctx.Commit(
-            ctx.Draft.AddGraphic(new CirclePrimitive(_centre, radius, 0.35, LineStyle.Solid, fill: false)),
+            ctx.Draft.AddGraphic(new CirclePrimitive(_centre, radius, 0.35, LineStyle.Solid, Fill: false)),
             "Draw circle");
         ctx.SetStatus($"Circle r {radius:0.###} mm added. {StatusHint}");
         ctx.Invalidate();
@@ -92,7 +92,7 @@ public sealed class CircleTool : ISymbolEditorTool
                 _centre,
                 radius,
                 new StrokeSpec("#2F5E8D", weight, LineStyle.Dashed),
-                fill: null);
+                fillHex: null);
         }
     }
 

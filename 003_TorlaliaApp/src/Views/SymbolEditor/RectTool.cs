@@ -110,7 +110,7 @@ public sealed class RectTool : ISymbolEditorTool
         Rect2D preview = Rect2D.FromCorners(_start, _cursor);
         if (preview.Width > 0 && preview.Height > 0)
         {
-            renderer.DrawRect(preview, new StrokeSpec("#2F5E8D", stroke, LineStyle.Dashed), fill: null);
+            renderer.DrawRect(preview, new StrokeSpec("#2F5E8D", stroke, LineStyle.Dashed), fillHex: null);
         }
     }
 }

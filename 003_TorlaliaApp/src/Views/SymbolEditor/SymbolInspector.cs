@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using Torlalia.Core.Symbols;
-using Torlalia.Rendering.Wpf;
+using Torlalia.App.Rendering;
 
 using Brush = System.Windows.Media.Brush;
 using Brushes = System.Windows.Media.Brushes;

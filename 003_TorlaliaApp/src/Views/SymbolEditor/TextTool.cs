@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using Torlalia.Core.Geometry;
 using Torlalia.Core.Symbols;
 using Torlalia.Rendering;
-using Torlalia.Rendering.Wpf;
+using Torlalia.App.Rendering;
 
 namespace Torlalia.App.Views.SymbolEditor;
 

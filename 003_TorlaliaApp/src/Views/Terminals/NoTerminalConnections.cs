@@ -15,5 +15,5 @@ public sealed class NoTerminalConnections : ITerminalConnectionSource
     public static NoTerminalConnections Instance { get; } = new();
 
     /// <inheritdoc />
-    public (string Near, string Far) ConnectionsFor(StripId stripId, TerminalId terminalId) => (None, None);
+    public (string Held, string Crossed) ConnectionsFor(StripId stripId, TerminalId terminalId) => (None, None);
 }

@@ -611,7 +611,7 @@ public sealed class TerminalStripsWindow : Window
         string number = TerminalNumbering.NextNumber(strip);
         // Position is the selected row's rail index, so the new row takes that place and the
         // selected row moves one down.
-        var add = new AddTerminalCommand(strip.Id, number, position: selectedIndex);
+        var add = new AddTerminalCommand(strip.Id, number, index: selectedIndex);
         if (!Run("Insert terminal " + number, stack => stack.Execute(add)))
         {
             return;

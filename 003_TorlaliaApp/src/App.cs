@@ -1,0 +1,17 @@
+using System.Windows;
+using Torlalia.App.Installation;
+using Velopack;
+
+namespace Torlalia.App;
+
+/// <summary>The application: Velopack's start-up hooks first, then the main window.</summary>
+public sealed class App : Application
+{
+    [STAThread]
+    public static void Main()
+    {
+        // Installed copies are offered a desktop shortcut the first time they run.
+        VelopackApp.Build().OnFirstRun(_ => DesktopShortcutOffer.Default.Offer()).Run();
+        new App().Run(new MainWindow());
+    }
+}
