@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Torlalia.App.Views;
 
 namespace Torlalia.App.Layout;
 
@@ -14,6 +15,7 @@ namespace Torlalia.App.Layout;
 public sealed class DockRegions
 {
     private const double SplitterThickness = 4;
+    private const string SplitterFill = "#E1E7EC";
 
     private readonly Grid _regions;
     private readonly UIElement _centre;
@@ -97,6 +99,7 @@ public sealed class DockRegions
                 Height = SplitterThickness,
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 ResizeDirection = GridResizeDirection.Rows,
+                Background = PanelChrome.BrushFor(SplitterFill),
                 ResizeBehavior = GridResizeBehavior.PreviousAndNext,
             };
             Grid.SetRow(splitter, 1);
@@ -121,6 +124,7 @@ public sealed class DockRegions
             Width = SplitterThickness,
             VerticalAlignment = VerticalAlignment.Stretch,
             ResizeDirection = GridResizeDirection.Columns,
+            Background = PanelChrome.BrushFor(SplitterFill),
             ResizeBehavior = GridResizeBehavior.PreviousAndNext,
         };
         Grid.SetColumn(splitter, _regions.ColumnDefinitions.Count - 1);

@@ -40,7 +40,7 @@ public static class UserSymbolStore
         return Path.Combine(directory ?? Directory, name + ".json");
     }
 
-    /// <summary>Removes the symbol's file; a file already gone is not an error.</summary>
+    /// <summary>Removes the symbol's file from <paramref name="directory"/> or else <see cref="Directory"/>.</summary>
     public static void Delete(SymbolDefId id, string? directory)
     {
         File.Delete(PathOf(id, directory));

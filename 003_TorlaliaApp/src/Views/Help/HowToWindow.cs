@@ -12,12 +12,12 @@ public sealed class HowToWindow : Window
     private static readonly (string Heading, string[] Lines)[] Sections =
     [
         ("Drawing", [
-            "Pointer — select and move; drag a rectangle to select several. Esc from anywhere returns to it.",
-            "Wire — click to start and to bend, click a pin or wire to finish. Dragging from a pin with the pointer starts a wire too.",
+            "Pointer — click to select, drag to move; drag empty space to marquee. Shift extends the selection. Esc from anywhere returns to it.",
+            "Wire — click to start, click again for each corner; it ends on a pin, a junction or a connector, or where you double-click. Dragging from a pin with the pointer starts a wire too.",
             "Text — click to place a free text note; edit its content in the Properties panel.",
             "Page Link — place a page connector; two with the same link id carry a net between sheets.",
-            "Location — draw a named location boundary (BASE PANEL, RM1, …).",
-            "Symbols — pick one in the palette or the ribbon gallery, then click to place it.",
+            "Location — click one corner of a named location boundary (BASE PANEL, RM1, …), then the opposite corner.",
+            "Symbols — pick one in the palette or the ribbon gallery, then click to place it; R rotates, M mirrors.",
         ]),
         ("Keys", [
             "Ctrl+N new project · Ctrl+O open · Ctrl+S save",
