@@ -1,12 +1,12 @@
 namespace Torlalia.App.Updates;
 
 /// <summary>
-/// Whether update manifests are signed. The feed publishes no signature and the copy has no verifier,
-/// so signing is off and a download's integrity rests on the manifest's length and <c>sha256</c>
-/// (see <see cref="ManifestUpdateService"/>).
+/// Whether an update manifest must be verified before it is acted on. The feed carries no signature
+/// and the copy has no verifier, so an unverifiable manifest may never reach execution: the
+/// requirement stands, and every check refuses the manifest (see <see cref="ManifestUpdateService"/>).
 /// </summary>
 public static class ManifestSigning
 {
-    /// <summary>While set, every check refuses the manifest; it stays unset until a verifier exists.</summary>
-    public static bool Enabled => false;
+    /// <summary>Set: each check refuses the manifest before parsing it, until a verifier exists.</summary>
+    public static bool Enabled => true;
 }
