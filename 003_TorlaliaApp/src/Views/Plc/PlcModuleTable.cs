@@ -196,28 +196,13 @@ public sealed class PlcModuleTable : UserControl
         };
     }
 
-    private static TextBlock HeaderText(string text) => new()
-    {
-        Text = text,
-        FontWeight = FontWeights.SemiBold,
-        FontSize = 11,
-        VerticalAlignment = VerticalAlignment.Center,
-    };
+    // The header text, cell placement and rule brush are the pattern table's, so the two tables
+    // in the window read alike.
+    private static TextBlock HeaderText(string text) => PlcPatternTable.HeaderText(text);
 
-    private static UIElement Cell(int column, UIElement content)
-    {
-        Grid.SetColumn(content, column);
-        return content;
-    }
+    private static UIElement Cell(int column, UIElement content) => PlcPatternTable.Cell(column, content);
 
-    private static readonly Brush RuleBrush = Frozen(Color.FromRgb(0xE2, 0xE2, 0xE2));
-
-    private static Brush Frozen(Color colour)
-    {
-        var brush = new SolidColorBrush(colour);
-        brush.Freeze();
-        return brush;
-    }
+    private static Brush RuleBrush => PlcPatternTable.RuleBrush;
 
     private sealed class ModuleRow
     {

@@ -208,7 +208,7 @@ public sealed class PlcPatternTable : UserControl
         };
     }
 
-    private static TextBlock HeaderText(string text) => new()
+    internal static TextBlock HeaderText(string text) => new()
     {
         Text = text,
         FontWeight = FontWeights.SemiBold,
@@ -216,13 +216,13 @@ public sealed class PlcPatternTable : UserControl
         VerticalAlignment = VerticalAlignment.Center,
     };
 
-    private static UIElement Cell(int column, UIElement content)
+    internal static UIElement Cell(int column, UIElement content)
     {
         Grid.SetColumn(content, column);
         return content;
     }
 
-    private static readonly Brush RuleBrush = Frozen(Color.FromRgb(0xE2, 0xE2, 0xE2));
+    internal static readonly Brush RuleBrush = Frozen(Color.FromRgb(0xE2, 0xE2, 0xE2));
     private static readonly Brush QuietBrush = Frozen(Color.FromRgb(0x60, 0x64, 0x6A));
 
     private static Brush Frozen(Color colour)
