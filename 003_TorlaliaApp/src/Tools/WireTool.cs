@@ -2,6 +2,7 @@ using Torlalia.Core.Commands.Edits;
 using Torlalia.Core.Documents;
 using Torlalia.Core.Geometry;
 using Torlalia.Core.Symbols;
+using Torlalia.Engine.Wiring;
 using Torlalia.Rendering;
 
 namespace Torlalia.App.Tools;
@@ -99,12 +100,18 @@ public sealed class WireTool : ITool
             ? (snap.Point, SnapRefs.ConnectionFor(snap))
             : (atMm.SnappedTo(ctx.Document.Project.Settings.BaseGridMm), null);
 
-    // The wire takes the project's default type, the one the ribbon's picker sets.
+    // A wire started on a pin continues the style of the wire at that pin's pair (through a fuse, a
+    // terminal, a contact); otherwise it takes the project's default type, the one the ribbon's
+    // picker sets.
     private void Commit(IToolContext ctx, ConnectionRef? endRef)
     {
         var document = ctx.Document;
+        var style = (_startRef is { } start
+                ? WireStyleContinuation.FromRef(document.Project, document.CurrentPage, start)
+                : null)
+            ?? new WireStyle(document.Project.Settings.DefaultWireTypeId);
         document.Stack.Execute(new AddWireCommand(document.CurrentPage.Id, _vertices.ToList(),
-            new WireStyle(document.Project.Settings.DefaultWireTypeId), _startRef, endRef));
+            style, _startRef, endRef));
 
         // Cleared after the commit, since the same tool draws the next wire.
         Cancel(ctx);
