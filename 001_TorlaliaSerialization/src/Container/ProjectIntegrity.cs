@@ -25,8 +25,10 @@ internal static class ProjectIntegrity
         }
     }
 
-    /// <summary>Unique ids, and wire ends and device, slot, strip, terminal and plug bindings that
-    /// point at things that exist.</summary>
+    /// <summary>Unique ids across the model.</summary>
+    /// <remarks>A wire end, device, slot, terminal or plug binding whose target is gone is a state the
+    /// editor itself leaves (deleting a wired symbol, removing a strip or a plug) and Check Project
+    /// reports; such a project still opens, so the user can mend it.</remarks>
     public static void Validate(Project project)
     {
         List<string> problems = new();
@@ -37,54 +39,10 @@ internal static class ProjectIntegrity
         Duplicates("terminal", project.TerminalStrips.SelectMany(s => s.Terminals).Select(t => t.Id.ToString()), problems);
         Duplicates("plug", project.Plugs.Select(p => p.Id.ToString()), problems);
 
-        foreach (Page page in project.Pages)
-        {
-            foreach (ElementBase element in page.Elements)
-            {
-                if (element is Wire wire)
-                {
-                    foreach (ConnectionRef? end in new[] { wire.StartRef, wire.EndRef })
-                    {
-                        if (end is { } target && page.FindElement(target.ElementId) is null)
-                            problems.Add($"Wire {wire.Id} on page {page.Number} ends on missing element {target.ElementId}.");
-                    }
-                }
-                else if (element is SymbolInstance instance)
-                {
-                    CheckBindings(project, page, instance, problems);
-                }
-            }
-        }
-
         if (problems.Count > 0)
         {
             throw new ProjectFormatException(
                 "The project is inconsistent:" + Environment.NewLine + string.Join(Environment.NewLine, problems));
-        }
-    }
-
-    private static void CheckBindings(Project project, Page page, SymbolInstance instance, List<string> problems)
-    {
-        string where = $"Symbol {instance.Id} on page {page.Number}";
-        if (instance.DeviceId is { } deviceId)
-        {
-            var device = project.FindDevice(deviceId);
-            if (device is null)
-                problems.Add($"{where} is linked to missing device {deviceId}.");
-            else if (instance.FunctionSlotId is { } slotId && device.FindSlot(slotId) is null)
-                problems.Add($"{where} occupies missing slot '{slotId}' of {device.Tag}.");
-        }
-        if (instance.Terminal is { } terminal)
-        {
-            var strip = project.TerminalStrips.FirstOrDefault(s => s.Id == terminal.StripId);
-            if (strip is null || strip.Terminals.All(t => t.Id != terminal.TerminalId))
-                problems.Add($"{where} is bound to a missing terminal.");
-        }
-        if (instance.Plug is { } plug)
-        {
-            var target = project.FindPlug(plug.PlugId);
-            if (target is null || plug.Pin < 1 || plug.Pin > target.PinCount)
-                problems.Add($"{where} is bound to a missing plug pin.");
         }
     }
 

@@ -269,11 +269,11 @@ public sealed class TagLinker
     /// PLC channels and other functions.</summary>
     private static FunctionSlot? SlotToAdd(FunctionSlotKind kind)
     {
-        // Terminal and Other are excluded; every other kind lists a slot of its own kind in its
-        // defaults, so First always finds one.
+        // Terminal and Other are excluded; a kind whose defaults list no slot of its own kind
+        // (a PLC rack, a resource) has none to add either.
         return kind is FunctionSlotKind.PlcChannel or FunctionSlotKind.Other
             ? null
-            : DefaultSlotsFor(kind).First(slot => slot.Kind == kind);
+            : DefaultSlotsFor(kind).FirstOrDefault(slot => slot.Kind == kind);
     }
 
     /// <summary>A slot id the device does not use yet.</summary>

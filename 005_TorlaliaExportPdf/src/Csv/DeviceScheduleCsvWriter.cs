@@ -42,6 +42,13 @@ public static class DeviceScheduleCsvWriter
             slot.Label,
             slot.Kind.ToString(),
             slot.IsSpare ? DeviceScheduleTable.SpareMarker : string.Join(", ", slot.References),
-        ])));
+        ]).Concat(device.UnslottedReferences.Count == 0 ? [] : [(IReadOnlyList<string>)
+        [
+            // References not tied to a slot follow the slots, as on the PDF schedule.
+            device.Tag,
+            DeviceScheduleTable.UnslottedLabel,
+            "",
+            string.Join(", ", device.UnslottedReferences),
+        ]])));
     }
 }

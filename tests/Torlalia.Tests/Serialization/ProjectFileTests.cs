@@ -83,8 +83,21 @@ public sealed class ProjectFileTests : IDisposable
                 json["formatVersion"] = 14;
                 json["minReaderVersion"] = 14;
             }))).Message);
-        Assert.Contains("missing device", Assert.Throws<ProjectFormatException>(
-            () => ProjectReader.ReadFromBytes(RewriteEntry(good, "devices.json", json => json["devices"] = new JsonArray()))).Message);
+        Assert.Contains("Duplicate device id", Assert.Throws<ProjectFormatException>(
+            () => ProjectReader.ReadFromBytes(RewriteEntry(good, "devices.json", json =>
+                json["devices"]!.AsArray().Add(json["devices"]![0]!.DeepClone())))).Message);
+    }
+
+    [Fact]
+    public void AProjectLeftWithADanglingWireEnd_StillOpens_ForCheckProjectToReport()
+    {
+        var sample = new SampleProject();
+        sample.Stack.Execute(new RemoveElementCommand(sample.Project.Pages[0].Id, sample.Second));
+
+        var loaded = ProjectReader.ReadFromBytes(Save(sample)).Project;
+
+        var nets = new Torlalia.Engine.Connectivity.ConnectivityEngine(loaded, new Torlalia.Core.Events.DocumentChangeBus());
+        Assert.Single(new Torlalia.Engine.Validation.Rules.DanglingWireEndsRule(nets).Check(loaded));
     }
 
     [Fact]

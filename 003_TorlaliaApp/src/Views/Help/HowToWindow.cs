@@ -13,7 +13,7 @@ public sealed class HowToWindow : Window
     [
         ("Drawing", [
             "Pointer — click to select, drag to move; drag empty space to marquee. Shift extends the selection. Esc from anywhere returns to it.",
-            "Wire — click to start, click again for each corner; it ends on a pin, a junction or a connector, or where you double-click. Dragging from a pin with the pointer starts a wire too.",
+            "Wire — click to start, click again for each corner; it ends on a pin, a junction or a connector, or where you double-click. Double-clicking a pin, a junction, a connector or a wire with the pointer starts a wire too.",
             "Text — click to place a free text note; edit its content in the Properties panel.",
             "Page Link — place a page connector; two with the same link id carry a net between sheets.",
             "Location — click one corner of a named location boundary (BASE PANEL, RM1, …), then the opposite corner.",

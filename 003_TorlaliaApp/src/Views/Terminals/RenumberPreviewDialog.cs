@@ -38,7 +38,9 @@ public sealed class RenumberPreviewDialog : Window
             });
         }
 
-        int last = plan.StartAt + plan.Preview.Count - 1;
+        // The tiers of a multi-level block share one number, so the last row, not the row count,
+        // gives the range's end.
+        var last = plan.Preview[^1].NewNumber;
         var heading = new TextBlock
         {
             Text = $"{stripTag} renumbered {plan.StartAt}..{last} in rail order — {plan.ChangedCount} of {plan.Preview.Count} terminal(s) change.",
