@@ -54,13 +54,9 @@ public sealed class RecoveryDialog : Window
     /// <summary>The answer; <see cref="RecoveryChoice.Later"/> until a button says otherwise.</summary>
     public RecoveryChoice Choice { get; private set; } = RecoveryChoice.Later;
 
-    private static TextBlock Paragraph(string text, bool bold = false) => new()
-    {
-        Text = text,
-        TextWrapping = TextWrapping.Wrap,
-        Margin = new Thickness(0, 0, 0, 8),
-        FontWeight = bold ? FontWeights.SemiBold : FontWeights.Normal,
-    };
+    // The paragraphs read like the paste question's, the other start-of-action box.
+    private static TextBlock Paragraph(string text, bool bold = false) =>
+        Editing.Clipboard.PasteDeviceDialog.Paragraph(text, bold);
 
     private void Answer(RecoveryChoice choice)
     {

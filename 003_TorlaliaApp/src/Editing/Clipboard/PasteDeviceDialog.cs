@@ -86,7 +86,7 @@ public sealed class PasteDeviceDialog : Window
 
 	private static string Join(IReadOnlyList<string> tags) => string.Join(", ", tags);
 
-	private static TextBlock Paragraph(string text, bool bold = false) => new()
+	internal static TextBlock Paragraph(string text, bool bold = false) => new()
 	{
 		Text = text,
 		TextWrapping = TextWrapping.Wrap,

@@ -248,22 +248,8 @@ public sealed class PlcModuleTable : UserControl
         public CommitTextBox Description { get; }
         public Button Remove { get; }
 
-        private static CommitTextBox Field(string baseline, double? width)
-        {
-            var field = new CommitTextBox
-            {
-                Baseline = baseline,
-                Margin = new Thickness(0, 0, 4, 0),
-                FontSize = 11.5,
-                VerticalAlignment = VerticalAlignment.Center,
-            };
-            if (width is { } fixedWidth)
-            {
-                field.Width = fixedWidth - 8;
-                field.HorizontalAlignment = HorizontalAlignment.Left;
-            }
-            return field;
-        }
+        // The fields are the pattern table's, so the two tables' rows read alike.
+        private static CommitTextBox Field(string baseline, double? width) => PlcPatternTable.PatternRow.Field(baseline, width);
     }
 }
 

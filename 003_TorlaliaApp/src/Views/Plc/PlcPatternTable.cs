@@ -233,7 +233,7 @@ public sealed class PlcPatternTable : UserControl
         return brush;
     }
 
-    private sealed class PatternRow
+    internal sealed class PatternRow
     {
         public PatternRow(string key, string name, string pattern, int step)
         {
@@ -269,7 +269,7 @@ public sealed class PlcPatternTable : UserControl
         public CommitTextBox Step { get; }
         public Button Remove { get; }
 
-        private static CommitTextBox Field(string baseline, double? width)
+        internal static CommitTextBox Field(string baseline, double? width)
         {
             var field = new CommitTextBox
             {
