@@ -50,8 +50,8 @@ public sealed class WireNumberer
         var assignments = new List<WireNumberAssignment>();
         var conflicts = new List<WireNumberConflict>();
         var skipped = new List<SkippedNet>();
+        // A series' next number is its first plus the numbers given so far.
         var series = new List<(string Prefix, int First, int Count)>();
-        var next = new Dictionary<string, int>(StringComparer.Ordinal);
 
         var nets = _nets.Nets()
             .Select(net => (Net: net, Page: net.Pages.Count > 0 && pageNumbers.TryGetValue(net.Pages[0], out var n) ? n : (int?)null))
@@ -101,15 +101,14 @@ public sealed class WireNumberer
                 int index = series.FindIndex(entry => entry.Prefix == prefix);
                 if (index < 0)
                 {
-                    next[prefix] = mode == WireNumberMode.RenumberAll
+                    series.Add((prefix, mode == WireNumberMode.RenumberAll
                         ? startAt
-                        : Math.Max(startAt, HighestNumber(wires.Values, prefix) + 1);
-                    series.Add((prefix, next[prefix], 0));
+                        : Math.Max(startAt, HighestNumber(wires.Values, prefix) + 1), 0));
                     index = series.Count - 1;
                 }
-                newNumber = prefix + next[prefix].ToString(CultureInfo.InvariantCulture);
-                next[prefix]++;
-                series[index] = series[index] with { Count = series[index].Count + 1 };
+                var (_, first, count) = series[index];
+                newNumber = prefix + (first + count).ToString(CultureInfo.InvariantCulture);
+                series[index] = series[index] with { Count = count + 1 };
             }
 
             // Fill writes only bare wires; renumbering rewrites every wire that says otherwise.
