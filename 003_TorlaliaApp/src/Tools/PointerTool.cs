@@ -586,7 +586,7 @@ public sealed partial class PointerTool : ITool
         foreach (var end in ends)
         {
             // A square 6 px across at any zoom, centred on the end.
-            renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), red);
+            renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), stroke);
         }
     }
 
@@ -601,11 +601,11 @@ public sealed partial class PointerTool : ITool
         }
 
         var plan = WireEndDrag.For(wire, _wireEndAtStart, drop);
-        var red = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
-        renderer.DrawPolyline(plan.Vertices, red);
+        var stroke = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
+        renderer.DrawPolyline(plan.Vertices, stroke);
         var end = plan.EndAt(_wireEndAtStart);
         var half = ctx.PixelsToMm(3);
-        renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), red);
+        renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), stroke);
     }
 
     /// <summary>

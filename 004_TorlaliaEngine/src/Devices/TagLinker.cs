@@ -269,7 +269,7 @@ public sealed class TagLinker
     /// PLC channels and other functions.</summary>
     private static FunctionSlot? SlotToAdd(FunctionSlotKind kind)
     {
-        // Terminal and Other are excluded; a kind whose defaults list no slot of its own kind
+        // PLC channels and Other are excluded; a kind whose defaults list no slot of its own kind
         // (a PLC rack, a resource) has none to add either.
         return kind is FunctionSlotKind.PlcChannel or FunctionSlotKind.Other
             ? null
