@@ -586,7 +586,7 @@ public sealed partial class PointerTool : ITool
         foreach (var end in ends)
         {
             // A square 6 px across at any zoom, centred on the end.
-            renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), stroke);
+            renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), red);
         }
     }
 
