@@ -131,6 +131,11 @@ public sealed class SchematicCanvas : FrameworkElement, IToolContext
     /// </summary>
     private void OnCurrentPageChanged()
     {
+        // A wire in progress belongs to the page it was started on.
+        if (Tools.Active is WireTool)
+        {
+            Tools.Active.Cancel(this);
+        }
         RebuildAllVisuals();
         ZoomToFit();
     }
@@ -166,7 +171,9 @@ public sealed class SchematicCanvas : FrameworkElement, IToolContext
                 RedrawSheet();
                 _hash.Rebuild(PageCtx);
                 break;
+            // A symbol's new version changes the artwork and bounds of every instance placed from it.
             case EmbeddedSymbolsChanged:
+                _hash.Rebuild(PageCtx);
                 break;
             // Any other change kind may have moved or dropped the current page, so the page is
             // revalidated before a full rebuild.
@@ -177,7 +184,7 @@ public sealed class SchematicCanvas : FrameworkElement, IToolContext
         }
         // Device changes reach here through the default branch too; instance symbols are redrawn
         // because their visuals depend on device and cross-page data.
-        if (change is ElementAdded or ElementRemoved or ElementModified or PageModified or DeviceAdded or DeviceModified or DeviceRemoved)
+        if (change is ElementAdded or ElementRemoved or ElementModified or PageModified or EmbeddedSymbolsChanged or DeviceAdded or DeviceModified or DeviceRemoved)
         {
             RedrawAllInstanceVisuals();
         }

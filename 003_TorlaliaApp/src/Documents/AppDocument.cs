@@ -50,6 +50,12 @@ public sealed class AppDocument : IDisposable
 		// subscribed below.
 		Stack = new CommandStack(Context);
 		CurrentPage = project.Pages[0];
+		// An element that a command or an undo removes leaves the selection before anyone else hears of it.
+		Changes.Changed += change =>
+		{
+			if (change is ElementRemoved removed && _selection.Remove(removed.ElementId))
+				SelectionChanged?.Invoke();
+		};
 		// XRef and Nets subscribe to Changes and are released in Dispose; Tags and Linker take
 		// only the project.
 		XRef = new XRefEngine(project, Changes);

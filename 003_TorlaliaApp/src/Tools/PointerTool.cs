@@ -278,7 +278,7 @@ public sealed partial class PointerTool : ITool
 
     /// <summary>
     /// The release settles the gesture the press began: a travelled drag commits what its preview showed, a
-    /// marquee selects, and a grip that never travelled is a click.
+    /// marquee selects, and a grip that never travelled changes nothing.
     /// </summary>
     public void OnMouseUp(IToolContext ctx, Point2D atMm)
     {
@@ -326,8 +326,9 @@ public sealed partial class PointerTool : ITool
                     CommitLocationName(ctx, outlineId, _locationNameDelta);
                 }
                 break;
+            // A grip that never travelled keeps the selection, so a double-click's second click still finds it.
             case Gesture.WireEnd or Gesture.Label or Gesture.WireNumber or Gesture.LocationName:
-                ClickSelect(ctx, atMm, _extendSelection);
+                ctx.SetStatus(SelectionStatus(ctx));
                 break;
         }
 

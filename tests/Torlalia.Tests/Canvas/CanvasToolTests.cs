@@ -1,4 +1,5 @@
 using Torlalia.App.Canvas;
+using Torlalia.App.Documents;
 using Torlalia.App.Editing;
 using Torlalia.App.Tools;
 using Torlalia.Core;
@@ -75,12 +76,45 @@ public sealed class CanvasToolTests
     }
 
     [Fact]
-    public void ASnap_BindsAWireEndToAJunctionOrAConnector_ButNotToAWire()
+    public void ASnap_BindsAWireEndToAJunctionOrAConnector_ButNotToAWiresOwnEnd()
     {
         var id = ElementId.New();
 
         Assert.Equal(ConnectionRef.ToJunction(id), SnapRefs.ConnectionFor(new SnapCandidate(default, SnapKind.Junction, id, null, 0)));
         Assert.Equal(new ConnectionRef(id, null), SnapRefs.ConnectionFor(new SnapCandidate(default, SnapKind.PageLink, id, null, 0)));
-        Assert.Null(SnapRefs.ConnectionFor(new SnapCandidate(default, SnapKind.WireSegment, id, null, 0)));
+        Assert.False(SnapRefs.Binds(Page, new SnapCandidate(new Point2D(55, 60), SnapKind.WireVertex, _wire, null, 0)));
+    }
+
+    [Fact]
+    public void AWireStartedOnAnotherWire_SplitsItAtAJunction_InOneUndoStep()
+    {
+        var onWire = new SnapCandidate(new Point2D(80, 60), SnapKind.WireSegment, _wire, null, 0);
+
+        // As the wire tool commits: the split and the new wire in one transaction.
+        using (_board.Stack.BeginTransaction("Draw wire"))
+        {
+            var start = SnapRefs.Bind(_board.Stack, Page, onWire);
+            _board.Run(new AddWireCommand(_board.Page1, [new Point2D(80, 60), new Point2D(80, 90)], new WireStyle("cac"), start, null));
+        }
+
+        var junction = Assert.Single(Page.Elements.OfType<Junction>());
+        Assert.Equal(new Point2D(80, 60), junction.Position);
+        Assert.Equal(3, Page.Elements.OfType<Wire>().Count(w => w.StartRef == ConnectionRef.ToJunction(junction.Id)
+            || w.EndRef == ConnectionRef.ToJunction(junction.Id)));
+        _board.Stack.Undo();
+        Assert.Equal([_wire], Page.Elements.Select(e => e.Id).Where(id => id != _a.Id && id != _b.Id));
+    }
+
+    [Fact]
+    public void AnElementThatUndoRemoves_LeavesTheSelection()
+    {
+        using var document = AppDocument.NewStandard();
+        var text = new AddTextCommand(document.CurrentPage.Id, new Point2D(20, 20), "Note", 3.5);
+        document.Stack.Execute(text);
+        document.SetSelection([text.ElementId]);
+
+        document.Stack.Undo();
+
+        Assert.Empty(document.Selection);
     }
 }
