@@ -12,6 +12,11 @@ public sealed class App : Application
     {
         // Installed copies are offered a desktop shortcut the first time they run.
         VelopackApp.Build().OnFirstRun(_ => DesktopShortcutOffer.Default.Offer()).Run();
-        new App().Run(new MainWindow());
+        var app = new App();
+        var window = new MainWindow();
+        // A crash on the UI thread snapshots unsaved work first; the exception stays unhandled,
+        // so the crash ends as before.
+        app.DispatcherUnhandledException += (_, _) => window.TakeRecoverySnapshot();
+        app.Run(window);
     }
 }

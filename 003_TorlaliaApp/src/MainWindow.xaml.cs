@@ -327,7 +327,7 @@ public partial class MainWindow : Window
 
     private void OnDocumentChangedForRecovery(Torlalia.Core.Events.DocumentChange change) => _recoveryDirty = true;
 
-    private void TakeRecoverySnapshot()
+    internal void TakeRecoverySnapshot()
     {
         // A clean tick writes nothing, so an idle project does not rewrite its snapshot every two
         // minutes.
@@ -434,9 +434,8 @@ public partial class MainWindow : Window
         var grid = dialog.ChosenGridRef;
         // Rows are lettered and columns numbered; with 6 rows and 8 columns this reads "A–F 1–8".
         string gridText = $"A–{grid.RowLabel(grid.Rows - 1)} 1–{grid.Columns}";
-        // The template id is not compared, so a change made only to the template is reported as
-        // already set and is not applied.
-        if (!sizeChanged && grid == page.GridRef)
+        // The template is compared too, so a change made only to it is applied.
+        if (!sizeChanged && grid == page.GridRef && dialog.ChosenTemplateId == page.TemplateId)
         {
             StatusText.Text = $"{page.Name} is already {dialog.ChosenSize} {dialog.ChosenOrientation}, zoned {gridText}.";
             return;

@@ -30,9 +30,9 @@ public sealed class WireNumberer
 
     /// <summary>
     /// The plan for numbering every net from <paramref name="startAt"/>. Nets are taken in page
-    /// order. <see cref="WireNumberMode.FillUnnumbered"/> keeps every existing number, gives a
-    /// numbered net's bare wires its number, and numbers a bare net after the highest number its
-    /// series already carries; <see cref="WireNumberMode.RenumberAll"/> renumbers every net.
+    /// order. <see cref="WireNumberMode.FillUnnumbered"/> leaves a net that carries a number alone
+    /// and numbers a bare net after the highest number its series already carries;
+    /// <see cref="WireNumberMode.RenumberAll"/> renumbers every net.
     /// A net whose wires carry more than one distinct number is a conflict and is left alone.
     /// </summary>
     public WireNumberPlan PlanNumber(WireNumberMode mode, int startAt)
@@ -111,11 +111,11 @@ public sealed class WireNumberer
                 series[index] = series[index] with { Count = count + 1 };
             }
 
-            // Fill writes only bare wires; renumbering rewrites every wire that says otherwise.
+            // Fill writes only a bare net's wires; renumbering rewrites every wire that says otherwise.
             var targets = netWires
                 .Where(wire => mode == WireNumberMode.RenumberAll
                     ? !string.Equals(wire.WireNumber, newNumber, StringComparison.Ordinal)
-                    : string.IsNullOrWhiteSpace(wire.WireNumber))
+                    : oldNumbers.Count == 0)
                 .ToList();
             assignments.AddRange(targets.Select(wire => new WireNumberAssignment(wire.Id, newNumber)));
             preview.Add(new WireNumberChange(

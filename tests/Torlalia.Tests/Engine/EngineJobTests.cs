@@ -129,6 +129,21 @@ public class EngineJobTests
     }
 
     [Fact]
+    public void WireNumberer_FillLeavesANumberedNetAlone()
+    {
+        var board = new Board();
+        var a = board.Place(board.Page1, Board.Coil, 50, 50);
+        var b = board.Place(board.Page1, Board.Coil, 100, 50);
+        board.Run(new SetWireNumberCommand(board.Wire(board.Page1, Board.Pin(a, "A1"), Board.Pin(b, "A1")), "W5"));
+        board.Wire(board.Page1, Board.Pin(b, "A1"), Board.Pin(a, "A1"));
+
+        var plan = new WireNumberer(board.Project, board.Nets).PlanNumber(WireNumberMode.FillUnnumbered, 1);
+
+        Assert.False(Assert.Single(plan.Preview).Changed);
+        Assert.True(plan.IsNoOp);
+    }
+
+    [Fact]
     public void WireNumberer_RenumbersEveryNetFromTheStart()
     {
         var (board, _, _, conflicted) = NumberingBoard();

@@ -28,6 +28,20 @@ public sealed class TerminalStripTests
         Assert.True(new StripGenerator(board.Project).PlanRenumber(strip).IsNoOp);
     }
 
+    [Fact]
+    public void RenumberRange_IsThePlansFirstAndLastNewNumbers()
+    {
+        var board = new Board();
+        var stripId = board.Run(new AddTerminalStripCommand("X1")).StripId;
+        var blockId = TerminalBlockFields.NewBlockId();
+        foreach (var (number, block) in new[] { ("5", ""), ("7.1", blockId), ("7.2", blockId), ("9", "") })
+            board.Run(new AddTerminalCommand(stripId, number, blockId: block));
+
+        var plan = new StripGenerator(board.Project).PlanRenumber(TerminalNumbering.FindStrip(board.Project, stripId)!);
+
+        Assert.Equal("1..3", TerminalNumbering.RenumberRange(plan));
+    }
+
     [Theory]
     [InlineData("0")]
     [InlineData("-2.5")]

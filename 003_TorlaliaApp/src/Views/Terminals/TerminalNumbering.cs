@@ -36,6 +36,10 @@ public static class TerminalNumbering
     public static string NextNumber(TerminalStrip strip) =>
         (StripGenerator.HighestNumber(strip) + 1).ToString(CultureInfo.InvariantCulture);
 
+    /// <summary>The plan's first and last new numbers: 1, 2.1, 2.2, 3 reads "1..3".</summary>
+    public static string RenumberRange(RenumberStripPlan plan) =>
+        $"{plan.Preview[0].NewNumber}..{plan.Preview[^1].NewNumber}";
+
     /// <summary>The row's rail position, from zero, or -1 when the strip does not hold it.</summary>
     public static int IndexOf(TerminalStrip strip, TerminalId id)
     {

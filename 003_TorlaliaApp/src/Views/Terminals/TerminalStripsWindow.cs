@@ -673,7 +673,7 @@ public sealed class TerminalStripsWindow : Window
         // nothing would change.
         if (plan.IsNoOp)
         {
-            Status($"{strip.Tag} is already numbered 1..{strip.Terminals.Count} in rail order.");
+            Status($"{strip.Tag} is already numbered {TerminalNumbering.RenumberRange(plan)} in rail order.");
             return;
         }
 
@@ -705,10 +705,7 @@ public sealed class TerminalStripsWindow : Window
             return;
         }
         Rebuild();
-        // The last number is StartAt plus the preview count minus one: starting at 1 with 12 rows
-        // gives 1..12.
-        int last = plan.StartAt + plan.Preview.Count - 1;
-        Status($"Renumbered {tag} {plan.StartAt}..{last} in rail order — {plan.ChangedCount} terminal(s) changed.");
+        Status($"Renumbered {tag} {TerminalNumbering.RenumberRange(plan)} in rail order — {plan.ChangedCount} terminal(s) changed.");
     }
 
     private void BindUnbound()
@@ -727,8 +724,7 @@ public sealed class TerminalStripsWindow : Window
             return;
         }
 
-        // Same range arithmetic as in Renumber; FirstNumber 5 with 3 steps reads 5..7, and a
-        // single step shows just the one number.
+        // FirstNumber 5 with 3 steps reads 5..7, and a single step shows just the one number.
         int last = plan.FirstNumber + plan.Steps.Count - 1;
         string range = plan.Steps.Count == 1 ? $"{plan.FirstNumber}" : $"{plan.FirstNumber}..{last}";
         if (!Confirm($"Bind {Symbols(plan.Steps.Count)} to {plan.StripTag}, numbered {range} in drawing order?", "Bind unbound symbols"))
