@@ -143,19 +143,22 @@ public sealed class PdfSharpRenderer : ISchematicRenderer
     /// <remarks>
     /// <c>XGraphics.DrawString</c> places a point, and <see cref="TextAnchor"/> says which point
     /// the caller's is — so for a centred anchor this is <c>-MeasureString(text).Width/2</c>, for
-    /// <see cref="TextAnchor.RightBaseline"/> it is <c>-Width</c>, and otherwise zero.
+    /// a right-hand one (<see cref="TextAnchor.RightBaseline"/>, <see cref="TextAnchor.MiddleRight"/>)
+    /// it is <c>-Width</c>, and otherwise zero.
     /// </remarks>
     private double HorizontalOffsetPt(string text, XFont font, TextAnchor anchor) => anchor switch
     {
-        TextAnchor.CentreBaseline or TextAnchor.TopCentre => -_graphics.MeasureString(text, font).Width / 2,
-        TextAnchor.RightBaseline => -_graphics.MeasureString(text, font).Width,
+        TextAnchor.CentreBaseline or TextAnchor.TopCentre or TextAnchor.BottomCentre => -_graphics.MeasureString(text, font).Width / 2,
+        TextAnchor.RightBaseline or TextAnchor.MiddleRight => -_graphics.MeasureString(text, font).Width,
         _ => 0,
     };
 
-    /// <summary>How far the baseline lies below the anchor, in points: the text height for a top-placed anchor, otherwise zero.</summary>
+    /// <summary>How far the baseline lies below the anchor, in points: the text height for a top-placed anchor, half of
+    /// it for a middle one, otherwise zero (a bottom anchor sits on its baseline).</summary>
     private static double VerticalOffsetPt(TextSpec spec) => spec.Anchor switch
     {
         TextAnchor.TopLeft or TextAnchor.TopCentre => UnitConversion.ToPoints(spec.HeightMm),
+        TextAnchor.MiddleLeft or TextAnchor.MiddleRight => UnitConversion.ToPoints(spec.HeightMm) / 2,
         _ => 0,
     };
 

@@ -16,10 +16,11 @@ public static class AttributeTextPlacement
             return TextAnchor.MiddleLeft;
         if (transformedSlot.X < transformedBounds.X)
             return TextAnchor.MiddleRight;
+        // Y grows down the page: text below the symbol hangs from its slot, text above sits on it.
         if (transformedSlot.Y > transformedBounds.Bottom)
-            return TextAnchor.BottomCentre;
-        if (transformedSlot.Y < transformedBounds.Y)
             return TextAnchor.TopCentre;
+        if (transformedSlot.Y < transformedBounds.Y)
+            return TextAnchor.BottomCentre;
         // Comparisons are strict, so a slot inside or exactly on an edge keeps its authored
         // anchor.
         return authored;

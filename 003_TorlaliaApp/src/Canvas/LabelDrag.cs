@@ -142,16 +142,21 @@ public static class LabelDrag
 		// any other anchor is centred on it.
 		var left = text.Anchor switch
 		{
-			Torlalia.Core.Symbols.TextAnchor.LeftBaseline or Torlalia.Core.Symbols.TextAnchor.TopLeft => text.At.X,
-			Torlalia.Core.Symbols.TextAnchor.RightBaseline => text.At.X - fullWidth,
+			Torlalia.Core.Symbols.TextAnchor.LeftBaseline or Torlalia.Core.Symbols.TextAnchor.TopLeft
+				or Torlalia.Core.Symbols.TextAnchor.MiddleLeft or Torlalia.Core.Symbols.TextAnchor.BottomLeft => text.At.X,
+			Torlalia.Core.Symbols.TextAnchor.RightBaseline or Torlalia.Core.Symbols.TextAnchor.MiddleRight => text.At.X - fullWidth,
 			_ => text.At.X - halfWidth
 		};
 
-		// Top-anchored text hangs down from the anchor. Every other anchor sits on a baseline at
-		// the anchor, so its box starts one text height above it.
-		var top = text.Anchor is Torlalia.Core.Symbols.TextAnchor.TopLeft or Torlalia.Core.Symbols.TextAnchor.TopCentre
-			? text.At.Y
-			: text.At.Y - text.HeightMm;
+		// Top-anchored text hangs down from the anchor, and Middle-anchored text is centred on it.
+		// Every other anchor sits on a baseline at the anchor, so its box starts one text height
+		// above it.
+		var top = text.Anchor switch
+		{
+			Torlalia.Core.Symbols.TextAnchor.TopLeft or Torlalia.Core.Symbols.TextAnchor.TopCentre => text.At.Y,
+			Torlalia.Core.Symbols.TextAnchor.MiddleLeft or Torlalia.Core.Symbols.TextAnchor.MiddleRight => text.At.Y - text.HeightMm / 2,
+			_ => text.At.Y - text.HeightMm
+		};
 
 		return new Torlalia.Core.Geometry.Rect2D(left, top, fullWidth, text.HeightMm * (1 + DescenderFactor));
 	}

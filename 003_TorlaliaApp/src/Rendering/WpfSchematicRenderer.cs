@@ -132,14 +132,17 @@ public sealed class WpfSchematicRenderer : ISchematicRenderer {
             _pixelsPerDip) { LineHeight = spec.HeightMm * spec.LineSpacing };
 
         // Baseline anchors lift the origin by the first line's baseline, since WPF draws text from
-        // its top-left corner; Left and Centre put the top at the point, and any other anchor
-        // falls back to top-left.
+        // its top-left corner (a Bottom anchor sits on its baseline too); Top anchors hang the text
+        // below the point, Middle ones put the baseline half a text height below it, and any other
+        // anchor falls back to top-left.
         var origin = spec.Anchor switch {
-            TextAnchor.LeftBaseline => new Point(at.X, at.Y - formatted.Baseline),
-            TextAnchor.CentreBaseline => new Point(at.X - formatted.Width / 2.0, at.Y - formatted.Baseline),
+            TextAnchor.LeftBaseline or TextAnchor.BottomLeft => new Point(at.X, at.Y - formatted.Baseline),
+            TextAnchor.CentreBaseline or TextAnchor.BottomCentre => new Point(at.X - formatted.Width / 2.0, at.Y - formatted.Baseline),
             TextAnchor.RightBaseline => new Point(at.X - formatted.Width, at.Y - formatted.Baseline),
             TextAnchor.TopLeft => new Point(at.X, at.Y),
             TextAnchor.TopCentre => new Point(at.X - formatted.Width / 2.0, at.Y),
+            TextAnchor.MiddleLeft => new Point(at.X, at.Y - formatted.Baseline + spec.HeightMm / 2.0),
+            TextAnchor.MiddleRight => new Point(at.X - formatted.Width, at.Y - formatted.Baseline + spec.HeightMm / 2.0),
             _ => new Point(at.X, at.Y),
         };
         _dc.DrawText(formatted, origin);

@@ -13,8 +13,12 @@ public enum TextAnchor
     RightBaseline,
     TopLeft,
     TopCentre,
+    /// <summary>The middle of the text's left edge sits on the anchor.</summary>
     MiddleLeft,
+    /// <summary>The middle of the text's right edge sits on the anchor.</summary>
     MiddleRight,
+    /// <summary>The text sits on the anchor, centred on it.</summary>
     BottomCentre,
+    /// <summary>The text sits on the anchor, starting at it.</summary>
     BottomLeft,
 }

@@ -1,9 +1,15 @@
+using System.Text.RegularExpressions;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Torlalia.Core.Commands.Edits;
+using Torlalia.Core.Geometry;
+using Torlalia.Core.Symbols;
 using Torlalia.Engine.Reports;
 using Torlalia.Engine.Terminals;
 using Torlalia.Export.Csv;
 using Torlalia.Export.Pdf;
+using Torlalia.Rendering;
 using Torlalia.Tests.Engine;
 
 namespace Torlalia.Tests.Export;
@@ -118,5 +124,24 @@ public class ExportJobTests : IDisposable
             new ScheduleAppendix(terminalLists, new DeviceScheduleBuilder(board.Project).Build(), terminalLists));
 
         Assert.Equal(2, PageCount(path));
+    }
+
+    [Fact]
+    public void MiddleRightText_EndsAtItsAnchor_AndMiddleLeftText_StartsThere()
+    {
+        var page = new PdfDocument().AddPage();
+        using (var graphics = XGraphics.FromPdfPage(page))
+        {
+            var renderer = new PdfSharpRenderer(graphics);
+            renderer.DrawText("K1", new Point2D(50, 50), new TextSpec(2.5, TextAnchor.MiddleRight));
+            renderer.DrawText("K1", new Point2D(50, 50), new TextSpec(2.5, TextAnchor.MiddleLeft));
+        }
+
+        // PDFsharp places the first text absolutely and the second relative to the first.
+        var content = System.Text.Encoding.ASCII.GetString(page.Contents.CreateSingleContent().Stream.UnfilteredValue);
+        var moves = Regex.Matches(content, @"(-?[\d.]+) -?[\d.]+ Td").Select(m => double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        var anchor = XUnit.FromMillimeter(50).Point;
+        Assert.True(moves[0] < anchor - 1);
+        Assert.Equal(anchor, moves[0] + moves[1], 2);
     }
 }
