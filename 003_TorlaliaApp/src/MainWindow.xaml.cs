@@ -292,8 +292,7 @@ public partial class MainWindow : Window
         var dialog = new OpenFileDialog { Filter = "CrossWyers project (*.elecproj)|*.elecproj" };
         if (dialog.ShowDialog(this) != true)
             return;
-        // Only open is guarded; a failure to open leaves the current project attached and
-        // untouched.
+        // A failure to open leaves the current project attached and untouched.
         try { AttachDocument(AppDocument.Open(dialog.FileName)); }
         catch (Exception error) { MessageBox.Show(this, error.Message, "Could not open project", MessageBoxButton.OK, MessageBoxImage.Error); }
     }
@@ -306,7 +305,8 @@ public partial class MainWindow : Window
             OnSaveAs(sender, e);
             return;
         }
-        _document.Save();
+        try { _document.Save(); }
+        catch (Exception error) { MessageBox.Show(this, error.Message, "Could not save project", MessageBoxButton.OK, MessageBoxImage.Error); return; }
         // Recovery is discarded only after Save returned; an exception from Save leaves the
         // snapshots in place.
         DiscardRecoveryAfterRealSave();
@@ -319,7 +319,8 @@ public partial class MainWindow : Window
         if (dialog.ShowDialog(this) != true)
             return;
         // UpdateTitle follows, since SaveAs gives the document a new FilePath.
-        _document.SaveAs(dialog.FileName);
+        try { _document.SaveAs(dialog.FileName); }
+        catch (Exception error) { MessageBox.Show(this, error.Message, "Could not save project", MessageBoxButton.OK, MessageBoxImage.Error); return; }
         DiscardRecoveryAfterRealSave();
         UpdateTitle();
         StatusText.Text = "Saved " + dialog.FileName;
