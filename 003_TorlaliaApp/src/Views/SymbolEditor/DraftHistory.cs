@@ -68,9 +68,9 @@ public sealed class DraftHistory
         // Committing what is already committed is not a step.
         if (ReferenceEquals(draft, committed))
         {
-            // Current is still reset in case a preview was showing, but no Changed is raised on
-            // this path.
-            Current = draft;
+            // Current is still reset in case a preview was showing, and Changed is raised only
+            // when it actually changes.
+            Abandon();
             return;
         }
 
