@@ -392,7 +392,7 @@ public sealed class WirePropertySection : IPropertySection
         var csa = wire.Style.CsaMm2Override ?? type?.DefaultCsaMm2;
         var lines = new List<string>();
         if (csa is { } section)
-            lines.Add(section.ToString("0.0", CultureInfo.InvariantCulture) + " mm²"
+            lines.Add(TerminalFields.CsaText(section) + " mm²"
                       + (wire.Style.CsaMm2Override is null ? "" : " (override)"));
         var colour = wire.Style.ColourHexOverride;
         if (colour is not null)
