@@ -14,7 +14,7 @@ public sealed class SetWireEndCommand : IEditCommand
     /// <summary>
     /// True means the start end, vertex 0 and StartRef. False means the last vertex and EndRef.
     /// </summary>
-    private readonly bool _end;
+    private readonly bool _atStart;
     private readonly ConnectionRef? _newRef;
     private readonly Point2D _newVertex;
 
@@ -25,7 +25,7 @@ public sealed class SetWireEndCommand : IEditCommand
         string label = "Reconnect wire")
     {
         _wireId = wireId;
-        _end = atStart;
+        _atStart = atStart;
         _newRef = newRef;
         _newVertex = newVertex;
         Label = label;
@@ -38,10 +38,10 @@ public sealed class SetWireEndCommand : IEditCommand
         Wire wire = Require(ctx);
         // The index is recomputed in Undo from the current vertex count. Any change to the vertex
         // count between Execute and Undo would make Undo address a different vertex.
-        int i = _end ? 0 : wire.Vertices.Count - 1;
-        _oldRef = _end ? wire.StartRef : wire.EndRef;
+        int i = _atStart ? 0 : wire.Vertices.Count - 1;
+        _oldRef = _atStart ? wire.StartRef : wire.EndRef;
         _oldVertex = wire.Vertices[i];
-        if (_end)
+        if (_atStart)
         {
             // A null reference leaves this end of the wire unconnected.
             wire.StartRef = _newRef;
@@ -58,8 +58,8 @@ public sealed class SetWireEndCommand : IEditCommand
     public void Undo(DocumentContext ctx)
     {
         Wire wire = Require(ctx);
-        int i = _end ? 0 : wire.Vertices.Count - 1;
-        if (_end)
+        int i = _atStart ? 0 : wire.Vertices.Count - 1;
+        if (_atStart)
         {
             wire.StartRef = _oldRef;
         }

@@ -17,7 +17,7 @@ public sealed class UpdateTerminalCommand : IEditCommand
     private readonly string _number;
     private readonly TerminalKind _kind;
     private readonly double _csaMm2;
-    private readonly bool _jumper;
+    private readonly bool _jumperToNext;
     private readonly string _blockId;
     private readonly bool _jumperToNextLevel;
 
@@ -25,7 +25,7 @@ public sealed class UpdateTerminalCommand : IEditCommand
     private string _oldNumber = null!;
     private TerminalKind _oldKind;
     private double _oldCsa;
-    private bool _oldJumper;
+    private bool _oldJumperToNext;
     private string _oldBlockId = null!;
     private bool _oldJumperToNextLevel;
 
@@ -38,9 +38,7 @@ public sealed class UpdateTerminalCommand : IEditCommand
         _number = number;
         _kind = kind;
         _csaMm2 = csaMm2;
-        // The constructor takes this as jumperToNext; it is stored under a shorter name but
-        // applied to JumperToNext.
-        _jumper = jumperToNext;
+        _jumperToNext = jumperToNext;
         _blockId = blockId;
         _jumperToNextLevel = jumperToNextLevel;
     }
@@ -55,14 +53,14 @@ public sealed class UpdateTerminalCommand : IEditCommand
         _oldNumber = terminal.Number;
         _oldKind = terminal.Kind;
         _oldCsa = terminal.CsaMm2;
-        _oldJumper = terminal.JumperToNext;
+        _oldJumperToNext = terminal.JumperToNext;
         _oldBlockId = terminal.BlockId;
         _oldJumperToNextLevel = terminal.JumperToNextLevel;
 
         terminal.Number = _number;
         terminal.Kind = _kind;
         terminal.CsaMm2 = _csaMm2;
-        terminal.JumperToNext = _jumper;
+        terminal.JumperToNext = _jumperToNext;
         terminal.BlockId = _blockId;
         terminal.JumperToNextLevel = _jumperToNextLevel;
 
@@ -77,7 +75,7 @@ public sealed class UpdateTerminalCommand : IEditCommand
         terminal.Number = _oldNumber;
         terminal.Kind = _oldKind;
         terminal.CsaMm2 = _oldCsa;
-        terminal.JumperToNext = _oldJumper;
+        terminal.JumperToNext = _oldJumperToNext;
         terminal.BlockId = _oldBlockId;
         terminal.JumperToNextLevel = _oldJumperToNextLevel;
         ctx.Changes.Publish(new TerminalStripsChanged(_stripId));
