@@ -67,9 +67,8 @@ public static class ContactDesignations
         if (first.Length < 2 || !first.All(char.IsAsciiDigit))
             return null;
 
-        string digits = first;
         // Drops the function digit, so "23" gives 2 and "123" gives 12. NumberStyles.None rejects
         // signs and spaces.
-        return int.Parse(digits[..^1], NumberStyles.None, CultureInfo.InvariantCulture);
+        return int.Parse(first[..^1], NumberStyles.None, CultureInfo.InvariantCulture);
     }
 }

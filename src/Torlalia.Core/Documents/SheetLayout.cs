@@ -86,7 +86,7 @@ public static class SheetLayout
         // 297 sheet gives a frame at (20, 10) measuring 390 × 277.
         return new Rect2D(
             MarginBindingMm, MarginOtherMm,
-            sheet.Width - MarginBindingMm - MarginOtherMm, sheet.Height - MarginBindingMm);
+            sheet.Width - MarginBindingMm - MarginOtherMm, sheet.Height - 2 * MarginOtherMm);
     }
 
     /// <summary>The area <see cref="Page.GridRef"/> divides: the frame inset by the zone band.</summary>
