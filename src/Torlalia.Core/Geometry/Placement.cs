@@ -1,7 +1,7 @@
 namespace Torlalia.Core.Geometry;
 
 /// <summary>
-/// Rigid transform applied when a <see cref="Instancing.PlacedSymbol"/> is
+/// Rigid transform applied when a <c>PlacedSymbol</c> is
 /// drawn. Rotation is in quarter turns clockwise (screen coordinates, y down),
 /// applied after the optional mirror about the local Y axis.
 /// </summary>

@@ -1,7 +1,7 @@
 namespace Torlalia.Core.Symbols;
 
 /// <summary>
-/// Where an authored <see cref="SymbolText"/> sits relative to its anchor point.
+/// Where an authored <see cref="AttributeSlot"/> sits relative to its anchor point.
 /// </summary>
 public enum TextAnchor
 {

@@ -6,7 +6,7 @@ using Torlalia.Core.Geometry;
 namespace Torlalia.Core.Commands.Edits;
 
 /// <summary>
-/// Move one label on one instance off the default rule spot (R34) — the brother of attribute heights.
+/// Move one label on one instance off the default rule spot (R34) — the twin of <see cref="SetAttributeHeightCommand"/>.
 /// </summary>
 public sealed class SetAttributeOffsetCommand : IEditCommand
 {

@@ -5,7 +5,7 @@ using Torlalia.Core.Geometry;
 namespace Torlalia.Core.Commands.Edits;
 
 /// <summary>
-/// Moves the wire number label relative to the wire. A null offset presumably returns the label to
+/// Moves the wire number label relative to the wire. A null offset returns the label to
 /// its default position.
 /// </summary>
 public sealed class SetWireNumberOffsetCommand : IEditCommand
