@@ -179,16 +179,15 @@ public static class LabelDrag
 		// that, whatever the document holds today.
 		System.ArgumentNullException.ThrowIfNull(document);
 
-		var text = grip.Text;
 		// The snapped delta is the total since the grab, added to the grip's captured position.
 		// The preview therefore always measures from where the drag began.
-		text = text with { At = grip.Text.At + snappedDelta };
+		var text = grip.Text with { At = grip.Text.At + snappedDelta };
 
 		return BoxOf(text);
 	}
 
 	/// <summary>
-	///TT-Q-31's tell, as ADR 0032 took it: the value the drag commits into the instance's
+	/// The value the drag commits into the instance's
 	/// offset for its key — the offset that was there plus the drag — or
 	/// <see langword="null"/> when that value is back at zero, which is recorded as the
 	/// key's absence rather than as a stored zero. The instance is not modified; the

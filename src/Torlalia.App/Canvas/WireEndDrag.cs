@@ -52,9 +52,9 @@ public static class WireEndDrag
         WireReflow.DragEnd(route, atStart ? 0 : route.Count - 1, drop.Point);
         // Rebinds compares against the end's old reference, so a drop back on the same pin or
         // junction is no rebind.
-        var handle = SnapRefs.ConnectionFor(drop);
+        var newRef = SnapRefs.ConnectionFor(drop);
         var previous = atStart ? wire.StartRef : wire.EndRef;
-        return new Plan(route, handle, handle != previous);
+        return new Plan(route, newRef, newRef != previous);
     }
 
     /// <summary>

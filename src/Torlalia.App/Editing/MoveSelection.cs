@@ -88,20 +88,20 @@ public static class MoveSelection
                 continue;
             }
 
-            var ends = wire.Vertices.ToList();
+            var route = wire.Vertices.ToList();
             if (start.State == EndState.Moving)
             {
                 // Start end is dragged first; on a wire with one vertex both drags act on that
                 // same vertex, and the end target is applied last.
-                WireReflow.DragEnd(ends, 0, start.Target);
+                WireReflow.DragEnd(route, 0, start.Target);
             }
 
             if (end.State == EndState.Moving)
             {
-                WireReflow.DragEnd(ends, ends.Count - 1, end.Target);
+                WireReflow.DragEnd(route, route.Count - 1, end.Target);
             }
 
-            routes.Add(new WireRoute(wire.Id, ends));
+            routes.Add(new WireRoute(wire.Id, route));
         }
 
         return new Plan(moves, routes);

@@ -458,22 +458,22 @@ public sealed partial class PointerTool : ITool
         // R turns the symbol one step per press, and M mirrors it. The new placement is only
         // computed here and is applied by the command below.
         var placement = key == Key.R ? instance.Placement.Rotated(1) : instance.Placement.Mirrored();
-        var outer = ctx.Document;
+        var document = ctx.Document;
         // The routes are worked out from the instance as it stands, before its placement changes.
         // That is why this comes ahead of the transaction.
-        var reflowed = WireReflow.ForMovedInstance(new PageContext(outer.Project, outer.CurrentPage), instance, placement);
+        var reflowed = WireReflow.ForMovedInstance(new PageContext(document.Project, document.CurrentPage), instance, placement);
         var label = key == Key.R ? "Rotate" : "Mirror";
 
         // The placement, every re-routed wire and the end bindings form one undo step, named after
         // the key. Binding comes last so it sees the symbol in its new placement.
-        using (outer.Stack.BeginTransaction(label))
+        using (document.Stack.BeginTransaction(label))
         {
-            outer.Stack.Execute(new SetPlacementCommand(instance.Id, placement, label));
+            document.Stack.Execute(new SetPlacementCommand(instance.Id, placement, label));
             foreach (var (wireId, vertices) in reflowed)
             {
-                outer.Stack.Execute(new SetWireVerticesCommand(wireId, vertices, "Route wire"));
+                document.Stack.Execute(new SetWireVerticesCommand(wireId, vertices, "Route wire"));
             }
-            BindLooseEndsUnderSelection(outer, label);
+            BindLooseEndsUnderSelection(document, label);
         }
 
         ctx.InvalidateOverlay();
@@ -540,13 +540,13 @@ public sealed partial class PointerTool : ITool
 
     private void DrawMarquee(IToolContext ctx, ISchematicRenderer renderer)
     {
-        var red = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Solid);
-        var green = new StrokeSpec(CrossingColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
+        var enclose = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Solid);
+        var crossing = new StrokeSpec(CrossingColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
         // The marquee's direction picks its mode: enclose is drawn solid, crossing dashed. The
         // same ModeFor decides the hits in ApplyMarquee, so the picture matches the result.
         renderer.DrawRect(
             MarqueeSelection.RectFor(_downAt, _cursor),
-            stroke: MarqueeSelection.ModeFor(_downAt, _cursor) == MarqueeMode.Enclose ? red : green);
+            stroke: MarqueeSelection.ModeFor(_downAt, _cursor) == MarqueeMode.Enclose ? enclose : crossing);
     }
 
     private void DrawMoveGhosts(IToolContext ctx, ISchematicRenderer renderer)
@@ -581,13 +581,13 @@ public sealed partial class PointerTool : ITool
         }
 
         var half = ctx.PixelsToMm(3);
-        var red = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Solid);
+        var stroke = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Solid);
         // A wire's ends are its first and last vertices, and these are what GripAt tests.
         var ends = new[] { wire.Vertices[0], wire.Vertices[^1] };
         foreach (var end in ends)
         {
             // A square 6 px across at any zoom, centred on the end.
-            renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), red);
+            renderer.DrawRect(new Rect2D(end.X - half, end.Y - half, 2 * half, 2 * half), stroke);
         }
     }
 
@@ -620,10 +620,10 @@ public sealed partial class PointerTool : ITool
             return;
         }
 
-        var red = new StrokeSpec(EncloseColour, ctx.PixelsToMm(0.8), LineStyle.Dashed);
+        var stroke = new StrokeSpec(EncloseColour, ctx.PixelsToMm(0.8), LineStyle.Dashed);
         foreach (var grip in LabelDrag.GripsOn(ctx.Document, instance))
         {
-            renderer.DrawRect(grip.Box, red);
+            renderer.DrawRect(grip.Box, stroke);
         }
     }
 
@@ -635,8 +635,8 @@ public sealed partial class PointerTool : ITool
             return;
         }
 
-        var red = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
-        renderer.DrawRect(LabelDrag.PreviewBox(ctx.Document, grip, _labelDelta), red);
+        var stroke = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
+        renderer.DrawRect(LabelDrag.PreviewBox(ctx.Document, grip, _labelDelta), stroke);
     }
 
     /// <summary>
@@ -650,8 +650,8 @@ public sealed partial class PointerTool : ITool
             return;
         }
 
-        var red = new StrokeSpec(EncloseColour, ctx.PixelsToMm(0.8), LineStyle.Dashed);
-        renderer.DrawRect(grip.Box, red);
+        var stroke = new StrokeSpec(EncloseColour, ctx.PixelsToMm(0.8), LineStyle.Dashed);
+        renderer.DrawRect(grip.Box, stroke);
     }
 
     /// <summary>Shows where the number would land, so the snap is something the architect sees rather than feels.</summary>
@@ -662,9 +662,9 @@ public sealed partial class PointerTool : ITool
             return;
         }
 
-        var red = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
+        var stroke = new StrokeSpec(EncloseColour, ctx.PixelsToMm(1.2), LineStyle.Dashed);
         var box = grip.Box;
-        renderer.DrawRect(box with { X = box.X + _wireNumberDelta.X, Y = box.Y + _wireNumberDelta.Y }, red);
+        renderer.DrawRect(box with { X = box.X + _wireNumberDelta.X, Y = box.Y + _wireNumberDelta.Y }, stroke);
     }
 
     /// <summary>
@@ -916,9 +916,8 @@ public sealed partial class PointerTool : ITool
         {
             return null;
         }
-        var box = grip.Box;
         // The box is grown by 2 px at the current zoom before the containment test.
-        return box.Inflate(ctx.PixelsToMm(LabelTolerancePx)).Contains(atMm) ? grip : null;
+        return grip.Box.Inflate(ctx.PixelsToMm(LabelTolerancePx)).Contains(atMm) ? grip : null;
     }
 
     /// <summary>
@@ -944,8 +943,7 @@ public sealed partial class PointerTool : ITool
         {
             return null;
         }
-        var box = grip.Box;
-        return box.Inflate(ctx.PixelsToMm(LabelTolerancePx)).Contains(atMm) ? grip : null;
+        return grip.Box.Inflate(ctx.PixelsToMm(LabelTolerancePx)).Contains(atMm) ? grip : null;
     }
 
     /// <summary>The grip the drag in progress holds — recorded by identity, for the same reason the wire-number grip is.</summary>
@@ -1060,9 +1058,9 @@ public sealed partial class PointerTool : ITool
         var mode = MarqueeSelection.ModeFor(_downAt, _cursor);
         var count = MarqueeSelection.Hits(context, _bounds, MarqueeSelection.RectFor(_downAt, _cursor), mode).Count;
         var verb = mode == MarqueeMode.Enclose ? "Enclose" : "Crossing";
-        var mode2 = _extendSelection ? ", adding to the selection" : string.Empty;
+        var adding = _extendSelection ? ", adding to the selection" : string.Empty;
         // "1 element", but "0 elements" and "2 elements".
-        return $"{verb}: {count} element{(count == 1 ? string.Empty : "s")}{mode2}";
+        return $"{verb}: {count} element{(count == 1 ? string.Empty : "s")}{adding}";
     }
 
     private static string MoveStatus(IToolContext ctx, Point2D anchorTarget)

@@ -54,23 +54,23 @@ public sealed record SymbolInstanceItem(
 		}
 
 		// Only the position is offset; the rest of the placement is kept as copied.
-		var placement = new AddSymbolCommand(ctx.TargetPageId, SymbolDefId,
+		var add = new AddSymbolCommand(ctx.TargetPageId, SymbolDefId,
 			Placement.MovedTo(ctx.Offset(Placement.At)), "Paste symbol");
-		ctx.Stack.Execute(placement);
+		ctx.Stack.Execute(add);
 		// Linked to the device the paste maps to: the new one when devices are detached, the same one otherwise.
 		if (ctx.MapDevice(DeviceId) is { } deviceId)
 		{
 			// The element id is read after Execute, once the add command has created the instance.
-			ctx.Stack.Execute(new AssignInstanceToDeviceCommand(placement.ElementId, deviceId, FunctionSlotId));
+			ctx.Stack.Execute(new AssignInstanceToDeviceCommand(add.ElementId, deviceId, FunctionSlotId));
 		}
 
 		// In ordinal order of the attribute names, so the commands run in the same order whatever order
 		// the overrides were captured in.
 		foreach (var (name, value) in AttributeOverrides.OrderBy(p => p.Key, StringComparer.Ordinal))
 		{
-			ctx.Stack.Execute(new SetInstanceAttributeCommand(placement.ElementId, name, value));
+			ctx.Stack.Execute(new SetInstanceAttributeCommand(add.ElementId, name, value));
 		}
 
-		return placement.ElementId;
+		return add.ElementId;
 	}
 }

@@ -23,8 +23,7 @@ public sealed class PageLinkArrowMover : IElementMover
 
         // A connector is not re-anchored to a symbol on a drag; it is simply
         // translated.
-        var at = arrow.Position + deltaMm;
-        return new PageLinkMove(element.Id, at);
+        return new PageLinkMove(element.Id, arrow.Position + deltaMm);
     }
 
     /// <summary>

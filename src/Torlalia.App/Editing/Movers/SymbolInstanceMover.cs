@@ -38,8 +38,7 @@ public sealed class SymbolInstanceMover : IElementMover
 
     private static Placement Moved(SymbolInstance instance, Point2D deltaMm)
     {
-        var p = instance.Placement;
         // Only the placement point changes; MovedTo keeps the rest of the transform.
-        return p.MovedTo(instance.Placement.At + deltaMm);
+        return instance.Placement.MovedTo(instance.Placement.At + deltaMm);
     }
 }
