@@ -60,7 +60,7 @@ public static class LocationNameDrag
 			Key,
 			Torlalia.Rendering.ElementRenderers.LocationOutlineRenderer.NameAnchorOf(outline),
 			Torlalia.Core.Symbols.TextAnchor.LeftBaseline,
-			3.5,
+			Torlalia.Rendering.ElementRenderers.LocationOutlineRenderer.NameHeightMm,
 			outline.Name);
 
 		// The box is measured by LabelDrag.BoxOf rather than here, so a location name and a symbol

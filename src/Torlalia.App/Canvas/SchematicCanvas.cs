@@ -61,7 +61,7 @@ public sealed class SchematicCanvas : FrameworkElement, IToolContext
         _world.Children.Add(_overlayVisual);
         // The spatial index reads element bounds through the same registry the overlay uses for
         // selection halos, so hit tests and halos agree.
-        _hash = new SpatialHash(_bounds, 20);
+        _hash = new SpatialHash(_bounds, SpatialHash.DefaultBucketMm);
         Tools = new ToolManager(this, new PointerTool());
         Focusable = true;
         ClipToBounds = true;

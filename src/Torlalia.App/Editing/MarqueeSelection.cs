@@ -7,8 +7,8 @@ using Torlalia.Engine.Bounds;
 namespace Torlalia.App.Editing;
 
 /// <summary>
-///     The rules for a rubber-band selection: which way a drag reads, how many
-///     corners it means, and which elements it picks up.
+///     The rules for a rubber-band selection: which way a drag reads, the box its
+///     corners span, and which elements it picks up.
 ///     <para>
 ///         Kept apart from the canvas because it is plain geometry. The picture
 ///         asks these questions, and must get the same answers.
@@ -19,10 +19,9 @@ public static class MarqueeSelection
     /// <summary>
     ///     The reading of a drag, taken from where its corners fall.
     ///     <para>
-    ///         Only horizontal order counts. A line going up might cross
-    ///         but never encloses, so both hold the same elements instead
-    ///         of jumping between the two when that line reads as wider than it
-    ///         is tall.
+    ///         Only horizontal order counts, so a drag does not jump between
+    ///         the two modes when it turns from wider than tall to taller than
+    ///         wide.
     ///     </para>
     /// </summary>
     public static MarqueeMode ModeFor(Point2D anchor, Point2D cursor)
@@ -69,7 +68,7 @@ public static class MarqueeSelection
         // segment test.
         if (!area.Intersects(box)) return false;
 
-        // A wire's bounds are only its bending box. In crossing mode a wire
+        // A wire's bounds are only its bounding box. In crossing mode a wire
         // run through the middle of a sweep must still be caught, so it has to
         // answer the same way its own hit test does: to where it is drawn, not
         // to the rectangle around it.

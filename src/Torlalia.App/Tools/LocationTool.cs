@@ -85,7 +85,7 @@ public sealed class LocationTool : ITool
         if (_firstCorner is not { } first) return;
         renderer.DrawRect(
             RectBetween(first, _cursor),
-            new StrokeSpec("#2F5E8D", 0.25, LineStyle.Dashed),
+            new StrokeSpec("#2F5E8D", Torlalia.Rendering.ElementRenderers.LocationOutlineRenderer.WeightMm, LineStyle.Dashed),
             fillHex: null);
     }
 

@@ -77,6 +77,6 @@ public sealed class PageLinkTool : ITool
         // and the placed connector cannot drift apart.
         renderer.DrawPolyline(
             PageLinkArrowRenderer.OutlineAt(_cursor, Core.Documents.LinkDirection.Right),
-            new StrokeSpec("#2F5E8D", 0.35, Core.Symbols.LineStyle.Solid));
+            new StrokeSpec("#2F5E8D", PageLinkArrowRenderer.WeightMm, Core.Symbols.LineStyle.Solid));
     }
 }

@@ -63,8 +63,8 @@ public sealed class PasteContext
 		_newIds.TryGetValue(source, out var created) ? created : null;
 
 	/// <summary>
-	/// The device a pasted graphic points at: the new device when the version is being detached and the
-	/// device was renamed to make room for it, the same device otherwise.
+	/// The device a pasted graphic points at: the new device when the paste makes new devices, the same
+	/// device otherwise.
 	/// </summary>
 	public DeviceId? MapDevice(DeviceId? source) =>
 		source is { } device && _deviceMap.TryGetValue(device, out var created) ? created : source;
