@@ -106,16 +106,16 @@ public sealed class PageLinkArrowRenderer : ElementRenderer<PageLinkArrow>
         // Seeding from the first point needs a non-empty list; every outline here has six points.
         var left = points[0].X;
         var right = points[0].X;
-        var bottom = points[0].Y;
         var top = points[0].Y;
+        var bottom = points[0].Y;
         foreach (var point in points)
         {
             left = Math.Min(left, point.X);
             right = Math.Max(right, point.X);
-            bottom = Math.Min(bottom, point.Y);
-            top = Math.Max(top, point.Y);
+            top = Math.Min(top, point.Y);
+            bottom = Math.Max(bottom, point.Y);
         }
         // The minimum Y is passed as the rectangle's Y.
-        return new Rect2D(left, bottom, right - left, top - bottom);
+        return new Rect2D(left, top, right - left, bottom - top);
     }
 }

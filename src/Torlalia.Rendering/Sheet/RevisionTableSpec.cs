@@ -40,15 +40,15 @@ public sealed record RevisionTableSpec(
         {
             // Index 0 is the starting best, so an empty column list still returns 0, which is not
             // a valid index then.
-            var wrapping = 0;
+            var widest = 0;
             for (var index = 1; index < Columns.Count; index++)
             {
                 // The strict greater-than keeps the earlier column on a tie.
-                if (Columns[index].WidthMm > Columns[wrapping].WidthMm)
-                    wrapping = index;
+                if (Columns[index].WidthMm > Columns[widest].WidthMm)
+                    widest = index;
             }
 
-            return wrapping;
+            return widest;
         }
     }
 
