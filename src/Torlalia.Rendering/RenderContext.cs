@@ -28,7 +28,7 @@ public sealed class RenderContext
 
     /// <summary>The missing-type substitute: a magenta stroke 0.35 mm wide, so a wire whose type
     /// id resolves to nothing is visible rather than silently dropped.</summary>
-    public static readonly StrokeSpec MissingWireType = new("#FF00FF", 0.35);
+    public static readonly StrokeSpec MissingWireType = new(RenderInk.Missing, 0.35);
 
     /// <summary>The resolved stroke for a wire: its wire type's presentation with the wire's
     /// per-wire override taking precedence; an unknown type falls back to

@@ -6,7 +6,7 @@ using Torlalia.Core.Symbols;
 namespace Torlalia.Rendering.ElementRenderers;
 
 /// <summary>
-/// One laid-out attribute text of a symbol instance: the plain data an attribute icon is
+/// One laid-out attribute text of a symbol instance: the plain data the drawn text is
 /// built from.
 /// </summary>
 /// <param name="Key">The attribute slot key this text renders.</param>
@@ -60,7 +60,7 @@ public static class AttributeTextLayout
             var text = ResolveValue(slot.Key, element, context);
             if (string.IsNullOrEmpty(text))
             {
-                continue; // an empty value paints nothing; never emit an empty icon
+                continue; // an empty value paints nothing; never emit an empty text
             }
 
             // The anchor is taken from the authored spot before the nudge, so moving a text never
@@ -116,12 +116,12 @@ public static class AttributeTextLayout
 
             var key = SymbolInstanceRenderer.PinKey(pin.Id);
             // The 2.5 mm height passed here matches the height given to the text below.
-            var spot = Torlalia.Rendering.Symbols.PinLabelPlacement.Beside(pin, element.Placement, 2.5, 1.0, 0.5);
+            var spot = Torlalia.Rendering.Symbols.PinLabelPlacement.Beside(pin, element.Placement, SymbolInstanceRenderer.PinLabelHeightMm, SymbolInstanceRenderer.PinLabelGapMm, SymbolInstanceRenderer.PinLabelInsetMm);
             texts.Add(new AttributeText(
                 key,
                 NudgedBy(spot.At, element, key),
                 spot.Anchor,
-                2.5,
+                SymbolInstanceRenderer.PinLabelHeightMm,
                 designation));
         }
     }
@@ -254,10 +254,10 @@ public static class AttributeTextLayout
 
             // Once the strip is found, a missing terminal ends the search instead of trying
             // further strips.
-            return null; // strip resolved, terminal leftover (orphan binding)
+            return null; // strip resolved, terminal missing (orphan binding)
         }
 
-        return null; // strip leftover (orphan binding)
+        return null; // strip missing (orphan binding)
     }
 
     /// <summary>The live registry designation of <paramref name="element"/>'s
@@ -333,18 +333,18 @@ public static class AttributeTextLayout
         // The unnudged position is kept only for anchor snapping, matching how slot texts take
         // their anchor.
         var authored = tagSlot is not null
-            ? element.Placement.Apply(tagSlot.At) + new Point2D(0, 2.0)
-            : new Point2D(transformedBounds.Right + 2.0, transformedBounds.Y + 2.0);
+            ? element.Placement.Apply(tagSlot.At) + new Point2D(0, SymbolInstanceRenderer.XRefFallbackOffsetMm)
+            : new Point2D(transformedBounds.Right + SymbolInstanceRenderer.XRefFallbackOffsetMm, transformedBounds.Y + SymbolInstanceRenderer.XRefFallbackOffsetMm);
         // The Tag nudge is applied first and the XRef nudge on top, so the reference follows a
         // moved Tag. Example: Tag nudged by (3, 0), XRef by (0, 1) gives the authored Tag point
         // plus (3, 3).
         var at = NudgedBy(
             tagSlot is not null
-                ? NudgedBy(element.Placement.Apply(tagSlot.At), element, "Tag") + new Point2D(0, 2.0)
+                ? NudgedBy(element.Placement.Apply(tagSlot.At), element, "Tag") + new Point2D(0, SymbolInstanceRenderer.XRefFallbackOffsetMm)
                 : authored,
             element,
             "XRef");
         return new AttributeText("XRef", at,
-            Torlalia.Rendering.Symbols.AttributeTextPlacement.AnchorFor(authored, transformedBounds, TextAnchor.TopLeft), HeightFor(element, "XRef", 2.5), text);
+            Torlalia.Rendering.Symbols.AttributeTextPlacement.AnchorFor(authored, transformedBounds, TextAnchor.TopLeft), HeightFor(element, "XRef", SymbolInstanceRenderer.XRefFallbackHeightMm), text);
     }
 }

@@ -18,5 +18,5 @@ public sealed class JunctionRenderer : ElementRenderer<Junction>
     /// radius: 0.7 + 0.175 = 0.875 mm.
     /// </summary>
     protected override void Render(Junction element, RenderContext context, ISchematicRenderer renderer) =>
-        renderer.DrawCircle(element.Position, RadiusMm, new StrokeSpec("#000000", WeightMm, LineStyle.Solid), "#000000");
+        renderer.DrawCircle(element.Position, RadiusMm, new StrokeSpec(RenderInk.Ink, WeightMm, LineStyle.Solid), RenderInk.Ink);
 }

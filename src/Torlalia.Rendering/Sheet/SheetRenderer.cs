@@ -45,17 +45,17 @@ public static class SheetRenderer
 
   /// <summary>The cut edge of the sheet, hairline.</summary>
   private static void DrawSheetEdge(Page page, ISchematicRenderer renderer)
-      => renderer.DrawRect(SheetLayout.Sheet(page), new StrokeSpec("#000000", 0.25));
+      => renderer.DrawRect(SheetLayout.Sheet(page), new StrokeSpec(RenderInk.Ink, SheetLayout.SheetEdgeWeightMm));
 
   private static void DrawFrame(Page page, ISchematicRenderer renderer)
-      => renderer.DrawRect(SheetLayout.Frame(page), new StrokeSpec("#000000", 0.7));
+      => renderer.DrawRect(SheetLayout.Frame(page), new StrokeSpec(RenderInk.Ink, SheetLayout.FrameWeightMm));
 
   private static void DrawGridReferences(Page page, ISchematicRenderer renderer)
   {
     Rect2D frame = SheetLayout.Frame(page);
     Rect2D drawing = SheetLayout.DrawingArea(page);
     GridRefSpec spec = page.GridRef;
-    StrokeSpec rule = new("#000000", 0.35);
+    StrokeSpec rule = new(RenderInk.Ink, SheetLayout.ThinWeightMm);
 
     bool alsoOnFrame = spec.LabelsOnAllEdges;
 
@@ -76,9 +76,9 @@ public static class SheetRenderer
       }
       // Zone labels take the 5 mm strip above the drawing area, and the strip below only when
       // labels go on all edges.
-      DrawZoneLabel(label, new Rect2D(x, frame.Y, columnWidth, 5), renderer);
+      DrawZoneLabel(label, new Rect2D(x, frame.Y, columnWidth, SheetLayout.ZoneBandMm), renderer);
       if (alsoOnFrame)
-        DrawZoneLabel(label, new Rect2D(x, drawing.Bottom, columnWidth, 5), renderer);
+        DrawZoneLabel(label, new Rect2D(x, drawing.Bottom, columnWidth, SheetLayout.ZoneBandMm), renderer);
     }
 
     double rowHeight = SheetLayout.ZoneRowHeight(page);
@@ -100,15 +100,15 @@ public static class SheetRenderer
 
   private static void DrawZoneLabel(string label, Rect2D cell, ISchematicRenderer renderer)
       => renderer.DrawText(label, new Point2D(cell.Centre.X, cell.Centre.Y + 1.25),
-          new TextSpec(2.5, TextAnchor.CentreBaseline));
+          new TextSpec(SheetLayout.TextSmallMm, TextAnchor.CentreBaseline));
 
   private static void DrawTitleBlock(SheetTemplate template, Page page, ProjectMetadata metadata, ISchematicRenderer renderer)
   {
     Rect2D table = template.TitleBlock(page);
     double rowHeight = template.TitleBlockRowHeightMm;
     var rows = template.TitleRows;
-    StrokeSpec rule = new("#000000", 0.5);
-    StrokeSpec interior = new("#000000", 0.25);
+    StrokeSpec rule = new(RenderInk.Ink, SheetLayout.TitleBlockOuterWeightMm);
+    StrokeSpec interior = new(RenderInk.Ink, SheetLayout.TitleBlockInnerWeightMm);
 
     renderer.DrawRect(table, rule);
 
@@ -156,14 +156,14 @@ public static class SheetRenderer
 
     Rect2D table = template.RevisionTableRect(page, rows);
     var columns = spec.Columns;
-    StrokeSpec rule = new("#000000", 0.5);
-    StrokeSpec interior = new("#000000", 0.25);
+    StrokeSpec rule = new(RenderInk.Ink, SheetLayout.TitleBlockOuterWeightMm);
+    StrokeSpec interior = new(RenderInk.Ink, SheetLayout.TitleBlockInnerWeightMm);
 
     renderer.DrawRect(table, rule);
 
     for (int row = 1; row < rows; row++)
     {
-      double y = table.Y + row * 5.5;
+      double y = table.Y + row * RevisionTableSpec.RowHeightMm;
       renderer.DrawLine(new Point2D(table.X, y), new Point2D(table.Right, y), interior);
     }
 
@@ -203,8 +203,8 @@ public static class SheetRenderer
   {
     // Row pitch is 5.5 mm. The baseline sits 1.5 mm of padding plus one 2.5 mm text height below
     // the row's top edge, matching the title-block captions.
-    double baseline = table.Y + row * 5.5
-        + 1.5 + 2.5;
+    double baseline = table.Y + row * RevisionTableSpec.RowHeightMm
+        + SheetLayout.TitleBlockPaddingMm + SheetLayout.TextSmallMm;
 
     double left = table.X;
     for (int column = 0; column < spec.Columns.Count; column++)
@@ -212,8 +212,8 @@ public static class SheetRenderer
       string text = cell(column);
       if (text.Length > 0)
         renderer.DrawText(text,
-            new Point2D(left + 1.5, baseline),
-            new TextSpec(2.5, TextAnchor.LeftBaseline));
+            new Point2D(left + SheetLayout.TitleBlockPaddingMm, baseline),
+            new TextSpec(SheetLayout.TextSmallMm, TextAnchor.LeftBaseline));
       left += spec.Columns[column].WidthMm;
     }
   }
@@ -229,24 +229,24 @@ public static class SheetRenderer
   private static void DrawField(string caption, string value, double cellLeft, double cellTop,
       double rowHeight, double cellWidth, ISchematicRenderer renderer)
   {
-    double textLeft = cellLeft + 1.5;
+    double textLeft = cellLeft + SheetLayout.TitleBlockPaddingMm;
 
-    double captionBaseline = cellTop + 1.5 + 2.5;
+    double captionBaseline = cellTop + SheetLayout.TitleBlockPaddingMm + SheetLayout.TextSmallMm;
     renderer.DrawText(caption, new Point2D(textLeft, captionBaseline),
-        new TextSpec(2.5, TextAnchor.LeftBaseline));
+        new TextSpec(SheetLayout.TextSmallMm, TextAnchor.LeftBaseline));
 
     if (string.IsNullOrEmpty(value))
       return;
 
-    double valueBaseline = cellTop + rowHeight - 1.5;
+    double valueBaseline = cellTop + rowHeight - SheetLayout.TitleBlockPaddingMm;
     double usableMm = cellWidth - 3;
 
     // A cell 3 mm wide or narrower has no usable width left, so the value is drawn at full size
     // rather than shrunk toward zero or below.
-    if (usableMm <= 0 || Fits(value, 3.5, usableMm))
+    if (usableMm <= 0 || Fits(value, SheetLayout.TextLargeMm, usableMm))
     {
       renderer.DrawText(value, new Point2D(textLeft, valueBaseline),
-          new TextSpec(3.5, TextAnchor.LeftBaseline, "#000000", Bold: true));
+          new TextSpec(SheetLayout.TextLargeMm, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: true));
       return;
     }
 
@@ -257,7 +257,7 @@ public static class SheetRenderer
     if (heightMm >= MinSingleLineMm)
     {
       renderer.DrawText(value, new Point2D(textLeft, valueBaseline),
-          new TextSpec(heightMm, TextAnchor.LeftBaseline, "#000000", Bold: true));
+          new TextSpec(heightMm, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: true));
       return;
     }
 
@@ -270,9 +270,9 @@ public static class SheetRenderer
     // The first line sits one line height plus the gap above the bottom baseline, so the second
     // line keeps the baseline that single-line values use.
     renderer.DrawText(line1, new Point2D(textLeft, valueBaseline - wrappedHeight - WrapGapMm),
-        new TextSpec(wrappedHeight, TextAnchor.LeftBaseline, "#000000", Bold: true));
+        new TextSpec(wrappedHeight, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: true));
     renderer.DrawText(line2, new Point2D(textLeft, valueBaseline),
-        new TextSpec(wrappedHeight, TextAnchor.LeftBaseline, "#000000", Bold: true));
+        new TextSpec(wrappedHeight, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: true));
   }
 
   /// <summary>

@@ -38,7 +38,7 @@ public sealed record SheetTemplate(
         var block = TitleBlock(page);
         // Zero rows gives a zero-height rectangle at the block's top edge; a negative count would
         // give a negative height.
-        var height = rowCount * 5.5;
+        var height = rowCount * RevisionTableSpec.RowHeightMm;
         // Y is the block's top minus the table height, so the table's bottom edge meets the
         // block's top edge.
         return new Rect2D(block.X, block.Y - height, RevisionTable.WidthMm, height);

@@ -42,7 +42,7 @@ public static class SheetTemplates
     public static readonly SheetTemplate A4 = new(
         Papers: [PageSize.A4],
         TitleBlockWidthMm: 180.0,
-        TitleBlockRowHeightMm: 10.0,
+        TitleBlockRowHeightMm: RowHeightMm,
         TitleRows:
         [
             new TitleBlockRow([Title(61.2), JobNumber(25.2), Revision(37.2)]),

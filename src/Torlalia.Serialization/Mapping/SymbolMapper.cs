@@ -126,17 +126,17 @@ internal static class SymbolMapper
             new Point2D(line.X1, line.Y1),
             new Point2D(line.X2, line.Y2),
             line.Weight,
-            StyleTokens.FromToken(line.Style, $"graphics.line")),
+            StyleTokens.FromToken(line.Style, "graphics.line")),
         RectGraphicDto rect => new RectPrimitive(
             new Rect2D(rect.X, rect.Y, rect.W, rect.H),
             rect.Weight,
-            StyleTokens.FromToken(rect.Style, $"graphics.rect"),
+            StyleTokens.FromToken(rect.Style, "graphics.rect"),
             rect.Fill ?? false),
         CircleGraphicDto circle => new CirclePrimitive(
             new Point2D(circle.Cx, circle.Cy),
             circle.R,
             circle.Weight,
-            StyleTokens.FromToken(circle.Style, $"graphics.circle"),
+            StyleTokens.FromToken(circle.Style, "graphics.circle"),
             circle.Fill ?? false),
         ArcGraphicDto arc => new ArcPrimitive(
             new Point2D(arc.Cx, arc.Cy),
@@ -144,12 +144,12 @@ internal static class SymbolMapper
             arc.StartDeg,
             arc.SweepDeg,
             arc.Weight,
-            StyleTokens.FromToken(arc.Style, $"graphics.arc"),
+            StyleTokens.FromToken(arc.Style, "graphics.arc"),
             arc.Fill ?? false),
         PolylineGraphicDto polyline => new PolylinePrimitive(
             [.. polyline.Points.Select(GeometryMapper.FromDto)],
             polyline.Weight,
-            StyleTokens.FromToken(polyline.Style, $"graphics.polyline"),
+            StyleTokens.FromToken(polyline.Style, "graphics.polyline"),
             polyline.Fill ?? false),
         TextGraphicDto text => new TextPrimitive(
             new Point2D(text.X, text.Y),

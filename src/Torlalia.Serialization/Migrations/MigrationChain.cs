@@ -8,7 +8,7 @@ namespace Torlalia.Serialization.Migrations;
 /// </summary>
 public sealed class MigrationChain
 {
-    private const int TargetFormatVersion = 13;
+    private const int TargetFormatVersion = TorlaliaFormat.FormatVersion;
 
     /// <summary>Initializes the chain from the migrations it uses, ordered by their <see cref="IMigration.FromVersion"/>.</summary>
     /// <param name="migrations">The migrations. Two migrations that claim the same <see cref="IMigration.FromVersion"/> are rejected.</param>
