@@ -10,10 +10,10 @@ public sealed class PageContext
     /// <summary>
     /// Defaults symbol resolution to an EmbeddedSymbolLookup built from the project.
     /// </summary>
-    public PageContext(Project project, Page page): this(project, page, new EmbeddedSymbolLookup(project)
-      
-  )
-        {  }
+    public PageContext(Project project, Page page)
+        : this(project, page, new EmbeddedSymbolLookup(project))
+    {
+    }
 
     public PageContext(Project project,
                            Page page,

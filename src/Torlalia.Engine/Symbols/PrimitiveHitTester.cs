@@ -7,7 +7,7 @@ namespace Torlalia.Engine.Symbols;
 /// <summary>
 /// Hit testing over primitive arrays (D13): find which primitive of a symbol graphics array a point
 /// touches, so groups hit as whole symbols while a pure primitive array also gives sub-element hit
-/// targets. Unlike <see cref="ObjectHitTester"/> (which works on properties / geometry records) this
+/// targets. Unlike the element hit testers (which work on properties / geometry records) this
 /// operates directly on <see cref="GraphicPrimitive"/> arrays — for library previews and the symbol
 /// editor.
 /// </summary>

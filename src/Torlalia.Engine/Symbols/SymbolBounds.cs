@@ -10,8 +10,7 @@ namespace Torlalia.Engine.Symbols;
 public static class SymbolBounds
 {
     /// <summary>Monospace text width model: glyph advance ≈ 0.6 of the cap height, so each half of the
-    /// advance uses 0.4 of the cap height. Matches the <see cref="Render.ICanvas.MeasureTextWidth"/>
-    /// contract.</summary>
+    /// advance uses 0.4 of the cap height.</summary>
     private const double TextHalfAdvanceFactor = 0.4;
 
     /// <summary>Descender allowance below the baseline when estimating text extents.</summary>

@@ -3,12 +3,11 @@ using Torlalia.Core;
 namespace Torlalia.Engine.Terminals;
 
 /// <summary>
-/// One thing reaching along a page-object: a wire, artwork an element draws there, or a horizontal graphics connection link.
+/// One connection a terminal side reaches: a device pin, another strip's terminal, a page link or a plug pin.
 /// </summary>
 /// <remarks>
-/// <paramref name="PageId"/>, <paramref name="PageNumber"/>, <paramref name="Location"/>, the device, strip, terminal and
-/// plug the reach beyond S1004177 and S1004234 (Terminal.docx, Cable.docx): COPA names its pages only by number
-/// (PAGEINDIZES), and no strip or terminal format places the terminal list by strip or by terminal.
+/// <paramref name="PageId"/>, <paramref name="PageNumber"/> and <paramref name="Location"/> say where it is drawn; the
+/// device, strip, terminal and plug ids name what it reaches.
 /// </remarks>
 public sealed record TerminalConnection(
     TerminalConnectionKind Kind,
@@ -28,8 +27,7 @@ public sealed record TerminalConnection(
 }
 
 /// <summary>
-/// A strip's terminal list: one row per instance of it the documentation pages place, each reached for what it names
-/// (Terminal.docx).
+/// A strip's terminal list: one row per terminal, with the instance the pages place for it and what each side reaches.
 /// </summary>
 public sealed record TerminalList(
     StripId StripId,
@@ -38,10 +36,10 @@ public sealed record TerminalList(
     IReadOnlyList<TerminalListRow> Rows,
     IReadOnlyList<DanglingTerminalInstance> Dangling)
 {
-    /// <summary>The rows the documentation pages describe the terminal's pad on: what of the list a page generator sets in type.</summary>
+    /// <summary>The rows whose terminal a page places.</summary>
     public IEnumerable<TerminalListRow> Placed => Rows.Where(row => row.IsPlaced);
 
-    /// <summary>The rows no documentation page describes the terminal's pad on: listed rows no page sketches.</summary>
+    /// <summary>The rows whose terminal no page places.</summary>
     public IEnumerable<TerminalListRow> Unplaced => Rows.Where(row => !row.IsPlaced);
 
     /// <inheritdoc />
