@@ -62,9 +62,9 @@ public sealed class Net
         // since a wire, junction or arrow id names one element.
         _pins = new HashSet<PinRef>(pins);
         _conductors = new HashSet<ElementId>();
-        foreach (var id2 in wires) _conductors.Add(id2);
-        foreach (var id2 in junctions) _conductors.Add(id2);
-        foreach (var id2 in links) _conductors.Add(id2);
+        foreach (var conductor in wires) _conductors.Add(conductor);
+        foreach (var conductor in junctions) _conductors.Add(conductor);
+        foreach (var conductor in links) _conductors.Add(conductor);
     }
 
     public bool Contains(ElementId conductor) => _conductors.Contains(conductor);

@@ -248,16 +248,16 @@ public static class NetBuilder
         // Runs get the same canonical ordering as nets so they too repeat between saves.
         wiringRuns.Sort(static (a, b) => NetNodeOrder.Instance.Compare(a[0], b[0]));
 
-        var wiringRuns_ = new List<WiringRun>(wiringRuns.Count);
+        var builtRuns = new List<WiringRun>(wiringRuns.Count);
         var runByNode = new Dictionary<NetNode, WiringRun>();
         foreach (var run in wiringRuns)
         {
             var wiringRun = new WiringRun(run);
-            wiringRuns_.Add(wiringRun);
+            builtRuns.Add(wiringRun);
             foreach (var node in run) runByNode[node] = wiringRun;
         }
 
-        return new NetSet(nets, wiringRuns_, dangling, linkGroups, byNode, byConductor, runByNode, pageOf, terminals);
+        return new NetSet(nets, builtRuns, dangling, linkGroups, byNode, byConductor, runByNode, pageOf, terminals);
     }
 
     private static List<PageId> PagesOf(List<NetNode> members, Dictionary<ElementId, PageId> pageOf, Dictionary<PageId, int> pageOrder)
@@ -266,9 +266,9 @@ public static class NetBuilder
         // none.
         var seen = new HashSet<PageId>();
         var result = new List<PageId>();
-        foreach (var elementId in members)
+        foreach (var node in members)
         {
-            if (pageOf.TryGetValue(elementId.ElementId, out var page) && seen.Add(page))
+            if (pageOf.TryGetValue(node.ElementId, out var page) && seen.Add(page))
             {
                 result.Add(page);
             }

@@ -25,7 +25,7 @@ public static partial class CrossRefFormat
     /// <summary>Renders <paramref name="template"/>, leaving any unrecognised token exactly as written.</summary>
     public static string Render(string template, int pageNumber, GridZone zone)
     {
-        return Render(template, (IReadOnlyDictionary<string, string>)TokensFor(pageNumber, zone));
+        return Render(template, TokensFor(pageNumber, zone));
     }
 
     /// <summary>Renders <paramref name="template"/> against named tokens, leaving unknown ones as written.</summary>

@@ -116,13 +116,13 @@ public sealed class XRefEngine : IDisposable
             // read the references of siblings on other pages.
             references[instance.Id] = CrossRefFormat.Render(format, page, GridReference.ZoneOf(page, instance));
 
-            if (instance.DeviceId is { } device)
+            if (instance.DeviceId is { } deviceId)
             {
-                if (!siblings.TryGetValue(device, out var list))
+                if (!siblings.TryGetValue(deviceId, out var list))
                 {
                     // Siblings are grouped by device id in page then element order; the home and
                     // occupant searches return the first match in this order.
-                    siblings[device] = list = new List<SymbolInstance>();
+                    siblings[deviceId] = list = new List<SymbolInstance>();
                 }
 
                 list.Add(instance);

@@ -174,11 +174,7 @@ public sealed class SpatialHash
 
         // HashSet order is undefined, so the sort by draw index is what makes the result
         // bottom-to-top.
-        hits.Sort((a, b) =>
-        {
-            int drawIndex = _entries[a].DrawIndex;
-            return drawIndex.CompareTo(_entries[b].DrawIndex);
-        });
+        hits.Sort((a, b) => _entries[a].DrawIndex.CompareTo(_entries[b].DrawIndex));
         return hits;
     }
 

@@ -106,7 +106,7 @@ public sealed class PlcConfigurator
         ArgumentNullException.ThrowIfNull(device);
 
         // The first number for each kind of channel, seeded from startNumbers.
-        Dictionary<string, int> nextNumber = new(StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, int> startByKind = new(StringComparer.OrdinalIgnoreCase);
         // Kinds absent from startNumbers start at 0, because GetValueOrDefault falls back to the
         // int default.
         if (startNumbers is not null)
@@ -114,7 +114,7 @@ public sealed class PlcConfigurator
             foreach ((string kind, int start) in startNumbers)
             {
                 // Keys that differ only in case collapse to one entry, and the later value wins.
-                nextNumber[kind] = start;
+                startByKind[kind] = start;
             }
         }
 
@@ -137,7 +137,7 @@ public sealed class PlcConfigurator
                 PlcAddressPattern? pattern = project.Settings.FindPlcAddressPattern(slot.PlcKind);
                 int position = positionInKind.GetValueOrDefault(slot.PlcKind);
                 positionInKind[slot.PlcKind] = position + 1;
-                int start = nextNumber.GetValueOrDefault(slot.PlcKind);
+                int start = startByKind.GetValueOrDefault(slot.PlcKind);
                 // With no pattern the step falls back to 1. For example, start 100, step 8 and the
                 // third channel of a kind (position 2) give 100 + 2 × 8 = 116.
                 int number = start + (position * (pattern?.NumberStep ?? 1));

@@ -162,7 +162,7 @@ public static class PlcOverviewDefinition
     {
         // The device index is kept as a tiebreak, so channels that share a slot and number keep
         // their order on the device.
-        var candidates = new List<(int channel, int number, int ordinal, FunctionSlot slot)>();
+        var candidates = new List<(int slotNumber, int channel, int ordinal, FunctionSlot slot)>();
         var others = new List<FunctionSlot>();
         for (var i = 0; i < device.FunctionSlots.Count; i++)
         {
@@ -173,9 +173,9 @@ public static class PlcOverviewDefinition
                 continue;
             }
 
-            if (PlcChannelId.TryParse(slot.Id, out var channel, out var number))
+            if (PlcChannelId.TryParse(slot.Id, out var slotNumber, out var channel))
             {
-                candidates.Add((channel, number, i, slot));
+                candidates.Add((slotNumber, channel, i, slot));
             }
             else
             {
@@ -183,28 +183,27 @@ public static class PlcOverviewDefinition
             }
         }
 
-        // The sort is by slot number, then channel number, then device position. The tuple's
-        // channel field holds the slot number from the id, which is what the grouping below splits
-        // on.
+        // The sort is by slot number, then channel number, then device position. The slot number
+        // is what the grouping below splits on.
         candidates.Sort(static (a, b) =>
         {
-            var byChannel = a.channel.CompareTo(b.channel);
-            if (byChannel != 0)
+            var bySlot = a.slotNumber.CompareTo(b.slotNumber);
+            if (bySlot != 0)
             {
-                return byChannel;
+                return bySlot;
             }
 
-            var byNumber = a.number.CompareTo(b.number);
-            return byNumber != 0 ? byNumber : a.ordinal.CompareTo(b.ordinal);
+            var byChannel = a.channel.CompareTo(b.channel);
+            return byChannel != 0 ? byChannel : a.ordinal.CompareTo(b.ordinal);
         });
         var modules = new List<Module>();
         var channels = new List<FunctionSlot>();
-        int? previousChannel = null;
+        int? previousSlot = null;
         foreach (var candidate in candidates)
         {
             // A new module starts whenever the slot number changes. This relies on the sort above
             // having put equal slot numbers next to each other.
-            if (previousChannel is { } previous && previous != candidate.channel)
+            if (previousSlot is { } previous && previous != candidate.slotNumber)
             {
                 // A module's kind is taken from its first channel, so mixed kinds within one slot
                 // show only the first.
@@ -212,7 +211,7 @@ public static class PlcOverviewDefinition
                 channels = [];
             }
 
-            previousChannel = candidate.channel;
+            previousSlot = candidate.slotNumber;
             channels.Add(candidate.slot);
         }
 

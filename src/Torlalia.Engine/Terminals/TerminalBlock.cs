@@ -4,8 +4,7 @@ using Torlalia.Core.Devices;
 namespace Torlalia.Engine.Terminals;
 
 /// <summary>
-/// A block of a terminal strip: one main terminal together with its stacked extra levels (FUNC_TERMINAL_PIN_SYMBOLS, level stacking).
-/// The reach beyond the COPA translation, names the block in terms a page author works with.
+/// A block of a terminal strip: one main terminal together with its stacked extra levels.
 /// </summary>
 /// <param name="Position">Index of the block along the strip.</param>
 /// <param name="Levels">
@@ -35,14 +34,14 @@ public static class TerminalBlocks
         var levels = new List<Terminal>();
         // Starting empty means the first terminal never matches a previous block, since an empty
         // id never stacks.
-        var block = "";
+        var previousBlockId = "";
         foreach (var terminal in strip.Terminals)
         {
             var id = terminal.BlockId;
             // Only consecutive terminals stack: a block id that reappears after a different one
             // starts a second block, so a block with levels 1 and 2 split by another id becomes
             // two blocks.
-            if (levels.Count > 0 && block.Length > 0 && id == block)
+            if (levels.Count > 0 && previousBlockId.Length > 0 && id == previousBlockId)
             {
                 // A terminal that names the block its predecessor did stacks onto it.
             }
@@ -56,7 +55,7 @@ public static class TerminalBlocks
             levels.Add(terminal);
             // The id is remembered even when empty, so the next terminal compares against it and
             // cannot stack onto an unnamed one.
-            block = id;
+            previousBlockId = id;
 
             // An unnamed terminal is a block of its own.
             if (id.Length == 0)

@@ -4,8 +4,7 @@ using Torlalia.Core.Devices;
 namespace Torlalia.Engine.Terminals;
 
 /// <summary>
-/// One run of terminal rails a page bridges together: the run's terminals, in the strip's terminal order.
-/// (The reach beyond the COPA translation: COPA's bridging is pairwise, this groups rails a run shares.)
+/// One run of terminals that jumpers bridge together, in the strip's terminal order.
 /// </summary>
 public sealed record TerminalBridgeGroup(IReadOnlyList<Terminal> Terminals)
 {
@@ -14,8 +13,7 @@ public sealed record TerminalBridgeGroup(IReadOnlyList<Terminal> Terminals)
 }
 
 /// <summary>
-/// The bridging structure of a terminal strip: the jumpers a page lays between terminals
-/// (TERMINALREFERENCEJUMPERS, VERTICALJUMPEROBJECTS).
+/// The bridging structure of a terminal strip: the jumpers between its terminals.
 /// </summary>
 public static class TerminalBridges
 {
@@ -74,13 +72,13 @@ public static class TerminalBridges
             // Roots are the lowest index in each set, so a group is first seen at its earliest
             // terminal and the order list follows the strip.
             var root = merge.Find(index);
-            if (!members.TryGetValue(root, out var rail))
+            if (!members.TryGetValue(root, out var group))
             {
-                members[root] = rail = [];
+                members[root] = group = [];
                 order.Add(root);
             }
 
-            rail.Add(strip.Terminals[index]);
+            group.Add(strip.Terminals[index]);
         }
 
         // An unbridged terminal still produces a group of one; IsBridged tells them apart.

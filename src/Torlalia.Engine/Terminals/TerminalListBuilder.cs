@@ -104,9 +104,9 @@ public sealed class TerminalListBuilder
         PlacementIndex index,
         IReadOnlyList<TerminalBlock> blocks)
     {
-        var level = TerminalBlocks.Locate(blocks, terminal.Id);
-        // A terminal in no block reads as block 1 of size 1.
-        int blockNumber = level?.Item2 ?? 1, blockSize = level?.Item3 ?? 1;
+        var located = TerminalBlocks.Locate(blocks, terminal.Id);
+        // A terminal in no block reads as level 1 of 1.
+        int level = located?.Level ?? 1, levelCount = located?.LevelCount ?? 1;
         // The first instance in page-number order bound to this terminal wins; later duplicates
         // are not shown in the row.
         if (index.BoundTo(strip.Id, terminal.Id) is not var (page, instance))
@@ -115,7 +115,7 @@ public sealed class TerminalListBuilder
                 strip.Id, terminal.Id, railIndex, terminal.Number, terminal.Kind, terminal.CsaMm2,
                 terminal.JumperToNext, null, null, null, null, null,
                 TerminalSideView.Unbound(TerminalSide.Internal),
-                TerminalSideView.Unbound(TerminalSide.External), terminal.BlockId, blockNumber, blockSize,
+                TerminalSideView.Unbound(TerminalSide.External), terminal.BlockId, level, levelCount,
                 terminal.JumperToNextLevel);
         }
 
@@ -126,7 +126,7 @@ public sealed class TerminalListBuilder
             instance.Placement.At, LocationOf((page, instance)),
             BuildSide(TerminalSide.Internal, instance, definition, index),
             BuildSide(TerminalSide.External, instance, definition, index),
-            terminal.BlockId, blockNumber, blockSize, terminal.JumperToNextLevel);
+            terminal.BlockId, level, levelCount, terminal.JumperToNextLevel);
     }
 
     private TerminalSideView BuildSide(
@@ -159,17 +159,17 @@ public sealed class TerminalListBuilder
                     // The terminal's own pin is on its net too and must not list itself as a
                     // connection.
                     if (node.AsPin() == pin) break;
-                    var device = Describe(node.AsPin(), index);
-                    if (device is not null) connections.Add(device);
+                    var pinConnection = Describe(node.AsPin(), index);
+                    if (pinConnection is not null) connections.Add(pinConnection);
                     break;
 
                 case NetNodeKind.PageLink:
-                    var page = Describe(node.ElementId, index);
+                    var linkConnection = Describe(node.ElementId, index);
                     // Several arrows of one link group render the same text; only the first is
                     // kept, so a side names each destination once. Device pins are not
                     // deduplicated this way.
-                    if (page is not null && seenDestinations.Add(page.Text))
-                        connections.Add(page);
+                    if (linkConnection is not null && seenDestinations.Add(linkConnection.Text))
+                        connections.Add(linkConnection);
                     break;
             }
         }

@@ -88,9 +88,9 @@ public sealed class ElementOutsideDrawingAreaRule : IValidationRule
 
         // Falls back to the raw definition id when the definition is missing, so the text is never
         // empty.
-        var definition = InstanceFunction.DefinitionOf(project, instance)?.Name ?? instance.SymbolDefId.Value;
+        var symbolName = InstanceFunction.DefinitionOf(project, instance)?.Name ?? instance.SymbolDefId.Value;
         var tag = instance.DeviceId is { } deviceId ? project.FindDevice(deviceId)?.Tag : null;
-        return string.IsNullOrWhiteSpace(tag) ? $"Symbol \"{definition}\"" : $"{tag} (\"{definition}\")";
+        return string.IsNullOrWhiteSpace(tag) ? $"Symbol \"{symbolName}\"" : $"{tag} (\"{symbolName}\")";
     }
 
     /// <summary>

@@ -32,9 +32,9 @@ public sealed class OrphanContactsRule : IValidationRule
                     continue;
                 }
 
-                var definition = InstanceFunction.KindOf(project, instance);
+                var kind = InstanceFunction.KindOf(project, instance);
                 // Non-contact symbols may legitimately stand without a device.
-                if (!ContactKinds.IsContact(definition))
+                if (!ContactKinds.IsContact(kind))
                 {
                     continue;
                 }

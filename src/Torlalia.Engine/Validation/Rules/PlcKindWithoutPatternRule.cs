@@ -38,13 +38,13 @@ public sealed class PlcKindWithoutPatternRule : IValidationRule
                 }
 
                 // Kinds are grouped ignoring case, matching one finding per kind per device.
-                if (!slotsByKind.TryGetValue(slot.PlcKind, out var labels))
+                if (!slotsByKind.TryGetValue(slot.PlcKind, out var slotIds))
                 {
-                    slotsByKind[slot.PlcKind] = labels = [];
+                    slotsByKind[slot.PlcKind] = slotIds = [];
                     kindsInOrder.Add(slot.PlcKind);
                 }
 
-                labels.Add(slot.Id);
+                slotIds.Add(slot.Id);
             }
 
             foreach (var kind in kindsInOrder)

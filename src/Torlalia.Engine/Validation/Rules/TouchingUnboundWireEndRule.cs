@@ -30,14 +30,14 @@ public sealed class TouchingUnboundWireEndRule : IValidationRule
 
                 // Each loose end is a wire end lying exactly on one of this instance's pins
                 // without a binding to it, so one wire can add a finding for each pin it touches.
-                foreach (var lose in LooseEndBindings.ForInstance(project, page, instance))
+                foreach (var looseEnd in LooseEndBindings.ForInstance(project, page, instance))
                 {
                     findings.Add(new ValidationFinding(Id, ValidationSeverity.Warning,
                         $"A wire end on page {page.Number} sits exactly on pin " +
-                        $"'{lose.Reference.PinId}' of {Name(project, instance)} at {lose.At} mm " +
+                        $"'{looseEnd.Reference.PinId}' of {Name(project, instance)} at {looseEnd.At} mm " +
                         "but is not connected — it will stay behind when the symbol moves. " +
                         "Nudge the symbol (landing binds it), or drag the wire end onto the pin.",
-                        page.Id, lose.WireId));
+                        page.Id, looseEnd.WireId));
                 }
             }
         }
