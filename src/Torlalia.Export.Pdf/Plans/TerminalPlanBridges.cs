@@ -55,7 +55,7 @@ internal static class TerminalPlanBridges
             renderer.DrawLine(new Point2D(xMm, barY), new Point2D(xMm, boxTop), stroke);
         }
 
-        // The comb in from the previous strip's last block, when that one counters.
+        // The comb in from the previous row's last block, when that one combs onward.
         if (firstBlock > 0 && blocks[firstBlock - 1].Level1.JumperToNext)
         {
             var centre = TerminalPlanLayout.BlockCentreMm(sheet, 0);
@@ -71,13 +71,13 @@ internal static class TerminalPlanBridges
             if (firstBlock + index + 1 >= blocks.Count) continue;     // No block follows the last one.
 
             var leftCentre = TerminalPlanLayout.BlockCentreMm(sheet, index);
-            var lastInStrip = index + 1 >= count;
+            var lastInRow = index + 1 >= count;
             // A comb on the page's last block runs to the rail's right edge. It gets no tick
             // there, because its partner lies on the next page.
-            var rightCentre = lastInStrip ? railRightMm : TerminalPlanLayout.BlockCentreMm(sheet, index + 1);
+            var rightCentre = lastInRow ? railRightMm : TerminalPlanLayout.BlockCentreMm(sheet, index + 1);
             renderer.DrawLine(new Point2D(leftCentre, barY), new Point2D(rightCentre, barY), stroke);
             Tick(leftCentre);
-            if (!lastInStrip) Tick(rightCentre);
+            if (!lastInRow) Tick(rightCentre);
         }
     }
 
@@ -98,9 +98,9 @@ internal static class TerminalPlanBridges
         // The bar 0.8 mm into its tier, the teeth spanning 0.2 mm to 1.4 mm of it.
         var tierTop = rowTopMm + TerminalPlanLayout.TierTopMm(levels, level);
         var barY = tierTop + 0.8;
-        var toothTop = tierTop + 0.2;
+        var toothTop = tierTop + TerminalPlanLayout.TierCombToothInsetMm;
         // The tier is taken as 1.6 mm tall, so the teeth stop 0.2 mm short of its bottom.
-        var toothBottom = tierTop + 1.6 - 0.2;
+        var toothBottom = tierTop + TerminalPlanLayout.TierCombLaneMm - TerminalPlanLayout.TierCombToothInsetMm;
 
         void Tooth(double xMm)
         {
@@ -115,7 +115,7 @@ internal static class TerminalPlanBridges
 
             var run = blocks[block];
             return run.At(level) is { JumperToNext: true } && block + 1 < blocks.Count
-                && run.At(level) is not null && blocks[block + 1].At(level) is not null;
+                && blocks[block + 1].At(level) is not null;
         }
 
         // This is the same carry-over as on a single-level strip, but for this level alone.
@@ -131,11 +131,11 @@ internal static class TerminalPlanBridges
             if (!Combed(firstBlock + index)) continue;
 
             var leftCentre = TerminalPlanLayout.BlockCentreMm(sheet, index);
-            var lastInStrip = index + 1 >= count;
-            var rightCentre = lastInStrip ? railRightMm : TerminalPlanLayout.BlockCentreMm(sheet, index + 1);
+            var lastInRow = index + 1 >= count;
+            var rightCentre = lastInRow ? railRightMm : TerminalPlanLayout.BlockCentreMm(sheet, index + 1);
             renderer.DrawLine(new Point2D(leftCentre, barY), new Point2D(rightCentre, barY), stroke);
             Tooth(leftCentre);
-            if (!lastInStrip) Tooth(rightCentre);
+            if (!lastInRow) Tooth(rightCentre);
         }
     }
 
@@ -151,7 +151,7 @@ internal static class TerminalPlanBridges
         double rowTopMm)
     {
         var stroke = Stroke();
-        const double stubMm = 1d;
+        const double stubMm = TerminalPlanLayout.LevelLinkTickMm;
 
         for (var index = 0; index < count; index++)
         {
@@ -178,5 +178,5 @@ internal static class TerminalPlanBridges
         }
     }
 
-    private static StrokeSpec Stroke() => new("#000000", 0.35);
+    private static StrokeSpec Stroke() => new(RenderInk.Ink, TerminalPlanLayout.BridgeWeightMm);
 }

@@ -78,9 +78,9 @@ internal static class ScheduleAppendixWriter
             tables.Add(TerminalScheduleTable.Build(list));
         }
 
-        if (appendix.DeviceSchedule is { } slots)
+        if (appendix.DeviceSchedule is { } deviceSchedule)
         {
-            tables.Add(DeviceScheduleTable.Build(slots));
+            tables.Add(DeviceScheduleTable.Build(deviceSchedule));
         }
 
         return tables;

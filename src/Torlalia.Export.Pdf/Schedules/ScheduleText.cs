@@ -44,24 +44,24 @@ internal sealed class ScheduleText
 
         // A prefix's width grows with its length, so the longest that still fits is found by
         // bisection rather than shortened by hand — about a dozen measurements, not one per glyph.
-        var lowest = 0;
+        var longest = 0;
         // The full text has already failed, so the search covers prefix lengths 1 to Length − 1.
-        // Here lowest is the longest prefix known to fit, with 0 meaning none yet.
-        var highest = 1;
-        var bounded = text.Length - 1;
-        while (highest <= bounded)
+        // longest is the longest prefix known to fit, with 0 meaning none yet.
+        var low = 1;
+        var high = text.Length - 1;
+        while (low <= high)
         {
-            var probe = (highest + bounded) / 2;
+            var probe = (low + high) / 2;
             // A fitting probe raises the floor and a failing one lowers the ceiling. This depends
             // on width never shrinking as the prefix grows.
-            if (WidthMm(Cut(text, probe), capHeightMm, bold) <= maxWidthMm) (lowest, highest) = (probe, probe + 1);
-            else bounded = probe - 1;
+            if (WidthMm(Cut(text, probe), capHeightMm, bold) <= maxWidthMm) (longest, low) = (probe, probe + 1);
+            else high = probe - 1;
         }
 
         // A cut that came out as the ellipsis alone is not counted as fitted. This happens when a
         // one-glyph prefix lost its high surrogate, and such a cut falls through to the
         // bare-ellipsis check.
-        if (lowest > 0 && Cut(text, lowest) is { Length: > 1 } fitted) return fitted;
+        if (longest > 0 && Cut(text, longest) is { Length: > 1 } fitted) return fitted;
         return WidthMm(Ellipsis, capHeightMm, bold) <= maxWidthMm ? Ellipsis : string.Empty;
     }
 
