@@ -44,8 +44,8 @@ internal static class PdfInk
 
         // Eight digits are read as AARRGGBB and six as opaque RRGGBB, so "80FF0000" gives alpha
         // 128 with red 255.
-        var alpha = hex.Length == 8 ? (int)(byte)(value >> 24) : 255;
-        return XColor.FromArgb(alpha, (int)(byte)(value >> 16), (int)(byte)(value >> 8), (int)(byte)value);
+        var alpha = hex.Length == 8 ? (byte)(value >> 24) : 255;
+        return XColor.FromArgb(alpha, (byte)(value >> 16), (byte)(value >> 8), (byte)value);
     }
 
     // Magenta, so that an unreadable colour stands out on the sheet.

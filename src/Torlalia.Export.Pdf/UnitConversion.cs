@@ -14,10 +14,10 @@ namespace Torlalia.Export.Pdf;
 /// </remarks>
 internal static class UnitConversion
 {
-    /// <summary>A length in millimetres, in points (1/72&#160;inch), as the PDFsharp filter needs it.</summary>
+    /// <summary>A length in millimetres, in points (1/72&#160;inch), as PDFsharp draws.</summary>
     public static double ToPoints(double millimetres) => XUnit.FromMillimeter(millimetres).Point;
 
-    /// <summary>A stroke weight in millimetres, as the PDFsharp filter needs it.</summary>
+    /// <summary>A length in millimetres, as a PDFsharp unit.</summary>
     public static XUnit Unit(double millimetres) => XUnit.FromMillimeter(millimetres);
 
     /// <summary>A drawing point, converted.</summary>

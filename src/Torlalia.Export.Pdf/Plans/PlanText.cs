@@ -35,7 +35,7 @@ internal sealed class PlanText
 
     /// <summary>Upright black text through the renderer.</summary>
     public void Upright(string text, Point2D at, double capHeightMm, TextAnchor anchor, bool bold = false)
-        => _renderer.DrawText(text, at, new TextSpec(capHeightMm, anchor, "#000000", bold));
+        => _renderer.DrawText(text, at, new TextSpec(capHeightMm, anchor, RenderInk.Ink, bold));
 
     /// <summary>One run turned a quarter turn to read upward, on the baseline
     /// <c>x = <paramref name="baselineXMm"/></c>, starting at, ending at or centred on
@@ -63,7 +63,7 @@ internal sealed class PlanText
         // The rotation is saved and restored so it never carries into later drawing on this page.
         var state = _graphics.Save();
         _graphics.RotateAtTransform(RotationDeg, at);
-        _graphics.DrawString(text, font, PdfInk.Brush("#000000"), at, XStringFormats.BaseLineLeft);
+        _graphics.DrawString(text, font, PdfInk.Brush(RenderInk.Ink), at, XStringFormats.BaseLineLeft);
         _graphics.Restore(state);
     }
 }

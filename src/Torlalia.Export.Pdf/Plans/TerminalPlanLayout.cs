@@ -195,7 +195,7 @@ internal static class TerminalPlanLayout
     public static double RailLeftMm(ScheduleLayout sheet) => PlanLeftMm(sheet) + TagGutterMm;
 
     /// <summary>The rail's usable width.</summary>
-    public static double RailWidthMm(ScheduleLayout sheet) => PlanWidthMm(sheet) - ConnectionBandMm;
+    public static double RailWidthMm(ScheduleLayout sheet) => PlanWidthMm(sheet) - 2 * TagGutterMm;
 
     /// <summary>How many blocks fit along the rail in one row — at least 1.</summary>
     public static int BlocksPerRow(ScheduleLayout sheet) => Math.Max(1, (int)(RailWidthMm(sheet) / TerminalPitchMm));
@@ -217,7 +217,7 @@ internal static class TerminalPlanLayout
     /// <summary>
     /// The most side lines a block is laid out for.
     /// </summary>
-    public static int MaxSideLines => Math.Max(1, 2);
+    public static int MaxSideLines => 2;
 
     /// <summary>One run's own top on its page.</summary>
     public static double RowTopMm(ScheduleLayout sheet, int rowOnPage, int levels) =>

@@ -90,7 +90,7 @@ internal static class TerminalPlanPageWriter
     private static void DrawEmptyRail(PlanText plan, ScheduleLayout sheet, TerminalList list)
     {
         var captionBaseline = ScheduleLayout.CentredBaselineMm(
-            TerminalPlanLayout.PlanTopMm(sheet), 5.0, 2.5);
+            TerminalPlanLayout.PlanTopMm(sheet), TerminalPlanLayout.RunCaptionBandMm, TerminalPlanLayout.TextCaptionMm);
         Caption(plan, sheet, $"{list.Tag}  {EmptyCaption}", TerminalPlanLayout.RailLeftMm(sheet),
             captionBaseline, TextAnchor.LeftBaseline);
     }
@@ -120,7 +120,7 @@ internal static class TerminalPlanPageWriter
         int firstBlock, int count, double rowTopMm)
     {
         // Sized to this row's blocks, so rows that carry different counts have rails that match theirs.
-        var railRightMm = TerminalPlanLayout.RailLeftMm(sheet) + count * 8.0;
+        var railRightMm = TerminalPlanLayout.RailLeftMm(sheet) + count * TerminalPlanLayout.TerminalPitchMm;
         DrawCaption(plan, sheet, list, blocks, firstBlock, count, rowTopMm, railRightMm);
         DrawRail(renderer, sheet, blocks, levels, firstBlock, count, rowTopMm, railRightMm);
         DrawEnds(renderer, plan, sheet, list, blocks, levels, firstBlock, count, rowTopMm, railRightMm);
@@ -138,13 +138,12 @@ internal static class TerminalPlanPageWriter
         double railRightMm)
     {
         var captionBaseline = ScheduleLayout.CentredBaselineMm(
-            rowTopMm, 5.0, 2.5);
+            rowTopMm, TerminalPlanLayout.RunCaptionBandMm, TerminalPlanLayout.TextCaptionMm);
         // The caption runs from the first block's first level to the last block's last level, so a
         // tiered block reports its top number.
         var first = blocks[firstBlock].Levels[0].Number;
         var last = blocks[firstBlock + count - 1];
-        var lastLevels = last.Levels;
-        var lastLevel = lastLevels[^1].Number;
+        var lastLevel = last.Levels[^1].Number;
         // The singular wording is used only for one single-level block; one tiered block still
         // spans several numbers.
         var caption = count == 1 && last.IsSingleLevel
@@ -165,9 +164,9 @@ internal static class TerminalPlanPageWriter
     {
         // Captions are cut to half the rail's width, so the start caption and the right-aligned
         // continuation mark do not overlap.
-        var fitted = plan.Fit(caption, 2.5, bold: true,
+        var fitted = plan.Fit(caption, TerminalPlanLayout.TextCaptionMm, bold: true,
             TerminalPlanLayout.RailWidthMm(sheet) / 2);
-        plan.Upright(fitted, new Point2D(xMm, baselineMm), 2.5, anchor, true);
+        plan.Upright(fitted, new Point2D(xMm, baselineMm), TerminalPlanLayout.TextCaptionMm, anchor, true);
     }
 
     /// <summary>
@@ -182,8 +181,8 @@ internal static class TerminalPlanPageWriter
         var railLeftMm = TerminalPlanLayout.RailLeftMm(sheet);
         var stack = TerminalPlanLayout.StackHeightMm(levels);
         renderer.DrawRect(new Rect2D(railLeftMm, boxTopMm, railRightMm - railLeftMm, stack),
-            new StrokeSpec("#000000", 0.5, LineStyle.Solid), null);
-        var divider = new StrokeSpec("#000000", 0.25, LineStyle.Solid);
+            new StrokeSpec(RenderInk.Ink, TerminalPlanLayout.RailWeightMm, LineStyle.Solid), null);
+        var divider = new StrokeSpec(RenderInk.Ink, TerminalPlanLayout.DividerWeightMm, LineStyle.Solid);
         for (var i = 1; i < count; i++)
         {
             var dividerMm = TerminalPlanLayout.BlockLeftMm(sheet, i);
@@ -208,7 +207,7 @@ internal static class TerminalPlanPageWriter
             {
                 var tierTopMm = rowTopMm + TerminalPlanLayout.TierTopMm(levels, lv);
                 renderer.DrawLine(new Point2D(blockLeftMm, tierTopMm),
-                    new Point2D(blockLeftMm + 8.0, tierTopMm), divider);
+                    new Point2D(blockLeftMm + TerminalPlanLayout.TerminalPitchMm, tierTopMm), divider);
             }
         }
     }
@@ -230,9 +229,9 @@ internal static class TerminalPlanPageWriter
         // fits; the same width is used on both sides so the two tags match.
         var tagMaxMm = 11.0 - ((leftContinues || rightContinues) ? TailTaggedMm : 0.0);
         var tag = plan.Fit(list.Tag, 2.5, bold: true, tagMaxMm);
-        plan.Upright(tag, new Point2D(TerminalPlanLayout.RailLeftMm(sheet) - 1.5, tagBaseline),
+        plan.Upright(tag, new Point2D(TerminalPlanLayout.RailLeftMm(sheet) - TerminalPlanLayout.TagPaddingMm, tagBaseline),
             2.5, TextAnchor.RightBaseline, true);
-        plan.Upright(tag, new Point2D(railRightMm + 1.5, tagBaseline),
+        plan.Upright(tag, new Point2D(railRightMm + TerminalPlanLayout.TagPaddingMm, tagBaseline),
             2.5, TextAnchor.LeftBaseline, true);
         if (leftContinues)
         {
@@ -243,7 +242,7 @@ internal static class TerminalPlanPageWriter
         {
             // The right chevron sits 14 mm past the rail less its own room, so it lies just beyond
             // the tag on that side.
-            Chevron(renderer, railRightMm + 14.0 - TailTaggedMm, middleMm);
+            Chevron(renderer, railRightMm + TerminalPlanLayout.TagGutterMm - TailTaggedMm, middleMm);
         }
     }
 
@@ -253,16 +252,16 @@ internal static class TerminalPlanPageWriter
     /// </summary>
     private static void Chevron(ISchematicRenderer renderer, double leftMm, double middleMm)
     {
-        var stroke = new StrokeSpec("#000000", 0.35, LineStyle.Solid);
-        const double HalfHeight = 1.5;
+        var stroke = new StrokeSpec(RenderInk.Ink, 0.35, LineStyle.Solid);
+        const double HalfHeight = TerminalPlanLayout.ChevronHeightMm / 2;
         for (var pair = 0; pair < 2; pair++)
         {
             // The second chevron sits 1.4 mm to the right of the first, so the pair overlaps into
             // a double mark.
-            var apexMm = leftMm + (pair * 1.4);
+            var apexMm = leftMm + (pair * TerminalPlanLayout.ChevronPitchMm);
             renderer.DrawPolyline([
                 new Point2D(apexMm, middleMm - HalfHeight),
-                new Point2D(apexMm + 1.8, middleMm),
+                new Point2D(apexMm + TerminalPlanLayout.ChevronWidthMm, middleMm),
                 new Point2D(apexMm, middleMm + HalfHeight)],
                 stroke);
         }
@@ -290,7 +289,7 @@ internal static class TerminalPlanPageWriter
         var csa = plan.Fit(TerminalWording.Csa(block.Level1), 1.8, bold: false,
             6.0);
         plan.Upright(csa, new Point2D(blockCentreMm,
-            ScheduleLayout.CentredBaselineMm(rowTopMm + TerminalPlanLayout.CsaTopMm(levels), 4.0,
+            ScheduleLayout.CentredBaselineMm(rowTopMm + TerminalPlanLayout.CsaTopMm(levels), TerminalPlanLayout.CsaBandMm,
                 1.8)),
             1.8, TextAnchor.CentreBaseline, false);
 
@@ -326,26 +325,26 @@ internal static class TerminalPlanPageWriter
         const double CellMm = 6.0;
         // A number up to the 6 mm cell width is set across the box; a longer one is cut to 8 mm
         // and set down the box instead.
-        if (plan.LengthMm(number, 2.5, bold: true) <= CellMm)
+        if (plan.LengthMm(number, TerminalPlanLayout.TextNumberMm, bold: true) <= CellMm)
         {
             plan.Upright(number,
-                new Point2D(blockCentreMm, ScheduleLayout.CentredBaselineMm(boxTopMm, 10.0,
-                    2.5)),
-                2.5, TextAnchor.CentreBaseline, true);
+                new Point2D(blockCentreMm, ScheduleLayout.CentredBaselineMm(boxTopMm, TerminalPlanLayout.BoxHeightMm,
+                    TerminalPlanLayout.TextNumberMm)),
+                TerminalPlanLayout.TextNumberMm, TextAnchor.CentreBaseline, true);
             return;
         }
 
         // Too wide to sit across the box, so it runs down it.
-        var vertical = plan.Fit(number, 2.5, bold: true, 8.0);
-        plan.Vertical(vertical, blockCentreMm + 1.25, boxTopMm + 5.0,
-            VerticalRun.CentredOn, 2.5, true);
+        var vertical = plan.Fit(number, TerminalPlanLayout.TextNumberMm, bold: true, 8.0);
+        plan.Vertical(vertical, blockCentreMm + 1.25, boxTopMm + TerminalPlanLayout.BoxHeightMm / 2,
+            VerticalRun.CentredOn, TerminalPlanLayout.TextNumberMm, true);
     }
 
     private static void DrawTierNumber(PlanText plan, string number, double blockLeftMm,
         double rowTopMm, int levels, int level)
     {
-        var body = 2.0;
-        var baselineMm = rowTopMm + TerminalPlanLayout.TierTopMm(levels, level) + 1.6;
+        var body = TerminalPlanLayout.TextTierNumberMm;
+        var baselineMm = rowTopMm + TerminalPlanLayout.TierTopMm(levels, level) + TerminalPlanLayout.TierCombLaneMm;
         var cellMm = 4.4;
         var centreMm = TerminalPlanLayout.TierNumberCentreMm(blockLeftMm);
         const double LineMm = 5.8;
@@ -381,22 +380,22 @@ internal static class TerminalPlanPageWriter
         if (block.IsSingleLevel)
         {
             var side = block.Level1.SideOf(above ? TerminalSide.Internal : TerminalSide.External);
-            Stack(plan, new[] { side.WireNumberText }, leftMm, 2.6,
-                rowTopMm + wireBandMm, 12.0, above);
-            Stack(plan, SideLines(side), leftMm, 2.6,
-                rowTopMm + connectionBandMm, 28.0, above);
+            Stack(plan, new[] { side.WireNumberText }, leftMm, TerminalPlanLayout.SideLinePitchMm,
+                rowTopMm + wireBandMm, TerminalPlanLayout.WireBandMm, above);
+            Stack(plan, SideLines(side), leftMm, TerminalPlanLayout.SideLinePitchMm,
+                rowTopMm + connectionBandMm, TerminalPlanLayout.ConnectionBandMm, above);
             return;
         }
 
         var sides = block.Levels.Select(row => row.SideOf(above ? TerminalSide.Internal : TerminalSide.External))
             .ToList();
-        const double ConnectionTextPitchMm = 2.2;
+        const double ConnectionTextPitchMm = TerminalPlanLayout.StackedSideLanePitchMm;
         Stack(plan, [.. sides.Select(side => side.WireNumberText)], leftMm,
             ConnectionTextPitchMm, rowTopMm + wireBandMm,
-            12.0,
+            TerminalPlanLayout.WireBandMm,
             above);
         Stack(plan, [.. sides.Select(TierLine)], leftMm, ConnectionTextPitchMm,
-            rowTopMm + connectionBandMm, 28.0,
+            rowTopMm + connectionBandMm, TerminalPlanLayout.ConnectionBandMm,
             above);
     }
 
@@ -415,7 +414,7 @@ internal static class TerminalPlanPageWriter
         // Slots are centred across the 8 mm block: three lines at 2.2 mm take 6.6 mm, so the first
         // slot starts 0.7 mm in.
         var firstSlotTopMm = leftMm
-            + ((8.0 - (lines.Count * pitchMm)) / 2);
+            + ((TerminalPlanLayout.TerminalPitchMm - (lines.Count * pitchMm)) / 2);
         var cellMm = bandHeightMm - 2.0;
         // The 1 mm inset keeps the text clear of the rail-side edge of the band: above the rail it
         // runs up from the band's bottom, below it runs down from the band's top.
@@ -424,7 +423,7 @@ internal static class TerminalPlanPageWriter
             : bandTopMm + 1.0;
         for (var i = 0; i < lines.Count; i++)
         {
-            var line = plan.Fit(lines[i], 1.8, bold: false, cellMm);
+            var line = plan.Fit(lines[i], TerminalPlanLayout.TextSideMm, bold: false, cellMm);
             // Empty lines are skipped, but their slot stays reserved, so the remaining lines keep
             // their positions.
             if (line.Length == 0)
@@ -434,9 +433,9 @@ internal static class TerminalPlanPageWriter
 
             plan.Vertical(line,
                 ScheduleLayout.CentredBaselineMm(firstSlotTopMm + (i * pitchMm), pitchMm,
-                    1.8),
+                    TerminalPlanLayout.TextSideMm),
                 edgeEndMm, above ? VerticalRun.StartsAt : VerticalRun.EndsAt,
-                1.8, false);
+                TerminalPlanLayout.TextSideMm, false);
         }
     }
 

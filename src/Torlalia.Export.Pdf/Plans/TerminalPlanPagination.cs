@@ -57,10 +57,9 @@ internal static class TerminalPlanPagination
             - TerminalPlanLayout.ContentBottomMm(sheet, last.BlockCount, levels);
         var heightMm = ScheduleNoteBlock.HeightMm(list.Dangling.Count);
 
-        const double NoteGapMm = 4.0;
         // The notes need their 4 mm gap plus their own height; anything more moves them to a new
         // page.
-        if (NoteGapMm + heightMm <= roomMm)
+        if (ScheduleLayout.NoteGapMm + heightMm <= roomMm)
         {
             pages[lastIndex] = last with { ShowNotes = true };
         }

@@ -123,7 +123,7 @@ internal sealed class ScheduleLayout
         MarginBindingMm,
         MarginOtherMm,
         PaperWidthMm - MarginBindingMm - MarginOtherMm,
-        PaperHeightMm - MarginBindingMm);
+        PaperHeightMm - 2 * MarginOtherMm);
 
     public Rect2D HeaderBand
     {
@@ -131,9 +131,7 @@ internal sealed class ScheduleLayout
         {
             // Rect2D is copied and only its height is changed, so the band shares the frame's top,
             // left and width.
-            var band = Frame;
-            band = band with { Height = HeaderBandHeightMm };
-            return band;
+            return Frame with { Height = HeaderBandHeightMm };
         }
     }
 
@@ -142,7 +140,7 @@ internal sealed class ScheduleLayout
     /// <summary>
     /// Subtracting 10mm leaves 5mm each side of the table inside the frame.
     /// </summary>
-    public double TableWidthMm => Frame.Width - MarginOtherMm;
+    public double TableWidthMm => Frame.Width - 2 * TableInsetMm;
 
     /// <summary>Factor applied to every reference width to fill the printable width.</summary>
     public double ColumnScale => TableWidthMm / ReferenceTableWidthMm;

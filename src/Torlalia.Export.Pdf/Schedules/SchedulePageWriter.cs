@@ -36,7 +36,7 @@ internal static class SchedulePageWriter
         // A notes-only page has no rows to stand beside, so the notes open under the heading.
         var notesTop = page.RowCount > 0 || !page.ShowNotes
             ? DrawTable(renderer, text, sheet, table, page)
-            : sheet.TableTopMm - 4;
+            : sheet.TableTopMm - ScheduleLayout.NoteGapMm;
 
         if (page.ShowNotes)
             ScheduleNoteBlock.Draw(renderer, text, sheet, table.NoteHeading ?? string.Empty, table.NoteLines, notesTop);
@@ -53,26 +53,26 @@ internal static class SchedulePageWriter
         var top = sheet.TableTopMm;
         var firstRowTop = sheet.FirstRowTopMm;
         // A page's grid is as tall as its rows, not as the full frame.
-        var bottom = firstRowTop + page.RowCount * 6;
+        var bottom = firstRowTop + page.RowCount * ScheduleLayout.RowHeightMm;
 
         // The 0.5 outer rule, the 0.35 rule under the headings and the 0.25 inner rules are
         // deliberately different weights, so the frame and heading band read heavier than the cell
         // grid.
-        var rule = new StrokeSpec("#000000", 0.5);
-        var faint = new StrokeSpec("#000000", 0.25);
+        var rule = new StrokeSpec(RenderInk.Ink, ScheduleLayout.TableOuterWeightMm);
+        var faint = new StrokeSpec(RenderInk.Ink, ScheduleLayout.TableRuleWeightMm);
 
         // The rectangle supplies the outer edges, so the row and column loops below skip index 0
         // and the last edge. With no rows, bottom equals firstRowTop and only the heading band is
         // framed.
         renderer.DrawRect(new(left, top, width, bottom - top), rule);
         renderer.DrawLine(new(left, firstRowTop), new(left + width, firstRowTop),
-            new("#000000", 0.35));
+            new(RenderInk.Ink, ScheduleLayout.HeadingRuleWeightMm));
 
         // This draws only the lines between rows; the first row's top is the heading rule and the
         // last row's bottom is the rectangle's edge.
         for (var row = 1; row < page.RowCount; row++)
         {
-            var y = firstRowTop + row * 6;
+            var y = firstRowTop + row * ScheduleLayout.RowHeightMm;
             renderer.DrawLine(new(left, y), new(left + width, y), faint);
         }
 
@@ -88,7 +88,7 @@ internal static class SchedulePageWriter
         // FirstRowIndex + r, and its top sits 6 mm lower per row.
         for (var row = 0; row < page.RowCount; row++)
             DrawRow(renderer, text, sheet, table, table.Rows[page.FirstRowIndex + row],
-                firstRowTop + row * 6);
+                firstRowTop + row * ScheduleLayout.RowHeightMm);
 
         // Bridges are drawn after the rows so their lines and crossbars lie on top of the cell
         // text and rules.
@@ -102,7 +102,7 @@ internal static class SchedulePageWriter
     {
         // The heading band is 7 mm tall, against 6 mm for a row, with text centred in each at 2.5
         // size.
-        var baseline = ScheduleLayout.CentredBaselineMm(topMm, 7, 2.5);
+        var baseline = ScheduleLayout.CentredBaselineMm(topMm, ScheduleLayout.HeadingRowHeightMm, ScheduleLayout.TextCellMm);
 
         for (var column = 0; column < table.Columns.Count; column++)
             Cell(renderer, text, new(table.Columns[column].Heading, Bold: true),
@@ -112,7 +112,7 @@ internal static class SchedulePageWriter
     private static void DrawRow(ISchematicRenderer renderer, ScheduleText text,
         ScheduleLayout sheet, ScheduleTable table, ScheduleRow row, double topMm)
     {
-        var baseline = ScheduleLayout.CentredBaselineMm(topMm, 6, 2.5);
+        var baseline = ScheduleLayout.CentredBaselineMm(topMm, ScheduleLayout.RowHeightMm, ScheduleLayout.TextCellMm);
 
         // A row may carry fewer cells than the table has columns; the rest are left blank.
         var columns = Math.Min(table.Columns.Count, row.Cells.Count);
@@ -134,17 +134,17 @@ internal static class SchedulePageWriter
         if (table.BridgeColumn is not { } column || column >= table.Columns.Count)
             return;
 
-        var stroke = new StrokeSpec("#000000", 0.35);
+        var stroke = new StrokeSpec(RenderInk.Ink, ScheduleLayout.BridgeWeightMm);
         // The line runs down the middle of the bridge column.
         var x = sheet.ColumnLeftMm(table.Columns, column) + sheet.ColumnWidthMm(table.Columns[column]) / 2;
 
         // A row's centre on this page.
-        double CentreOf(int rowOnPage) => firstRowTopMm + (rowOnPage + 0.5) * 6;
+        double CentreOf(int rowOnPage) => firstRowTopMm + (rowOnPage + 0.5) * ScheduleLayout.RowHeightMm;
 
         // A short crossbar over the bridge line, marking the row it meets.
         void DrawTick(double yMm)
         {
-            const double Reach = 2;
+            const double Reach = ScheduleLayout.BridgeTickMm;
             renderer.DrawLine(new(x - Reach, yMm), new(x + Reach, yMm), stroke);
         }
 
@@ -187,7 +187,7 @@ internal static class SchedulePageWriter
 
         // Three millimetres between a cell's text and its walls keeps the text clear of the
         // column rules either side of it.
-        var fitted = text.Fit(cell.Text, 2.5, cell.Bold, widthMm - 3);
+        var fitted = text.Fit(cell.Text, ScheduleLayout.TextCellMm, cell.Bold, widthMm - 2 * ScheduleLayout.CellPaddingMm);
         // Fit may return an empty string when not even a shortened form fits; the cell is then
         // left blank rather than overflowing.
         if (fitted.Length == 0)
@@ -195,7 +195,7 @@ internal static class SchedulePageWriter
 
         // The 1.5 mm inset is half of the 3 mm reserved above, centring the allowance between the
         // two walls.
-        renderer.DrawText(fitted, new(leftMm + 1.5, baselineMm),
-            new(2.5, TextAnchor.LeftBaseline, Bold: cell.Bold));
+        renderer.DrawText(fitted, new(leftMm + ScheduleLayout.CellPaddingMm, baselineMm),
+            new(ScheduleLayout.TextCellMm, TextAnchor.LeftBaseline, Bold: cell.Bold));
     }
 }

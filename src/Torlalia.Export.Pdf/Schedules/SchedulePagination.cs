@@ -75,7 +75,7 @@ internal static class SchedulePagination
 
     /// <summary>How many row lines the notes block is as tall as, rounded up to a whole row so what was budgeted is what is drawn.</summary>
     private static int NoteRowEquivalent(int lines) =>
-        (int)Math.Ceiling((4 + ScheduleNoteBlock.HeightMm(lines)) / 6);
+        (int)Math.Ceiling((ScheduleLayout.NoteGapMm + ScheduleNoteBlock.HeightMm(lines)) / ScheduleLayout.RowHeightMm);
 
     /// <summary>
     /// How many rows start at <paramref name="from"/> and end before the page's limit. A row whose

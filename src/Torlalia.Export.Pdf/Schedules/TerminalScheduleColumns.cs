@@ -15,7 +15,7 @@ internal static class TerminalScheduleColumns
     public const double JumperExtraMm = 12;
 
     /// <summary>The "JUMPER TO" column's index in <see cref="ScheduleLayout.TerminalColumns"/>.</summary>
-    private const int JumperColumn = 3;
+    private const int JumperColumn = ScheduleLayout.TerminalBridgeColumn;
 
     /// <summary>The connection columns that give up width on a levelled strip.</summary>
     private static readonly int[] ConnectionColumns = { 4, 6 };
