@@ -1077,8 +1077,8 @@ public partial class MainWindow : Window
         {
             // A finding's page is shown only if it still exists; the element is selected only if
             // it is still on the page now shown.
-            if (pageId is { } page && _document.Project.FindPage(page) is { } table)
-                _document.ShowPage(table);
+            if (pageId is { } page && _document.Project.FindPage(page) is { } found)
+                _document.ShowPage(found);
             if (elementId is { } element && _document.CurrentPage.FindElement(element) is not null)
                 _document.SetSelection(new[] { element });
             Canvas.Focus();

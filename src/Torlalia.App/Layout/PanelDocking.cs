@@ -46,7 +46,7 @@ public sealed class PanelFrame : UserControl
         title.Margin = new Thickness(0);
         title.VerticalAlignment = VerticalAlignment.Center;
 
-        var menuButton = new Button
+        MenuButton = new Button
         {
             Content = "▾",
             FontSize = 11.5,
@@ -57,7 +57,6 @@ public sealed class PanelFrame : UserControl
             Background = System.Windows.Media.Brushes.Transparent,
             ToolTip = "Move or hide the " + PanelNames.Of(id) + " panel"
         };
-        MenuButton = menuButton;
         // Separate automation names let the frame and its menu button be found independently.
         AutomationProperties.SetName(MenuButton, PanelNames.MenuButtonName(id));
 
@@ -252,7 +251,7 @@ public sealed class PanelDocking {
         Menu.Sync();
     }
 
-    /// <summary>Swaps whichever attended stacked pair has an order to change, and re-docks.</summary>
+    /// <summary>Swaps whichever shown stacked pair has an order to change, and re-docks.</summary>
     public void SwapStackedPair()
     {
         // Left and right are independent orders, so the acting side is whichever pair has more
@@ -262,7 +261,7 @@ public sealed class PanelDocking {
             : null;
 
         // Nothing happens when neither side holds two panels.
-        if (side is PanelSide attended && _store.SwapStackOrder(attended))
+        if (side is PanelSide stackedSide && _store.SwapStackOrder(stackedSide))
         {
             Apply();
         }

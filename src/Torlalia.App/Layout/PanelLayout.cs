@@ -73,7 +73,7 @@ public sealed class PanelLayout
     private readonly Dictionary<PanelId, PanelPlacement> _placements = new();
 
     /// <summary>
-    /// The order attended stacked pairs are built, per side, from which panel sits where, top to
+    /// The order shown stacked pairs are built, per side, from which panel sits where, top to
     /// bottom.
     /// </summary>
     private readonly List<PanelId> _leftOrder = [];
@@ -283,17 +283,17 @@ public sealed class PanelLayout
         }
 
         List<PanelId> order = side == PanelSide.Left ? _leftOrder : _rightOrder;
-        IReadOnlyList<PanelId> attended = PanelsOn(side);
-        // Each attended panel is in the order list, since SetStackOrder and ResetToDefaults always
+        IReadOnlyList<PanelId> shown = PanelsOn(side);
+        // Each shown panel is in the order list, since SetStackOrder and ResetToDefaults always
         // keep every panel in it.
-        List<int> slots = attended.Select(panel => order.IndexOf(panel)).ToList();
+        List<int> slots = shown.Select(panel => order.IndexOf(panel)).ToList();
 
         for (int index = 0; index < slots.Count; index++)
         {
-            // Writes the attended panels back in reverse into the slots they held, so panels on
+            // Writes the shown panels back in reverse into the slots they held, so panels on
             // other sides keep their positions in this order. With order [Palette, Properties]
             // both on Left, slots are [0, 1] and the order becomes [Properties, Palette].
-            order[slots[index]] = attended[^(index + 1)];
+            order[slots[index]] = shown[^(index + 1)];
         }
 
         return true;

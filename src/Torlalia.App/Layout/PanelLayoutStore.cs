@@ -78,7 +78,7 @@ public sealed class PanelLayoutStore
     /// <summary>The remembered file: <see cref="DefaultPath"/>, or whatever the constructor was given.</summary>
     public string FilePath { get; }
 
-    /// <summary>The arrangement, to be handed to <see cref="PanelDocking.ApplyLayout"/>.</summary>
+    /// <summary>The arrangement, to be handed to <see cref="PanelDocking"/>.</summary>
     public PanelLayout Layout { get; }
 
     /// <summary>
@@ -242,7 +242,7 @@ public sealed class PanelLayoutStore
             // SetFloatBounds re-clamps the float rectangle, so a saved
             // rectangle for a monitor that is no longer there comes back in reach.
             if (TryObject(node, "float", out var rectangle)
-                && TryNumber(rectangle, LeftKey, out var left)
+                && TryNumber(rectangle, "left", out var left)
                 && TryNumber(rectangle, "top", out var top)
                 && TryNumber(rectangle, "width", out var width)
                 && TryNumber(rectangle, "height", out var height))
@@ -358,7 +358,7 @@ public sealed class PanelLayoutStore
         if (placement.FloatBounds is { } bounds)
         {
             writer.WriteStartObject("float");
-            writer.WriteNumber(LeftKey, bounds.Left);
+            writer.WriteNumber("left", bounds.Left);
             writer.WriteNumber("top", bounds.Top);
             writer.WriteNumber("width", bounds.Width);
             writer.WriteNumber("height", bounds.Height);

@@ -116,8 +116,8 @@ public sealed class SymbolLibrary {
         foreach (var file in files) {
             SymbolDefinition symbol;
             try {
-                // Each file is read with the fixed value 2.5 passed to the reader.
-                symbol = SymbolFileReader.ReadFromFile(file, 2.5);
+                // Each file is read on the default base grid.
+                symbol = SymbolFileReader.ReadFromFile(file, SymbolFileReader.DefaultBaseGridMm);
             } catch (Exception ex) when (ex is ProjectFormatException or IOException or UnauthorizedAccessException) {
                 failures.Add($"{Path.GetFileName(file)}: {ex.Message}");
                 continue;
