@@ -211,13 +211,12 @@ public sealed class PageTabStrip : UserControl
             return;
         }
 
-        // IndexOf works on this list, not on the number-sorted order used for the tabs.
-        IReadOnlyList<Page> ordered = _document.Project.Pages;
+        // IndexOf works on the project's page list, not on the number-sorted order used for the tabs.
         int position = IndexOf(page);
 
         // Added at the end, then pulled to sit right after `page` — one
         // recorded step, so a single undo takes the new page back out.
-        AddPageCommand add = new(ordered.Count + 1, $"Page {position + 2}");
+        AddPageCommand add = new(_document.Project.Pages.Count + 1, $"Page {position + 2}");
         Run("Insert page", stack =>
         {
             stack.Execute(add);

@@ -409,9 +409,8 @@ public sealed class PlugInstancePropertySection : IPropertySection
             return; // the refusal message is already on the status line
         }
 
-        string created = creatingNew && !existed ? $"Created plug {tagForStatus} and bound this symbol to {tagForStatus}-{pin}." :
-            $"Bound this symbol to {tagForStatus}-{pin}.";
-        ctx.SetStatus(created);
+        ctx.SetStatus(creatingNew && !existed ? $"Created plug {tagForStatus} and bound this symbol to {tagForStatus}-{pin}." :
+            $"Bound this symbol to {tagForStatus}-{pin}.");
     }
 
     // ---- a bound plug ----
@@ -482,7 +481,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
     /// </summary>
     private static void CommitPlugTag(SymbolInstance instance, Plug plug, string typed, CommitTextBox box, PropertyEditContext ctx)
     {
-        Project document = ctx.Document.Project;
+        Project project = ctx.Document.Project;
         // Only an empty string is refused here. Whether surrounding whitespace is trimmed before
         // this call depends on the field, since nothing here trims it.
         if (typed.Length == 0)
@@ -494,7 +493,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
 
         // Comparison ignores case, so retyping this plug's own tag with different casing is a
         // rename, not a move.
-        Plug? other = document.Plugs.FirstOrDefault(candidate =>
+        Plug? other = project.Plugs.FirstOrDefault(candidate =>
             candidate.Id != plug.Id && string.Equals(candidate.Tag, typed, StringComparison.OrdinalIgnoreCase));
 
         if (other is null)
@@ -509,7 +508,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
         // onto another plug's FREE pin, never a stacked one — free pins may be shared between a
         // plug and its socket, but stacking two symbols onto one pin stays forbidden (PL-9). When
         // that plug has no room, this symbol stays exactly where it is.
-        if (PlugFields.NextFreePin(document, other) is not { } pin)
+        if (PlugFields.NextFreePin(project, other) is not { } pin)
         {
             box.Baseline = plug.Tag;
             ctx.SetStatus($"All {PlugFields.Pins(other.PinCount)} of {other.Tag} are bound — raise its pin count " +

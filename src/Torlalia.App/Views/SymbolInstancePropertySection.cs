@@ -23,7 +23,7 @@ namespace Torlalia.App.Views;
 /// changed without entering the symbol (03 §Labels, scope steps 18–19).
 /// </summary>
 /// <remarks>
-/// The tag is typable: commits run it through <see cref="DeviceLinker.Plan"/> (design doc
+/// The tag is typable: commits run it through <see cref="TagLinker.Plan"/> (design doc
 /// 11.4) — an existing tag links, a free one creates a pair-mates-only device then links,
 /// and for a terminal contact naming the fellow of its linked pair (13↔14, A1↔A2) renames
 /// the pair via <see cref="UpdateDeviceSlotCommand"/> — the drawn "13 14" and the 97 · 98
@@ -78,7 +78,7 @@ public sealed class SymbolInstancePropertySection : IPropertySection
         return panel;
     }
 
-    /// <summary>Links or creates through <see cref="Torlalia.Engine.Devices.DeviceLinker"/> — one undoable act.</summary>
+    /// <summary>Links or creates through <see cref="Torlalia.Engine.Devices.TagLinker"/> — one undoable act.</summary>
     /// <remarks>Clearing the tag field does not unlink: the relation is the function slot's, and the panel has no gesture that removes it.</remarks>
     private static void CommitTag(SymbolInstance instance, string typed, PropertyEditContext ctx, CommitTextBox field)
     {
@@ -209,7 +209,7 @@ public sealed class SymbolInstancePropertySection : IPropertySection
         fields.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         fields.Children.Add(Column(0, Small(ctx.Field("device.function", device.Function, (value, _) =>
             ctx.Run("Edit device details", stack => stack.Execute(new UpdateDeviceDetailsCommand(
-                device.Id, device.Description, value, device.Location))))))!);
+                device.Id, device.Description, value, device.Location)))))));
         fields.Children.Add(Column(2, Small(ctx.Field("device.location", device.Location, (value, _) =>
             ctx.Run("Edit device details", stack => stack.Execute(new UpdateDeviceDetailsCommand(
                 device.Id, device.Description, device.Function, value)))))));
@@ -268,11 +268,11 @@ public sealed class SymbolInstancePropertySection : IPropertySection
         row.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
         row.Children.Add(Column(0, Small<CommitTextBox>(ctx.Field("attr.key." + key, key,
-            (value, field) => RenameAttribute(instance, key, value, ctx, field)))!));
+            (value, field) => RenameAttribute(instance, key, value, ctx, field)))));
         row.Children.Add(Column(2, Small<CommitTextBox>(ctx.Field(
             "attr.value." + key, instance.AttributeOverrides[key],
             (value, _) => ctx.Run("Set " + key, stack => stack.Execute(
-                new SetInstanceAttributeCommand(instance.Id, key, value)))))!));
+                new SetInstanceAttributeCommand(instance.Id, key, value)))))));
 
         var remove = new Button
         {

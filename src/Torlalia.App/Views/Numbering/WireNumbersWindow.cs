@@ -145,10 +145,10 @@ public sealed class WireNumbersWindow : Window
         var root = new DockPanel();
         // Top-docked children stack in insertion order, so the mode choice, summary, note and
         // header keep this order above the list.
-        foreach (UIElement choice in new UIElement[] { ModeChoice(), _summary, _note, Header() })
+        foreach (UIElement part in new UIElement[] { ModeChoice(), _summary, _note, Header() })
         {
-            DockPanel.SetDock(choice, Dock.Top);
-            root.Children.Add(choice);
+            DockPanel.SetDock(part, Dock.Top);
+            root.Children.Add(part);
         }
         // Bottom-docked children also stack in insertion order: the status bar is added first so
         // it sits below the buttons.
@@ -350,12 +350,12 @@ public sealed class WireNumbersWindow : Window
         int overwritten = plan.Preview.Count(row => row.Changed && row.OldNumbers.Count > 0);
         if (overwritten > 0)
         {
-            bool asked = Confirm(
+            bool confirmed = Confirm(
                 $"Renumber {Nets(plan.ChangedCount)}? {Nets(overwritten)} already carry a number that "
                     + "will be replaced — those wires are labelled in the enclosure.\n\n"
                     + "One undo step puts it all back.",
                 "Renumber wires");
-            if (!asked)
+            if (!confirmed)
             {
                 Status("Numbering cancelled — nothing changed.");
                 return;

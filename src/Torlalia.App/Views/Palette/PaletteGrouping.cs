@@ -140,7 +140,7 @@ public static class PaletteGrouping
         // Holds the symbols whose id is not in userSymbolIds, in registry order. Only these feed
         // the category groups; the others appear under "My Symbols" and, if pinned, in Favourites
         // or Recently Used.
-        var userSymbols = symbols.Where(symbol => !userSymbolIds.Contains(symbol.Id)).ToList();
+        var catalogueSymbols = symbols.Where(symbol => !userSymbolIds.Contains(symbol.Id)).ToList();
 
         var groups = new List<PaletteGroup>();
 
@@ -171,11 +171,11 @@ public static class PaletteGrouping
                 MarkUserSymbols: true));
         }
 
-        foreach (var category in OrderedCategories(userSymbols, categoryOrder))
+        foreach (var category in OrderedCategories(catalogueSymbols, categoryOrder))
         {
             // Members keep registry order. The category string is compared Ordinal, matching the
             // comparison used by OrderedCategories.
-            var members = userSymbols
+            var members = catalogueSymbols
                 .Where(symbol => string.Equals(symbol.Category, category, StringComparison.Ordinal))
                 .ToList();
             if (members.Count > 0)

@@ -699,7 +699,7 @@ public sealed class PalettePanel : UserControl
     }
 
     /// <summary>The selected row, as its symbol and the section it sits in.</summary>
-    private (SymbolDefId Symbol, string? Category)? SelectedRow()
+    private (SymbolDefId Symbol, string? SectionKey)? SelectedRow()
     {
         foreach (var list in _lists)
         {
@@ -718,10 +718,10 @@ public sealed class PalettePanel : UserControl
     /// which copy wins; otherwise the first copy found is selected, and an id that has vanished is
     /// left unmarked.
     /// </remarks>
-    private void Reselect((SymbolDefId Symbol, string? Category)? row)
+    private void Reselect((SymbolDefId Symbol, string? SectionKey)? row)
     {
         if (row is not { } selected) return;
-        var (id, category) = selected;
+        var (id, sectionKey) = selected;
 
         // Restoring a selection must not raise SymbolChosen again or note the pick.
         _syncingSelection = true;
@@ -736,9 +736,9 @@ public sealed class PalettePanel : UserControl
                 // that is not the wanted section, break out and move on to the next list.
                 if (node is not ListBoxItem item || item.Tag is not SymbolDefinition defined || defined.Id != id) continue;
 
-                // Category is null when the section key was not a string; two nulls still compare
+                // The section key is null when it was not a string; two nulls still compare
                 // equal and count as the same section.
-                if (string.Equals(list.Tag as string, category, StringComparison.Ordinal))
+                if (string.Equals(list.Tag as string, sectionKey, StringComparison.Ordinal))
                 {
                     list.SelectedItem = item;
                     // Lower the guard on this early exit as well, or later clicks would never

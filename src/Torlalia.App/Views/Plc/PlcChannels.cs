@@ -145,9 +145,9 @@ public static class PlcChannels
         var slots = new HashSet<int>();
         foreach (FunctionSlot channel in ChannelsOf(device))
         {
-            if (PlcChannelId.TryParse(channel.Id, out int rack, out int slot))
+            if (PlcChannelId.TryParse(channel.Id, out int rackSlot, out _))
             {
-                slots.Add(rack);
+                slots.Add(rackSlot);
             }
         }
 
@@ -163,8 +163,8 @@ public static class PlcChannels
             // Blank kinds are grouped together under one label instead of producing an empty group
             // name.
             string kind = string.IsNullOrWhiteSpace(channel.PlcKind) ? "unpatterned" : channel.PlcKind;
-            string group = PlcChannelId.TryParse(channel.Id, out int rack, out int slot)
-                ? $"{kind} slot {rack}"
+            string group = PlcChannelId.TryParse(channel.Id, out int rackSlot, out _)
+                ? $"{kind} slot {rackSlot}"
                 : kind + " hand-numbered";
 
             // groupOrder records first appearance, so the summary keeps channel order, e.g. "DI

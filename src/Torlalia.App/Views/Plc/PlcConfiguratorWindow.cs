@@ -708,7 +708,7 @@ public sealed class PlcConfiguratorWindow : Window
 
         foreach (var slot in slots)
         {
-            var kind = string.IsNullOrWhiteSpace(slot.PlcKind) ? "channel" : slot.PlcKind!;
+            var kind = string.IsNullOrWhiteSpace(slot.PlcKind) ? "channel" : slot.PlcKind;
             // Slots whose ids are not in "slot:index" form are grouped by kind alone. Two such
             // slots of the same kind therefore share one summary line.
             var head = PlcChannelId.TryParse(slot.Id, out int rackSlot, out int _)
@@ -980,7 +980,7 @@ public sealed class PlcConfiguratorWindow : Window
 
         // Every standard size and orientation, less the same border and
         // title-block furniture this page loses.
-        string? nextLanding = Enum.GetValues<PageSize>()
+        string? fittingSize = Enum.GetValues<PageSize>()
             .SelectMany(size => Enum.GetValues<PageOrientation>(),
                 (size, orientation) => (size, orientation))
             .Select(sized =>
@@ -995,11 +995,11 @@ public sealed class PlcConfiguratorWindow : Window
         var measurement = device.Tag + "'s rack overview is " + Mm(definition.Bounds.Width) +
             " wide and page " + page.Number + " (" + page.Size + " " +
             page.Orientation.ToString().ToLowerInvariant() + ") gives " + Mm(area.Width) + ".";
-        if (nextLanding is not null)
+        if (fittingSize is not null)
         {
             // Only a size the overview actually fits is named, so the
             // advice can never point at another refusal.
-            return measurement + " " + nextLanding + " fits it: change the page size and press again.";
+            return measurement + " " + fittingSize + " fits it: change the page size and press again.";
         }
         return measurement + " No sheet size is wide enough — split the rack across two devices.";
     }
@@ -1034,9 +1034,9 @@ public sealed class PlcConfiguratorWindow : Window
         foreach (FunctionSlot slot in PlcChannels.ChannelsOf(device))
         {
             if (!string.IsNullOrWhiteSpace(slot.PlcKind)
-                && !kinds.Contains(slot.PlcKind!, StringComparer.OrdinalIgnoreCase))
+                && !kinds.Contains(slot.PlcKind, StringComparer.OrdinalIgnoreCase))
             {
-                kinds.Add(slot.PlcKind!);
+                kinds.Add(slot.PlcKind);
             }
         }
 

@@ -30,7 +30,7 @@ public interface ISymbolEditorContext
     Point2D SnapPin(Point2D atMm);
 
     /// <summary>
-    /// The key of the appearance the draft was opened from, or <c>null</c> for the built-in draft.
+    /// The attribute key the Anchor tool places (Tag, XRef or Description).
     /// </summary>
     string? AnchorKey { get; }
 

@@ -69,8 +69,7 @@ public sealed class SelectTool : ISymbolEditorTool
 
         // The label test runs before the general pick, because a pick here would change the
         // selection and move the pin's body.
-        int? labelPin = SelectedPinLabelAt(ctx, atMm);
-        if (labelPin is { } pinIndex)
+        if (SelectedPinLabelAt(ctx, atMm) is { } pinIndex)
         {
             _labelPin = pinIndex;
             // _item is set too, so the fallback path in OnMouseUp still has a pin to describe.

@@ -157,13 +157,13 @@ public sealed class TerminalStripsWindow : Window
         buttons.Children.Add(_newStripPrompt);
         buttons.Children.Add(addStrip);
         buttons.Children.Add(_deleteStrip);
-        var footer = new DockPanel();
+        var pane = new DockPanel();
         DockPanel.SetDock(heading, Dock.Top);
         DockPanel.SetDock(buttons, Dock.Bottom);
-        footer.Children.Add(heading);
-        footer.Children.Add(buttons);
-        footer.Children.Add(_strips);
-        return footer;
+        pane.Children.Add(heading);
+        pane.Children.Add(buttons);
+        pane.Children.Add(_strips);
+        return pane;
     }
 
     private UIElement RightPane()
@@ -604,7 +604,7 @@ public sealed class TerminalStripsWindow : Window
             return;
         }
         // Inserting inside a multi-level block cuts it into two. Say so once it is done.
-        bool insideBlock = TerminalBlocks.Locate(TerminalBlocks.Of(strip), selected) is { Item2: > 1 };
+        bool insideBlock = TerminalBlocks.Locate(TerminalBlocks.Of(strip), selected) is { Level: > 1 };
 
         // The new terminal gets the next free number, not one next to its neighbours, so a
         // terminal inserted above, say, 3 may read as 7 until Renumber is run.
