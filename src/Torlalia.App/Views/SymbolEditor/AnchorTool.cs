@@ -75,7 +75,7 @@ public sealed class AnchorTool : ISymbolEditorTool
             ctx.PixelsToMm(3),
             ctx.PixelsToMm(10),
             ctx.PixelsToMm(1.2),
-            "#7D3C98");
+            DraftPainter.AnchorColour);
     }
 
     private Point2D _cursor;

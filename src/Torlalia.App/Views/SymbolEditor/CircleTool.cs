@@ -58,7 +58,7 @@ public sealed class CircleTool : ISymbolEditorTool
         }
 
         ctx.Commit(
-            ctx.Draft.AddGraphic(new CirclePrimitive(_centre, radius, 0.35, LineStyle.Solid, Fill: false)),
+            ctx.Draft.AddGraphic(new CirclePrimitive(_centre, radius, SymbolDrafting.LineWeightMm, LineStyle.Solid, Fill: false)),
             "Draw circle");
         ctx.SetStatus($"Circle r {radius:0.###} mm added. {StatusHint}");
         ctx.Invalidate();
@@ -78,7 +78,7 @@ public sealed class CircleTool : ISymbolEditorTool
         double weight = ctx.PixelsToMm(1.2);
         // The cross is drawn whether or not a drag is in progress, so the cursor stays visible
         // before the first press.
-        DraftPainter.DrawCross(renderer, _cursor, ctx.PixelsToMm(4), weight, "#2F5E8D");
+        DraftPainter.DrawCross(renderer, _cursor, ctx.PixelsToMm(4), weight, DraftPainter.SelectionColour);
         if (!_dragging)
         {
             return;
@@ -91,7 +91,7 @@ public sealed class CircleTool : ISymbolEditorTool
             renderer.DrawCircle(
                 _centre,
                 radius,
-                new StrokeSpec("#2F5E8D", weight, LineStyle.Dashed),
+                new StrokeSpec(DraftPainter.SelectionColour, weight, LineStyle.Dashed),
                 fillHex: null);
         }
     }

@@ -113,7 +113,7 @@ public static class DraftGeometry
         ArgumentNullException.ThrowIfNull(draft);
         // Artwork and slots move by the snapped delta, so they keep their offset from the grid; a
         // 1.3 mm drag moves them 1.25 mm.
-        var step = deltaMm.SnappedTo(1.25);
+        var step = deltaMm.SnappedTo(SymbolDrafting.GraphicsGridMm);
 
         switch (item.Kind)
         {
@@ -126,7 +126,7 @@ public static class DraftGeometry
                 var pin = draft.Pins[item.Index];
                 // Unlike artwork, the pin's final position is snapped, not the delta, so an
                 // off-grid pin jumps onto the 2.5 mm grid on its first move.
-                var at  = (pin.At + deltaMm).SnappedTo(2.5);
+                var at  = (pin.At + deltaMm).SnappedTo(SymbolDrafting.BaseGridMm);
 
                 // A drag too small to leave the current grid point hands back the draft itself
                 // rather than a copy.
@@ -150,7 +150,7 @@ public static class DraftGeometry
         var at   = DraftPainter.PinLabelAt(pin);
         // The 2.5 height must match what the painter draws with, or the hit box and the drawn
         // label disagree.
-        var text = new AttributeText(pin.Id, at.At, at.Anchor, 2.5, pin.Label);
+        var text = new AttributeText(pin.Id, at.At, at.Anchor, SymbolDrafting.PinLabelHeightMm, pin.Label);
         return LabelDrag.BoxOf(text);
     }
 

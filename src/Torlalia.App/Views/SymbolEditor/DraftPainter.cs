@@ -92,7 +92,7 @@ public static class DraftPainter
 
     /// <summary>Where a pin's label is placed, relative to the symbol's origin.</summary>
     public static PinLabelSpot PinLabelAt(Pin pin)
-        => PinLabelPlacement.For(pin, Placement.AtPoint(Point2D.Origin), 2.5, 1);
+        => PinLabelPlacement.For(pin, Placement.AtPoint(Point2D.Origin), SymbolDrafting.PinLabelHeightMm, SymbolDrafting.PinLabelGapMm);
 
     /// <summary>Draws a pin's label at its stored placement.</summary>
     public static void DrawPinLabel(ISchematicRenderer renderer, Pin pin, string colourHex)
@@ -104,7 +104,7 @@ public static class DraftPainter
             return;
 
         var at = PinLabelAt(pin);
-        renderer.DrawText(pin.Label, at.At, new TextSpec(2.5, at.Anchor, colourHex));
+        renderer.DrawText(pin.Label, at.At, new TextSpec(SymbolDrafting.PinLabelHeightMm, at.Anchor, colourHex));
     }
 
     /// <summary>A cross with a ring round it and the anchor's key beside it.</summary>

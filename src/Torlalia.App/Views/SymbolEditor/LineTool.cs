@@ -60,7 +60,7 @@ public sealed class LineTool : ISymbolEditorTool
 
         // The stroke width 0.35 and the solid style are fixed here, and every line this tool draws
         // gets them.
-        LinePrimitive line = new(_start, snapped, 0.35, LineStyle.Solid);
+        LinePrimitive line = new(_start, snapped, SymbolDrafting.LineWeightMm, LineStyle.Solid);
         ctx.Commit(ctx.Draft.AddGraphic(line), "Draw line");
         // This resets only after Commit, so each line needs two fresh clicks. The next line does
         // not chain from this end point.
@@ -102,10 +102,10 @@ public sealed class LineTool : ISymbolEditorTool
         // The preview sizes are given in screen pixels and converted per draw, so the cross and
         // dash keep the same on-screen size at any zoom.
         double stroke = ctx.PixelsToMm(1.2);
-        DraftPainter.DrawCross(renderer, _cursor, ctx.PixelsToMm(4d), stroke, "#2F5E8D");
+        DraftPainter.DrawCross(renderer, _cursor, ctx.PixelsToMm(4d), stroke, DraftPainter.SelectionColour);
         if (_hasStart)
         {
-            renderer.DrawLine(_start, _cursor, new StrokeSpec("#2F5E8D", stroke, LineStyle.Dashed));
+            renderer.DrawLine(_start, _cursor, new StrokeSpec(DraftPainter.SelectionColour, stroke, LineStyle.Dashed));
         }
     }
 }

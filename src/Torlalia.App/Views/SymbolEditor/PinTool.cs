@@ -28,7 +28,7 @@ public sealed class PinTool : ISymbolEditorTool
 
     /// <inheritdoc />
     public string StatusHint
-        => $"Click to place a pin on the {2.5} mm grid. R cycles direction (now {_direction}). Esc returns to Select.";
+        => $"Click to place a pin on the {SymbolDrafting.BaseGridMm} mm grid. R cycles direction (now {_direction}). Esc returns to Select.";
 
     /// <inheritdoc />
     public void OnMouseDown(ISymbolEditorContext ctx, Point2D atMm)
@@ -101,6 +101,6 @@ public sealed class PinTool : ISymbolEditorTool
             ctx.PixelsToMm(3d),
             ctx.PixelsToMm(9d),
             ctx.PixelsToMm(1.2),
-            "#2F8F3B");
+            DraftPainter.PinColour);
     }
 }

@@ -78,7 +78,7 @@ public sealed class RectTool : ISymbolEditorTool
         }
 
         ctx.Commit(
-            ctx.Draft.AddGraphic(new RectPrimitive(rect, 0.35, LineStyle.Solid, false)),
+            ctx.Draft.AddGraphic(new RectPrimitive(rect, SymbolDrafting.LineWeightMm, LineStyle.Solid, false)),
             "Draw rectangle");
         ctx.SetStatus($"Rectangle {rect.Width:0.###} x {rect.Height:0.###} mm added. {StatusHint}");
         ctx.Invalidate();
@@ -99,7 +99,7 @@ public sealed class RectTool : ISymbolEditorTool
         ArgumentNullException.ThrowIfNull(ctx);
         ArgumentNullException.ThrowIfNull(renderer);
         double stroke = ctx.PixelsToMm(1.2);
-        DraftPainter.DrawCross(renderer, _cursor, ctx.PixelsToMm(4d), stroke, "#2F5E8D");
+        DraftPainter.DrawCross(renderer, _cursor, ctx.PixelsToMm(4d), stroke, DraftPainter.SelectionColour);
         if (!_dragging)
         {
             return;
@@ -110,7 +110,7 @@ public sealed class RectTool : ISymbolEditorTool
         Rect2D preview = Rect2D.FromCorners(_start, _cursor);
         if (preview.Width > 0 && preview.Height > 0)
         {
-            renderer.DrawRect(preview, new StrokeSpec("#2F5E8D", stroke, LineStyle.Dashed), fillHex: null);
+            renderer.DrawRect(preview, new StrokeSpec(DraftPainter.SelectionColour, stroke, LineStyle.Dashed), fillHex: null);
         }
     }
 }

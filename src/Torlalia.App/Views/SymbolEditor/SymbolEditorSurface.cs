@@ -221,10 +221,10 @@ public sealed class SymbolEditorSurface : FrameworkElement, ISymbolEditorContext
     public double PixelsToMm(double pixels) => pixels / (MmToDip * _zoom);
 
     /// <summary>Snaps a position (in mm) to the 1.25 mm symbol-graphics grid.</summary>
-    public Point2D SnapGraphic(Point2D atMm) => atMm.SnappedTo(1.25);
+    public Point2D SnapGraphic(Point2D atMm) => atMm.SnappedTo(SymbolDrafting.GraphicsGridMm);
 
     /// <summary>Snaps a position (in mm) to the 2.5 mm pin grid.</summary>
-    public Point2D SnapPin(Point2D atMm) => atMm.SnappedTo(2.5);
+    public Point2D SnapPin(Point2D atMm) => atMm.SnappedTo(SymbolDrafting.BaseGridMm);
 
     #endregion
 
@@ -465,11 +465,11 @@ public sealed class SymbolEditorSurface : FrameworkElement, ISymbolEditorContext
             {
                 // Sizes are given in screen pixels and converted to mm, so pins, anchors and
                 // strokes keep a constant on-screen size at any zoom.
-                DraftPainter.DrawPin(renderer, pin.At, pin.Direction, PixelsToMm(3), PixelsToMm(9), PixelsToMm(1.2), "#2F8F3B");
+                DraftPainter.DrawPin(renderer, pin.At, pin.Direction, PixelsToMm(3), PixelsToMm(9), PixelsToMm(1.2), DraftPainter.PinColour);
                 DraftPainter.DrawPinLabel(renderer, pin, "#000000");
             }
             foreach (var slot in Draft.Slots)
-                DraftPainter.DrawAnchor(renderer, slot.At, slot.Key, PixelsToMm(3), PixelsToMm(10), PixelsToMm(1.2), "#7D3C98");
+                DraftPainter.DrawAnchor(renderer, slot.At, slot.Key, PixelsToMm(3), PixelsToMm(10), PixelsToMm(1.2), DraftPainter.AnchorColour);
             DrawSelection(renderer);
             // The ghost is drawn last so a tool's preview sits above everything else.
             _tool.DrawGhost(this, renderer);
@@ -486,8 +486,8 @@ public sealed class SymbolEditorSurface : FrameworkElement, ISymbolEditorContext
         var topLeft = ScreenToMm(new Point(0, 0));
         var bottomRight = ScreenToMm(new Point(ActualWidth, ActualHeight));
         // The minor level is drawn first so the major lines paint over it where they coincide.
-        DrawGridLevel(dc, topLeft, bottomRight, 1.25, MinorGridBrush, 0.6);
-        DrawGridLevel(dc, topLeft, bottomRight, 2.5, MajorGridBrush, 1);
+        DrawGridLevel(dc, topLeft, bottomRight, SymbolDrafting.GraphicsGridMm, MinorGridBrush, 0.6);
+        DrawGridLevel(dc, topLeft, bottomRight, SymbolDrafting.BaseGridMm, MajorGridBrush, 1);
     }
 
     private void DrawGridLevel(DrawingContext dc, Point2D topLeft, Point2D bottomRight, double pitchMm, Brush brush, double widthPx)
@@ -512,7 +512,7 @@ public sealed class SymbolEditorSurface : FrameworkElement, ISymbolEditorContext
     /// <summary>Marks the draft's origin with a cross.</summary>
     private void DrawOrigin(ISchematicRenderer renderer)
     {
-        DraftPainter.DrawCross(renderer, Point2D.Origin, PixelsToMm(11), PixelsToMm(1.2), "#C0392B");
+        DraftPainter.DrawCross(renderer, Point2D.Origin, PixelsToMm(11), PixelsToMm(1.2), DraftPainter.OriginColour);
     }
 
     /// <summary>Outlines the drawing's bounds, with its size.</summary>
@@ -520,11 +520,11 @@ public sealed class SymbolEditorSurface : FrameworkElement, ISymbolEditorContext
     {
         if (SymbolBounds.BoundsOf(Draft.Graphics, Draft.Pins) is not { } bounds) return;
 
-        renderer.DrawRect(bounds, new StrokeSpec("#8A939C", PixelsToMm(1), LineStyle.Dashed), null);
+        renderer.DrawRect(bounds, new StrokeSpec(DraftPainter.QuietColour, PixelsToMm(1), LineStyle.Dashed), null);
         renderer.DrawText(
             $"{bounds.Width:0.###} x {bounds.Height:0.###} mm",
             new Point2D(bounds.X, bounds.Y - PixelsToMm(5)),
-            new TextSpec(PixelsToMm(10), TextAnchor.LeftBaseline, "#8A939C", false));
+            new TextSpec(PixelsToMm(10), TextAnchor.LeftBaseline, DraftPainter.QuietColour, false));
     }
 
     /// <summary>Outlines the current draft's selection.</summary>
@@ -534,13 +534,13 @@ public sealed class SymbolEditorSurface : FrameworkElement, ISymbolEditorContext
         // current draft.
         if (_selection is not { } selection || DraftGeometry.ExtentOf(Draft, selection) is not { } rect) return;
 
-        renderer.DrawRect(rect.Inflate(PixelsToMm(4)), new StrokeSpec("#2F5E8D", PixelsToMm(1.5), LineStyle.Solid), null);
+        renderer.DrawRect(rect.Inflate(PixelsToMm(4)), new StrokeSpec(DraftPainter.SelectionColour, PixelsToMm(1.5), LineStyle.Solid), null);
 
         // A selected pin's label box, too, when there is a label to show.
         if (selection.Kind == DraftItemKind.Pin
             && selection.Index >= 0 && selection.Index < Draft.Pins.Count
             && Draft.Pins[selection.Index] is { Label: { Length: > 0 } } pin)
-            renderer.DrawRect(DraftGeometry.PinLabelBox(pin), new StrokeSpec("#2F5E8D", PixelsToMm(1), LineStyle.Dashed), null);
+            renderer.DrawRect(DraftGeometry.PinLabelBox(pin), new StrokeSpec(DraftPainter.SelectionColour, PixelsToMm(1), LineStyle.Dashed), null);
     }
 
     #endregion

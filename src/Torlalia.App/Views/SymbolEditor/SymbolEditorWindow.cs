@@ -70,7 +70,7 @@ public sealed class SymbolEditorWindow : Window
     private readonly TextBlock _idText = new()
     {
         FontFamily = new FontFamily("Consolas, Courier New"),
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         TextWrapping = TextWrapping.Wrap,
         Margin = new Thickness(0, 0, 0, 6),
     };
@@ -524,7 +524,7 @@ public sealed class SymbolEditorWindow : Window
         // Without a definition these problems cannot exist, so nothing is doubled. The 2.5 is the
         // grid in millimetres that the new-symbol status line tells the user pins snap to.
         if (BuildDefinition() is { } definition)
-            problems.AddRange(definition.Validate(2.5));
+            problems.AddRange(definition.Validate(SymbolDrafting.BaseGridMm));
         return problems;
     }
 
@@ -592,7 +592,7 @@ public sealed class SymbolEditorWindow : Window
     {
         Text = text,
         Foreground = brush,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         TextWrapping = TextWrapping.Wrap,
         Margin = new Thickness(0, 0, 0, 2),
     };

@@ -65,7 +65,7 @@ public sealed class SymbolInspector : UserControl
         _note = PanelChrome.Note("");
         _refusal = new TextBlock
         {
-            Foreground = ProblemBrush, FontSize = 11.5, TextWrapping = TextWrapping.Wrap,
+            Foreground = ProblemBrush, FontSize = PanelChrome.BodyFontSize, TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(0, 0, 0, 6), Visibility = Visibility.Collapsed,
         };
         _pinFields = new StackPanel { Visibility = Visibility.Collapsed };
@@ -176,7 +176,7 @@ public sealed class SymbolInspector : UserControl
         _pinFields.Children.Add(NudgeRow());
         _pinFields.Children.Add(PanelChrome.Note(
             "Where the terminal designation prints, measured from the house position (§9: 1 mm clear of the stub). Blank is none. "
-            + $"Dragging the label on the drawing writes the same nudge, in {DraftEdits.FormatWeight(0.25)} mm steps."));
+            + $"Dragging the label on the drawing writes the same nudge, in {DraftEdits.FormatWeight(SymbolDrafting.LabelNudgeSnapMm)} mm steps."));
         // The direction list holds every PinDirection value, in enum order.
         foreach (var direction in Enum.GetValues<PinDirection>()) _pinDirection.Items.Add(direction);
 

@@ -32,7 +32,7 @@ public sealed class TextTool : ISymbolEditorTool
         var at = ctx.SnapGraphic(atMm);
         // Every placement starts as the placeholder at 3.5 mm, the artwork letter height. The
         // inspector then supplies the real words and height.
-        var draft = ctx.Draft.AddGraphic(new TextPrimitive(at, Placeholder, 3.5));
+        var draft = ctx.Draft.AddGraphic(new TextPrimitive(at, Placeholder, SymbolDrafting.ArtworkTextHeightMm));
         ctx.Commit(draft, "Place text");
         // The new text is selected by the last graphic index, the position just added, so the
         // inspector opens on its text fields straight away.
@@ -62,10 +62,10 @@ public sealed class TextTool : ISymbolEditorTool
     {
         ArgumentNullException.ThrowIfNull(ctx);
         ArgumentNullException.ThrowIfNull(renderer);
-        DraftPainter.DrawCross(renderer, _cursor, ctx.PixelsToMm(4), ctx.PixelsToMm(1.2), "#2F5E8D");
+        DraftPainter.DrawCross(renderer, _cursor, ctx.PixelsToMm(4), ctx.PixelsToMm(1.2), DraftPainter.SelectionColour);
         // The ghost reuses the placed primitive's placeholder and height, so its preview matches
         // what a click produces.
-        DraftPainter.DrawPrimitive(new TextPrimitive(_cursor, Placeholder, 3.5),
-            new Torlalia.Rendering.StrokeSpec("#2F5E8D", 0, Torlalia.Core.Symbols.LineStyle.Solid), renderer);
+        DraftPainter.DrawPrimitive(new TextPrimitive(_cursor, Placeholder, SymbolDrafting.ArtworkTextHeightMm),
+            new Torlalia.Rendering.StrokeSpec(DraftPainter.SelectionColour, 0, Torlalia.Core.Symbols.LineStyle.Solid), renderer);
     }
 }
