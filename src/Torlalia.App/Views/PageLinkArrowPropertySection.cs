@@ -63,7 +63,7 @@ public sealed class PageLinkArrowPropertySection : IPropertySection
 
     private static ComboBox DirectionCombo(PageLinkArrow arrow, PropertyEditContext ctx)
     {
-        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         AutomationProperties.SetName(combo, "Connector direction");
         for (int i = 0; i < Directions.Length; i++)
         {

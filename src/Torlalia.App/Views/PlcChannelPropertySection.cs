@@ -114,7 +114,7 @@ public sealed class PlcChannelPropertySection : IPropertySection
         }
 
         panel.Children.Add(PanelChrome.FieldLabel("PLC device"));
-        var devicePicker = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var devicePicker = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         foreach (var device in devices)
         {
             devicePicker.Items.Add(new DeviceItem(device,
@@ -133,7 +133,7 @@ public sealed class PlcChannelPropertySection : IPropertySection
         panel.Children.Add(devicePicker);
 
         panel.Children.Add(PanelChrome.FieldLabel("Channel"));
-        var channelPicker = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var channelPicker = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         panel.Children.Add(channelPicker);
 
         var channelNote = PanelChrome.Note("");
@@ -287,7 +287,7 @@ public sealed class PlcChannelPropertySection : IPropertySection
             Content = "Unbind",
             Padding = new Thickness(6, 2, 6, 2),
             HorizontalAlignment = HorizontalAlignment.Left,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             ToolTip = "Detach this symbol from its channel. The channel itself stays on the device.",
         };
         button.Click += (_, _) =>
@@ -326,7 +326,7 @@ public sealed class PlcChannelPropertySection : IPropertySection
     {
         Text = text,
         Foreground = new SolidColorBrush(Color.FromRgb(0x8A, 0x5A, 0x00)),
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         TextWrapping = TextWrapping.Wrap,
         Margin = new Thickness(0, 0, 0, 6),
     };

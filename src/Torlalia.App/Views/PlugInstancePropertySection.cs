@@ -97,7 +97,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
             Content = "Release strip binding",
             Padding = new Thickness(6, 2, 6, 2),
             HorizontalAlignment = HorizontalAlignment.Left,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             Margin = new Thickness(0, 0, 0, 6),
             ToolTip = "Detach this symbol from the strip row. The row itself stays on the strip.",
         };
@@ -143,7 +143,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
             Content = "Clear device tag",
             Padding = new Thickness(6, 2, 6, 2),
             HorizontalAlignment = HorizontalAlignment.Left,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             Margin = new Thickness(0, 0, 0, 6),
             ToolTip = "Unlink the auto-created device and drop the stored tag text. Undoable.",
         };
@@ -183,7 +183,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
 
         panel.Children.Add(PanelChrome.Note("Not on a plug yet — nothing is stored until you press Bind."));
         panel.Children.Add(PanelChrome.FieldLabel("Bind to"));
-        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         foreach (Plug plug in plugs)
         {
             combo.Items.Add(PlugFields.Summary(project, plug));
@@ -198,7 +198,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
         // since a new plug is born with its pins and picking one explicitly is refusable only at
         // Bind time.
         TextBlock pinLabel = PanelChrome.FieldLabel("Pin");
-        var pinCombo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var pinCombo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         AutomationProperties.SetName(pinCombo, "Pin to bind");
         panel.Children.Add(pinLabel);
         panel.Children.Add(pinCombo);
@@ -208,9 +208,9 @@ public sealed class PlugInstancePropertySection : IPropertySection
         TextBlock tagLabel = PanelChrome.FieldLabel("New plug tag");
         var tagBox = new TextBox { Text = freshTag, Padding = new Thickness(2, 1, 2, 1), Margin = new Thickness(0, 0, 0, 6) };
         TextBlock pinsLabel = PanelChrome.FieldLabel("Pins");
-        var pinsBox = new TextBox { Text = 16.ToString(CultureInfo.InvariantCulture), Padding = new Thickness(2, 1, 2, 1), Margin = new Thickness(0, 0, 0, 6) };
+        var pinsBox = new TextBox { Text = PlugFields.DefaultPinCount.ToString(CultureInfo.InvariantCulture), Padding = new Thickness(2, 1, 2, 1), Margin = new Thickness(0, 0, 0, 6) };
         TextBlock genderLabel = PanelChrome.FieldLabel("Gender");
-        var genderCombo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var genderCombo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         foreach (PlugGender gender in PlugFields.Genders)
         {
             genderCombo.Items.Add(PlugFields.LabelOf(gender));
@@ -228,7 +228,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
             Content = "Bind to next free pin",
             Padding = new Thickness(6, 2, 6, 2),
             HorizontalAlignment = HorizontalAlignment.Left,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
         };
 
         void RefreshShape()
@@ -311,7 +311,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
             };
         }
         WireEnter(tagBox, freshTag);
-        WireEnter(pinsBox, 16.ToString(CultureInfo.InvariantCulture));
+        WireEnter(pinsBox, PlugFields.DefaultPinCount.ToString(CultureInfo.InvariantCulture));
 
         panel.Children.Add(bind);
         panel.Children.Add(PanelChrome.Note("Next free takes the plug's lowest unused pin; picking a numbered pin binds exactly there. An in-use pin is how the plug and socket halves share one pin."));
@@ -526,7 +526,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
     // the pin already held is a quiet no-op, never a recorded edit.
     private static ComboBox PinCombo(SymbolInstance instance, PlugBinding binding, Plug plug, PropertyEditContext ctx)
     {
-        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         AutomationProperties.SetName(combo, "Plug pin");
         // This instance is excluded from the taken set, so its own pin does not show as "(in
         // use)".
@@ -573,7 +573,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
     // reference follows; picking the current gender is a quiet no-op.
     private static ComboBox GenderCombo(Plug plug, PropertyEditContext ctx)
     {
-        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         AutomationProperties.SetName(combo, "Plug gender");
         foreach (PlugGender gender in PlugFields.Genders)
         {
@@ -604,7 +604,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
             Content = "Unbind",
             Padding = new Thickness(6, 2, 6, 2),
             HorizontalAlignment = HorizontalAlignment.Left,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             ToolTip = "Detach this symbol from its plug pin. The plug itself stays in the project.",
         };
         unbind.Click += (_, _) =>

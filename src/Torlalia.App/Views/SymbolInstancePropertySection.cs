@@ -242,7 +242,7 @@ public sealed class SymbolInstancePropertySection : IPropertySection
             Content = "Add attribute",
             Padding = new Thickness(6, 1, 6, 1),
             HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
         };
         add.Click += (_, _) =>
         {
@@ -495,7 +495,7 @@ public sealed class SymbolInstancePropertySection : IPropertySection
     private static ComboBox HeightCombo(
         SymbolInstance instance, AttributeText text, double authored, PropertyEditContext ctx)
     {
-        var combo = new ComboBox { IsEditable = true, FontSize = 11.5, Margin = new Thickness(0, 0, 4, 0),
+        var combo = new ComboBox { IsEditable = true, FontSize = PanelChrome.BodyFontSize, Margin = new Thickness(0, 0, 4, 0),
             VerticalAlignment = VerticalAlignment.Center,
             ToolTip = "Character height in mm. The symbol authors this label at " + HeightText(authored) + " mm.",
         };
@@ -623,7 +623,7 @@ public sealed class SymbolInstancePropertySection : IPropertySection
             Padding = new Thickness(6, 0, 6, 0),
             Height = 20,
             Margin = new Thickness(4, 0, 0, 0),
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             VerticalAlignment = VerticalAlignment.Center,
             ToolTip = "Stop printing " + key + " on this symbol. The value stays; Show brings it back.",
         };
@@ -645,7 +645,7 @@ public sealed class SymbolInstancePropertySection : IPropertySection
             Content = "Reset",
             Padding = new Thickness(6, 0, 6, 0),
             Height = 20,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             VerticalAlignment = VerticalAlignment.Center,
             ToolTip = "Put the " + key + " label back to the size and position the symbol authors.",
         };
@@ -715,7 +715,7 @@ public sealed class SymbolInstancePropertySection : IPropertySection
     /// <summary>A small-text control — the attribute grid's inline rows read one step under the panel's text.</summary>
     private static T Small<T>(T element) where T : Control
     {
-        element.FontSize = 11.5;
+        element.FontSize = PanelChrome.BodyFontSize;
         return element;
     }
 

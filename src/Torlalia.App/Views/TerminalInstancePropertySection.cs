@@ -75,7 +75,7 @@ public sealed class TerminalInstancePropertySection : IPropertySection
         panel.Children.Add(PanelChrome.Note("Not on a strip yet."));
 
         panel.Children.Add(PanelChrome.FieldLabel("Strip"));
-        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         foreach (var strip in strips)
             combo.Items.Add($"{strip.Tag} — {Count(strip.Terminals.Count)}");
         // The "<New strip…>" entry is always last, so its index equals the strip count and combo
@@ -104,7 +104,7 @@ public sealed class TerminalInstancePropertySection : IPropertySection
         };
 
         var bind = new Button { Content = "Bind to next free terminal", Padding = new Thickness(6, 2, 6, 2),
-            HorizontalAlignment = HorizontalAlignment.Left, FontSize = 11.5 };
+            HorizontalAlignment = HorizontalAlignment.Left, FontSize = PanelChrome.BodyFontSize };
         // The selection and typed tag are read at click time, not when the panel is built.
         bind.Click += (_, _) => Bind(instance, ctx, combo.SelectedIndex, newStripIndex, tagBox.Text);
         // Enter in the tag box binds too; Escape restores the suggestion.
@@ -238,7 +238,7 @@ public sealed class TerminalInstancePropertySection : IPropertySection
 
         // Named explicitly so assistive technology reads one consistent name for this control.
         var jumper = new CheckBox { Content = "Jumper to next terminal", IsChecked = terminal.JumperToNext,
-            FontSize = 11.5, Margin = new Thickness(0, 0, 0, 4),
+            FontSize = PanelChrome.BodyFontSize, Margin = new Thickness(0, 0, 0, 4),
             ToolTip = "Comb bridge to the same level of the next block on the rail" };
         AutomationProperties.SetName(jumper, "Jumper to next terminal");
         jumper.Click += (_, _) =>
@@ -269,7 +269,7 @@ public sealed class TerminalInstancePropertySection : IPropertySection
             Content = "Bridge to the level above",
             IsChecked = terminal.JumperToNextLevel,
             IsEnabled = hasLevelAbove,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             Margin = new Thickness(0, 0, 0, 8),
             ToolTip = hasLevelAbove
                 ? "Bridge to the level above"
@@ -290,7 +290,7 @@ public sealed class TerminalInstancePropertySection : IPropertySection
 
     private static ComboBox KindCombo(StripId stripId, Terminal terminal, PropertyEditContext ctx)
     {
-        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         foreach (var kind in TerminalFields.Kinds)
         {
             combo.Items.Add(TerminalFields.LabelOf(kind));
@@ -313,7 +313,7 @@ public sealed class TerminalInstancePropertySection : IPropertySection
     private static Button UnbindButton(SymbolInstance instance, PropertyEditContext ctx, string what)
     {
         var unbind = new Button { Content = "Unbind", Padding = new Thickness(6, 2, 6, 2),
-            HorizontalAlignment = HorizontalAlignment.Left, FontSize = 11.5,
+            HorizontalAlignment = HorizontalAlignment.Left, FontSize = PanelChrome.BodyFontSize,
             ToolTip = "Detach this symbol from its strip row. The row itself stays on the strip." };
         unbind.Click += (_, _) =>
         {

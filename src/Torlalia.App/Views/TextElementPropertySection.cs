@@ -62,7 +62,7 @@ public sealed class TextElementPropertySection : IPropertySection
             ? PresetHeightsMm.ToList()
             : PresetHeightsMm.Append(text.HeightMm).Order().ToList();
 
-        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5, HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 90 };
+        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize, HorizontalAlignment = HorizontalAlignment.Left, MinWidth = 90 };
         foreach (double height in options)
             combo.Items.Add(height.ToString("0.0", CultureInfo.InvariantCulture) + " mm");
         // The current height is always present in options, so this index is never -1.

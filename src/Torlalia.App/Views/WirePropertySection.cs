@@ -97,7 +97,7 @@ public sealed class WirePropertySection : IPropertySection
     /// or line style to it.</summary>
     private static ComboBox TypeCombo(ProjectSettings settings, Wire wire, WireType? type, PropertyEditContext ctx)
     {
-        var combo = new ComboBox { ItemTemplate = RowTemplate, Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var combo = new ComboBox { ItemTemplate = RowTemplate, Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         AutomationProperties.SetName(combo, "Wire type");
         var ids = new List<string>();
         foreach (var candidate in settings.WireTypes)
@@ -291,7 +291,7 @@ public sealed class WirePropertySection : IPropertySection
 
     private static ComboBox StyleCombo(Wire wire, WireType? type, PropertyEditContext ctx)
     {
-        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = 11.5 };
+        var combo = new ComboBox { Margin = new Thickness(0, 0, 0, 6), FontSize = PanelChrome.BodyFontSize };
         AutomationProperties.SetName(combo, "Wire line style");
         // keys runs parallel to the combo items, and index 0 is the null key, which means no
         // override.
@@ -425,7 +425,7 @@ public sealed class WirePropertySection : IPropertySection
         var label = new FrameworkElementFactory(typeof(TextBlock));
         label.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("Text"));
         label.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
-        label.SetValue(TextBlock.FontSizeProperty, 11.5);
+        label.SetValue(TextBlock.FontSizeProperty, PanelChrome.BodyFontSize);
         root.AppendChild(label);
         // The data type ties the template to WireTypeRow, whose Colour and Text properties the
         // bindings above name.

@@ -92,13 +92,13 @@ public sealed class WireNumbersWindow : Window
             Content = "Fill unnumbered nets",
             IsChecked = true,
             Margin = new Thickness(0, 0, 0, 2),
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
         };
         _renumberAll = new RadioButton
         {
             Content = "Renumber every net",
             Margin = new Thickness(0, 0, 0, 2),
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
         };
         _rows = new StackPanel();
 
@@ -108,14 +108,14 @@ public sealed class WireNumbersWindow : Window
         _summary = new TextBlock
         {
             FontWeight = FontWeights.SemiBold,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(10, 10, 10, 4),
         };
         _note = new TextBlock
         {
             Foreground = QuietBrush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(10, 0, 10, 8),
         };
@@ -216,7 +216,7 @@ public sealed class WireNumbersWindow : Window
                 + "the drawing — and on the ferrules in the enclosure. Read the list before you "
                 + "apply it.",
             Foreground = WarnBrush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(18, 2, 0, 0),
         });
@@ -446,7 +446,7 @@ public sealed class WireNumbersWindow : Window
     {
         Text = text,
         Foreground = ink,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         TextWrapping = TextWrapping.Wrap,
         Margin = new Thickness(10, 0, 10, 3),
     };
@@ -454,7 +454,7 @@ public sealed class WireNumbersWindow : Window
     private static TextBlock Text(string text, bool quiet, Brush? ink) => new()
     {
         Text = text,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         Foreground = ink ?? (quiet ? QuietBrush : Brushes.Black),
         TextTrimming = TextTrimming.CharacterEllipsis,
     };

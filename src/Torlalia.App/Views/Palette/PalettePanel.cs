@@ -123,7 +123,7 @@ public sealed class PalettePanel : UserControl
         _searchHint.IsHitTestVisible = false;
         _searchHint.TextWrapping = TextWrapping.NoWrap;
 
-        _search.FontSize = 11.5;
+        _search.FontSize = PanelChrome.BodyFontSize;
         _search.Padding = new Thickness(2, 2, 2, 2);
         _search.TextChanged += (_, _) => Rebuild();
         _search.PreviewKeyDown += OnSearchKey;
@@ -583,7 +583,7 @@ public sealed class PalettePanel : UserControl
         var label = new TextBlock
         {
             Text = definition.Name,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             TextWrapping = TextWrapping.Wrap,
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(6, 0, 0, 0),
@@ -639,7 +639,7 @@ public sealed class PalettePanel : UserControl
         var title = new TextBlock
         {
             Text = definition.Name,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             FontWeight = FontWeights.SemiBold,
             Margin = new Thickness(0, 0, 0, 2),
         };

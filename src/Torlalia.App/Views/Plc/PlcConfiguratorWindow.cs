@@ -109,7 +109,7 @@ public sealed class PlcConfiguratorWindow : Window
         {
             Width = 110,
             Margin = new Thickness(6, 0, 8, 0),
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             VerticalAlignment = VerticalAlignment.Center,
         };
         _modules = new PlcModuleTable();
@@ -274,7 +274,7 @@ public sealed class PlcConfiguratorWindow : Window
         _tagRow.Children.Add(new TextBlock
         {
             Text = "Tag",
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             VerticalAlignment = VerticalAlignment.Center,
         });
         _tagRow.Children.Add(_tag);
@@ -282,7 +282,7 @@ public sealed class PlcConfiguratorWindow : Window
         {
             Text = "A tag already in use is allowed, and flagged.",
             Foreground = QuietBrush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             VerticalAlignment = VerticalAlignment.Center,
         });
 
@@ -373,7 +373,7 @@ public sealed class PlcConfiguratorWindow : Window
                 "addresses are re-counted by the table — read the preview before " +
                 "applying to one.",
             Foreground = WarningBrush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(8, 0, 8, 6),
         };
@@ -422,7 +422,7 @@ public sealed class PlcConfiguratorWindow : Window
                 "drawn, so nothing moves until you run Re-apply addresses on " +
                 "each device.",
             Foreground = WarningBrush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(8, 0, 8, 6),
         };
@@ -1061,7 +1061,7 @@ public sealed class PlcConfiguratorWindow : Window
                 Baseline = _seedValues.GetValueOrDefault(kind, "0"),
                 Width = 54,
                 Margin = new Thickness(4, 0, 12, 0),
-                FontSize = 11.5,
+                FontSize = PanelChrome.BodyFontSize,
                 VerticalAlignment = VerticalAlignment.Center,
             };
             AutomationProperties.SetName(box, kind + " start number");
@@ -1076,7 +1076,7 @@ public sealed class PlcConfiguratorWindow : Window
             row.Children.Add(new TextBlock
             {
                 Text = kind + " start",
-                FontSize = 11.5,
+                FontSize = PanelChrome.BodyFontSize,
                 VerticalAlignment = VerticalAlignment.Center,
             });
             row.Children.Add(box);
@@ -1285,7 +1285,7 @@ public sealed class PlcConfiguratorWindow : Window
         {
             Text = text,
             Foreground = brush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(OverviewInsetMm, 0, OverviewInsetMm, 3),
         };
@@ -1295,7 +1295,7 @@ public sealed class PlcConfiguratorWindow : Window
         {
             Text = text,
             Foreground = QuietBrush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(0, 6, 0, 0),
         };

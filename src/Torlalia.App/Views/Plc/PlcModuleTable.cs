@@ -217,7 +217,7 @@ public sealed class PlcModuleTable : UserControl
             Kind = new ComboBox
             {
                 Width = KindWidth - 8,
-                FontSize = 11.5,
+                FontSize = PanelChrome.BodyFontSize,
                 HorizontalAlignment = HorizontalAlignment.Left,
                 VerticalAlignment = VerticalAlignment.Center,
             };

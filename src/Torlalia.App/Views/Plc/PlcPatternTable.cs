@@ -24,7 +24,7 @@ public sealed class PlcPatternTable : UserControl
     private readonly TextBlock _empty = new()
     {
         Foreground = QuietBrush,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         Margin = new Thickness(4, 8, 4, 6),
         TextWrapping = TextWrapping.Wrap,
         Text = "This project defines no address patterns — Add row, then Apply, and the "
@@ -70,7 +70,7 @@ public sealed class PlcPatternTable : UserControl
     {
         // A new row starts blank, so Read refuses it until a key is typed; its step of 1 already
         // passes.
-        var row = Add(key: "", name: "", pattern: "", step: 1);
+        var row = Add(key: "", name: "", pattern: "", step: DefaultStep);
         _empty.Visibility = Visibility.Collapsed;
         Changed?.Invoke();
         // Focus goes to the key because a blank key is the first thing Read would refuse.
@@ -275,7 +275,7 @@ public sealed class PlcPatternTable : UserControl
             {
                 Baseline = baseline,
                 Margin = new Thickness(0, 0, 4, 0),
-                FontSize = 11.5,
+                FontSize = PanelChrome.BodyFontSize,
                 VerticalAlignment = VerticalAlignment.Center,
             };
             if (width is { } fixedWidth)

@@ -79,7 +79,7 @@ public sealed class PlugsWindow : Window
         {
             Text = "Multi-pin plugs and their pin references (XC1-5). Bind a placed plug symbol to a pin in the "
                  + "properties panel; rename, re-spec or remove the plugs themselves here.",
-            Foreground = QuietBrush, FontSize = 11.5, TextWrapping = TextWrapping.Wrap,
+            Foreground = QuietBrush, FontSize = PanelChrome.BodyFontSize, TextWrapping = TextWrapping.Wrap,
             Margin = new Thickness(10, 8, 10, 4),
         };
         DockPanel.SetDock(intro, Dock.Top);
@@ -159,7 +159,7 @@ public sealed class PlugsWindow : Window
             _body.Children.Add(new TextBlock
             {
                 Text = "No plugs yet.",
-                Foreground = QuietBrush, FontSize = 11.5,
+                Foreground = QuietBrush, FontSize = PanelChrome.BodyFontSize,
                 Margin = new Thickness(10, 10, 10, 8),
             });
         }
@@ -216,7 +216,7 @@ public sealed class PlugsWindow : Window
         AutomationProperties.SetName(tag, $"Tag of {plug.Tag}");
         grid.Children.Add(Cell(0, tag));
 
-        var gender = new ComboBox { FontSize = 11.5, Margin = new Thickness(0, 0, 8, 0), VerticalAlignment = VerticalAlignment.Center };
+        var gender = new ComboBox { FontSize = PanelChrome.BodyFontSize, Margin = new Thickness(0, 0, 8, 0), VerticalAlignment = VerticalAlignment.Center };
         AutomationProperties.SetName(gender, $"Gender of {plug.Tag}");
         foreach (var pick in PlugFields.Genders)
         {
@@ -254,7 +254,7 @@ public sealed class PlugsWindow : Window
         grid.Children.Add(Cell(3, new TextBlock
         {
             Text = bound == 0 ? "nothing bound" : $"{bound} of {plug.PinCount} bound",
-            Foreground = QuietBrush, FontSize = 11.5, VerticalAlignment = VerticalAlignment.Center,
+            Foreground = QuietBrush, FontSize = PanelChrome.BodyFontSize, VerticalAlignment = VerticalAlignment.Center,
         }));
 
         // Removing a connected plug is allowed — dangling bindings are a checkable project state
@@ -284,7 +284,7 @@ public sealed class PlugsWindow : Window
     private CommitTextBox Field(PlugId plug, string fieldId, string baseline,
         System.Func<string, CommitTextBox, (bool Committed, string StatusLine)> commit)
     {
-        var box = new CommitTextBox { FieldId = fieldId, Baseline = baseline, FontSize = 11.5, Margin = new Thickness(0, 0, 8, 0), VerticalAlignment = VerticalAlignment.Center };
+        var box = new CommitTextBox { FieldId = fieldId, Baseline = baseline, FontSize = PanelChrome.BodyFontSize, Margin = new Thickness(0, 0, 8, 0), VerticalAlignment = VerticalAlignment.Center };
         box.Committed += value =>
         {
             var (committed, statusLine) = commit(value, box);
@@ -308,7 +308,7 @@ public sealed class PlugsWindow : Window
     private void AddPlug()
     {
         string tag = PlugFields.SuggestPlugTag(_document.Project, "XC");
-        const int pins = 16;
+        const int pins = PlugFields.DefaultPinCount;
         var command = new AddPlugCommand(tag, pins);
         _document.Stack.Execute(command);
         // The new plug's tag field gets focus after the rebuild the add command triggers, ready

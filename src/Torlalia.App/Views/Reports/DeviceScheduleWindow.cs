@@ -247,7 +247,7 @@ public sealed class DeviceScheduleWindow : Window
         {
             Text = part,
             Foreground = QuietBrush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             VerticalAlignment = VerticalAlignment.Bottom,
             TextTrimming = TextTrimming.CharacterEllipsis,
             ToolTip = string.IsNullOrWhiteSpace(part) ? null : part,
@@ -260,7 +260,7 @@ public sealed class DeviceScheduleWindow : Window
                     + string.Join(", ", row.PageNumbers)
                 : "not placed",
             Foreground = QuietBrush,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             VerticalAlignment = VerticalAlignment.Bottom,
             Margin = new Thickness(8, 0, 0, 0),
         };
@@ -367,7 +367,7 @@ public sealed class DeviceScheduleWindow : Window
     private static TextBlock Text(string text, bool quiet) => new()
     {
         Text = text,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         Foreground = quiet ? QuietBrush : Brushes.Black,
         TextTrimming = TextTrimming.CharacterEllipsis,
         // A trimmed cell stays readable in full through its tooltip.
@@ -378,7 +378,7 @@ public sealed class DeviceScheduleWindow : Window
     {
         Text = text,
         Foreground = QuietBrush,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         TextWrapping = TextWrapping.Wrap,
         Margin = new Thickness(10, 10, 10, 8),
     };

@@ -178,7 +178,7 @@ public sealed class RevisionsWindow : Window
         var heading = new TextBlock
         {
             Text = label,
-            FontSize = 11.5,
+            FontSize = PanelChrome.BodyFontSize,
             Foreground = QuietBrush,
             Margin = new Thickness(column == 0 ? 0 : 8, 0, 0, 2),
         };
@@ -428,7 +428,7 @@ public sealed class RevisionsWindow : Window
     private static TextBlock Text(string text, bool current) => new()
     {
         Text = text,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         FontWeight = current ? FontWeights.SemiBold : FontWeights.Normal,
         TextTrimming = TextTrimming.CharacterEllipsis,
         ToolTip = string.IsNullOrWhiteSpace(text) ? null : text,
@@ -438,7 +438,7 @@ public sealed class RevisionsWindow : Window
     {
         Text = text,
         Foreground = QuietBrush,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         TextWrapping = TextWrapping.Wrap,
         Margin = new(10, 10, 10, 8),
     };

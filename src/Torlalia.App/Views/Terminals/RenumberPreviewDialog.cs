@@ -33,7 +33,7 @@ public sealed class RenumberPreviewDialog : Window
                 Text = row.Changed ? $"{row.OldNumber}  →  {row.NewNumber}" : $"{row.NewNumber}  (unchanged)",
                 FontWeight = row.Changed ? FontWeights.SemiBold : FontWeights.Normal,
                 Foreground = row.Changed ? Brushes.Black : QuietBrush,
-                FontSize = 11.5,
+                FontSize = PanelChrome.BodyFontSize,
                 Margin = new Thickness(0, 0, 0, 2),
             });
         }

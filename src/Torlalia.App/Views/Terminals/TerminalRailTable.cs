@@ -31,7 +31,7 @@ public sealed class TerminalRailTable : UserControl
     };
     private readonly TextBlock _empty = new()
     {
-        Foreground = QuietBrush, FontSize = 11.5, Margin = new Thickness(8, 10, 8, 8), TextWrapping = TextWrapping.Wrap,
+        Foreground = QuietBrush, FontSize = PanelChrome.BodyFontSize, Margin = new Thickness(8, 10, 8, 8), TextWrapping = TextWrapping.Wrap,
     };
     private readonly System.Collections.Generic.List<(string Id, Control Control)> _fields = [];
 
@@ -120,7 +120,7 @@ public sealed class TerminalRailTable : UserControl
     {
         var number = Field($"number.{terminal.Id}", terminal.Number, NumberWidth);
 
-        var kind = new ComboBox { Width = 114, FontSize = 11.5, VerticalAlignment = VerticalAlignment.Center };
+        var kind = new ComboBox { Width = 114, FontSize = PanelChrome.BodyFontSize, VerticalAlignment = VerticalAlignment.Center };
 
         var csa = Field($"csa.{terminal.Id}", TerminalFields.CsaText(terminal.CsaMm2), CsaWidth);
 
@@ -259,7 +259,7 @@ public sealed class TerminalRailTable : UserControl
     {
         Text = TerminalBlockFields.LevelText(level, levelCount),
         Foreground = levelCount > 1 ? Brushes.Black : QuietBrush,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         VerticalAlignment = VerticalAlignment.Center,
     };
 
@@ -284,7 +284,7 @@ public sealed class TerminalRailTable : UserControl
     private CommitTextBox Field(string id, string baseline, double width)
     {
         // Eight units narrower than its column to leave a gap between cells.
-        var box = new CommitTextBox { FieldId = id, Baseline = baseline, Width = width - 8, Margin = new Thickness(0), FontSize = 11.5 };
+        var box = new CommitTextBox { FieldId = id, Baseline = baseline, Width = width - 8, Margin = new Thickness(0), FontSize = PanelChrome.BodyFontSize };
         _fields.Add((id, box));
         return box;
     }
@@ -337,7 +337,7 @@ public sealed class TerminalRailTable : UserControl
     {
         Text = string.IsNullOrWhiteSpace(text) ? "—" : text,
         Foreground = QuietBrush,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         VerticalAlignment = VerticalAlignment.Center,
         TextTrimming = TextTrimming.CharacterEllipsis,
         ToolTip = string.IsNullOrWhiteSpace(text) ? null : text,

@@ -46,11 +46,11 @@ public sealed class TerminalStripsWindow : Window
     private readonly Grid _newStripPrompt;
 
     // The strip's own identity, edited here rather than by hand in the project file.
-    private readonly CommitTextBox _stripTag = new() { Width = 110, Margin = new Thickness(6, 0, 14, 0), FontSize = 11.5, VerticalAlignment = VerticalAlignment.Center };
-    private readonly CommitTextBox _stripLocation = new() { Width = 190, Margin = new Thickness(6, 0, 0, 0), FontSize = 11.5, VerticalAlignment = VerticalAlignment.Center };
+    private readonly CommitTextBox _stripTag = new() { Width = 110, Margin = new Thickness(6, 0, 14, 0), FontSize = PanelChrome.BodyFontSize, VerticalAlignment = VerticalAlignment.Center };
+    private readonly CommitTextBox _stripLocation = new() { Width = 190, Margin = new Thickness(6, 0, 0, 0), FontSize = PanelChrome.BodyFontSize, VerticalAlignment = VerticalAlignment.Center };
     private readonly Button _deleteStrip = new() { Content = " Delete strip ", Margin = new Thickness(0, 0, 0, 4) };
     private readonly Button _addTerminal = new() { Content = " Add Terminal " };
-    private readonly ComboBox _blockLevels = new() { FontSize = 11.5, VerticalAlignment = VerticalAlignment.Center, Width = 84 };
+    private readonly ComboBox _blockLevels = new() { FontSize = PanelChrome.BodyFontSize, VerticalAlignment = VerticalAlignment.Center, Width = 84 };
     private readonly Button _addBlock = new() { Content = " Add Block " };
     private readonly Button _insertAbove = new() { Content = " Insert Above " };
     private readonly Button _removeTerminal = new() { Content = " Remove " };
@@ -229,7 +229,7 @@ public sealed class TerminalStripsWindow : Window
     private static TextBlock FieldLabel(string text) => new()
     {
         Text = text,
-        FontSize = 11.5,
+        FontSize = PanelChrome.BodyFontSize,
         VerticalAlignment = VerticalAlignment.Center,
     };
 
