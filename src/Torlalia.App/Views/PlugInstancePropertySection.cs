@@ -73,7 +73,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
     // terminal-strip symbol still names a strip terminal (TerminalBinding, PL-3) even after that
     // symbol gave its pins to plugs, and an auto-created strip device keeps its designation. Both
     // are real data, so they are offered here as the one place a stale binding can be released —
-    // the strip listing used to do this, and a plug no true-core command could otherwise clear.
+    // the strip listing used to do this, and no other command can clear it.
 
     private static void LegacyStripBinding(StackPanel panel, SymbolInstance instance, PropertyEditContext ctx)
     {
@@ -112,8 +112,8 @@ public sealed class PlugInstancePropertySection : IPropertySection
 
     /// <summary>
     /// The stale half of XC1-5: this very failure means the symbol's Tag is the plug's print, yet a
-    /// pre-plugs save fed that same text in as a device attribute — and <see cref="SchematicGraphics.Instances.Printing.SymbolPartPrint"/>
-    /// prints the Tag winning over the device's own. An auto-created device is named after the plug
+    /// pre-plugs save fed that same text in as a device attribute — and the symbol prints that Tag
+    /// over the device's own. An auto-created device is named after the plug
     /// tag, so the old text surfaces beside the pin row ("XC1" next to "XC1-2"), wrongly echoing the
     /// plug's own label. Offered only while that state is real: a device behind the symbol, or the
     /// orphaned Tag override itself.
@@ -522,7 +522,7 @@ public sealed class PlugInstancePropertySection : IPropertySection
 
     // The pin this symbol's face is: a combo listing the plug's designated
     // pins with the ones another instance already holds marked `(in use)` (BoundPins), followed by
-    // pins run beyond the count are claimed as typed. Picking a pin reassigns the binding; picking
+    // any pins past the count up to the bound one, marked `(beyond count)`. Picking a pin reassigns the binding; picking
     // the pin already held is a quiet no-op, never a recorded edit.
     private static ComboBox PinCombo(SymbolInstance instance, PlugBinding binding, Plug plug, PropertyEditContext ctx)
     {

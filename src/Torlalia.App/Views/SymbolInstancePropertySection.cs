@@ -20,7 +20,7 @@ namespace Torlalia.App.Views;
 /// The <see cref="SymbolInstance"/> section (design doc 16.4, 23.4): the symbol's name, its
 /// device link — the tag that joins the schematic to its other views — the attribute
 /// overrides, and the labels block, where every attribute's printed height is read and
-/// changed without entering the symbol (03 §Labels, scope steps 18–19).
+/// changed without entering the symbol (03 §Labels).
 /// </summary>
 /// <remarks>
 /// The tag is typable: commits run it through <see cref="TagLinker.Plan"/> (design doc

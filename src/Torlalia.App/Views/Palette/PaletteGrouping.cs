@@ -54,7 +54,7 @@ public static class PaletteGrouping
     public const string CategoryKeyPrefix = "category:";
 
     /// <summary>
-    /// The §7C.1 category order: nine fixed categories first, "Earth and annotation"
+    /// The §7C.1 category order: ten fixed categories first, "Earth and annotation"
     /// last among them; any category not in this list sorts Ordinal after this list.
     /// </summary>
     private static readonly string[] CategoryOrder =

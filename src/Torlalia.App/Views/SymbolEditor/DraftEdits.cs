@@ -34,7 +34,7 @@ public readonly record struct DraftEditResult(SymbolDraft? Draft, string? Label,
 /// pushable result, or as a refusal to show the engineer rather than one to swallow.
 /// </summary>
 /// <remarks>
-/// This is the <see cref="DraftMeasure.TrySetWidth"/> contract, generalised past widths: an edit is a function
+/// An edit is a function
 /// from a <c>(draft, typed, target)</c> triple to either the draft with that one value changed or nothing at
 /// all, and the <i>why not</i> is worth as much as the change to a per-keystroke status line. Static and pure: no control, no undo stack
 /// — the editor pushes what this reports and reports what this refused.
@@ -390,7 +390,7 @@ public static class DraftEdits
     /// Parses a weight, invariant first.
     /// </summary>
     /// <remarks>
-    /// Invariant first, like <see cref="DraftMeasure.TryParse"/>: a weight is typed the same whatever the
+    /// Invariant first, like <see cref="TryParseOffset"/>: a weight is typed the same whatever the
     /// machine's locale, and the current culture is only the fallback.
     /// </remarks>
     public static bool TryParseWeight(string? typed, out double weightMm)

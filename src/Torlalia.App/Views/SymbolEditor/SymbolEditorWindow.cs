@@ -130,7 +130,7 @@ public sealed class SymbolEditorWindow : Window
         SeedMetadata(seed, seedIsReadOnlyLibrary);
         WireEvents();
 
-        // framecheck Library rule 8: a shortcut for a command that is not there is a bug.
+        // A shortcut for a command that is not there is a bug.
         InputBindings.Add(new KeyBinding(new RelayUiCommand(Undo), Key.Z, ModifierKeys.Control));
         InputBindings.Add(new KeyBinding(new RelayUiCommand(Redo), Key.Y, ModifierKeys.Control));
         InputBindings.Add(new KeyBinding(new RelayUiCommand(Save), Key.S, ModifierKeys.Control));
@@ -149,15 +149,14 @@ public sealed class SymbolEditorWindow : Window
 
     // ---- Test seams ----
 
-    /// <summary>The surface — drawing, point/shape edit, zoom; framecheck Library.</summary>
+    /// <summary>The surface — drawing, point/shape edit, zoom.</summary>
     public SymbolEditorSurface Surface => _surface;
 
-    /// <summary>The inspector — the WPF end of the L1 inspector-property test.</summary>
+    /// <summary>The inspector beside the surface.</summary>
     public SymbolInspector Inspector => _inspector;
 
-    /// <summary>What the message area currently says, problems first — the test seam
-    /// framecheck Library 5 names ("message text present"), exposed on the window rather
-    /// than reaching into the panel.</summary>
+    /// <summary>What the message area currently says, problems first, exposed on the window
+    /// rather than reaching into the panel.</summary>
     public IReadOnlyList<string> Messages =>
         _messages.Children.OfType<TextBlock>().Select(line => line.Text).ToArray();
 
@@ -468,9 +467,9 @@ public sealed class SymbolEditorWindow : Window
 
     /// <summary>
     /// The definition the surface plus the metadata would save, or <c>null</c> when the
-    /// surface has nothing to bound — the definition constructor (L0 6) refuses an empty one,
+    /// surface has nothing to bound — the definition constructor refuses an empty one,
     /// and "Save" with nothing drawn is a state the editor reaches before any drawing
-    /// exists (framecheck Library 3: name a state, do not only clamp to it).
+    /// exists.
     /// </summary>
     public SymbolDefinition? BuildDefinition()
     {
@@ -507,8 +506,7 @@ public sealed class SymbolEditorWindow : Window
 
     /// <summary>
     /// The problems that would make the file unreadable or unusable — these block Save,
-    /// shown above the fields per select_inspector_rule 9 with wording that names the
-    /// failure and the measured value.
+    /// shown above the fields with wording that names the failure and the measured value.
     /// </summary>
     private List<string> Problems()
     {
@@ -521,16 +519,15 @@ public sealed class SymbolEditorWindow : Window
         else if (!SymbolIdNaming.IsWellFormed(CurrentId()))
             problems.Add("The name needs at least one letter or digit — the file is named after the id derived from it.");
         // Validation of the built definition runs only when the two earlier checks let it build.
-        // Without a definition these problems cannot exist, so nothing is doubled. The 2.5 is the
-        // grid in millimetres that the new-symbol status line tells the user pins snap to.
+        // Without a definition these problems cannot exist, so nothing is doubled. The base grid is
+        // the grid that the new-symbol status line tells the user pins snap to.
         if (BuildDefinition() is { } definition)
             problems.AddRange(definition.Validate(SymbolDrafting.BaseGridMm));
         return problems;
     }
 
     /// <summary>
-    /// Advice, shown quietly above the fields (select_inspector_rule 9: blocking problem
-    /// before advisory before field). Saving a symbol with no pins is legal; a tag that has
+    /// Advice, shown quietly above the fields, after the blocking problems. Saving a symbol with no pins is legal; a tag that has
     /// no anchor to print at is worth saying.
     /// </summary>
     private List<string> Advisories()
