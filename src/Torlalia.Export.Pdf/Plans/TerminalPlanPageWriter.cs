@@ -202,7 +202,7 @@ internal static class TerminalPlanPageWriter
             var block = blocks[firstBlock + i];
             var blockLeftMm = TerminalPlanLayout.BlockLeftMm(sheet, i);
             // Rules go only between a block's own levels, so a block with fewer levels than the
-            // strip leaves its lower tiers unruled.
+            // strip leaves its upper tiers unruled (level 1 is the lowest).
             for (var lv = 1; lv < block.Levels.Count; lv++)
             {
                 var tierTopMm = rowTopMm + TerminalPlanLayout.TierTopMm(levels, lv);
