@@ -527,8 +527,8 @@ public sealed class SymbolEditorWindow : Window
     }
 
     /// <summary>
-    /// Advice, shown quietly above the fields, after the blocking problems. Saving a symbol with no pins is legal; a tag that has
-    /// no anchor to print at is worth saying.
+    /// Advice, shown quietly above the fields, after the blocking problems. Saving a symbol
+    /// with no pins is legal; a tag that has no anchor to print at is worth saying.
     /// </summary>
     private List<string> Advisories()
     {
