@@ -133,8 +133,13 @@ public sealed class PdfSharpRenderer : ISchematicRenderer
         // Horizontal anchor is the measured width, and the vertical is the text height.
         var x = origin.X + HorizontalOffsetPt(text, font, spec.Anchor);
         var y = origin.Y + VerticalOffsetPt(spec);
+        // A turned text pivots on the anchor; the turn is restored so it never carries into later
+        // drawing.
+        var state = spec.RotationSteps == 0 ? null : _graphics.Save();
+        if (state is not null) _graphics.RotateAtTransform(90.0 * spec.RotationSteps, origin);
         // With baseline-left alignment, the two offsets above alone decide where the text lands.
         _graphics.DrawString(text, font, PdfInk.Brush(spec.ColourHex), new XPoint(x, y), XStringFormats.BaseLineLeft);
+        if (state is not null) _graphics.Restore(state);
     }
 
     /// <summary>

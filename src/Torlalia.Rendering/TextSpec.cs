@@ -13,4 +13,7 @@ public readonly record struct TextSpec(
     /// <summary>Line height as a multiple of <see cref="HeightMm"/>: Arial's 1.15 em line over its
     /// 0.716 cap ratio.</summary>
     public double LineSpacing { get; init; } = 1.6;
+
+    /// <summary>Quarter turns clockwise (y down) about the anchor point.</summary>
+    public int RotationSteps { get; init; }
 }

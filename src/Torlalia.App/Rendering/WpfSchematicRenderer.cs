@@ -145,7 +145,10 @@ public sealed class WpfSchematicRenderer : ISchematicRenderer {
             TextAnchor.MiddleRight => new Point(at.X - formatted.Width, at.Y - formatted.Baseline + spec.HeightMm / 2.0),
             _ => new Point(at.X, at.Y),
         };
+        // The turn pivots on the anchor point.
+        _dc.PushTransform(new RotateTransform(90.0 * spec.RotationSteps, at.X, at.Y));
         _dc.DrawText(formatted, origin);
+        _dc.Pop();
     }
 
     private static Point ToPoint(Point2D p) => new(p.X, p.Y);

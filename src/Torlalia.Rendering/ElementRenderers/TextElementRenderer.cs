@@ -5,7 +5,8 @@ using Torlalia.Core.Symbols;
 namespace Torlalia.Rendering.ElementRenderers;
 
 /// <summary>
-/// Renders a <see cref="TextElement"/>: its text at its baseline-left position, in its height.
+/// Renders a <see cref="TextElement"/>: its text at its baseline-left position, in its height and
+/// rotation.
 /// </summary>
 public sealed class TextElementRenderer : ElementRenderer<TextElement>
 {
@@ -16,11 +17,12 @@ public sealed class TextElementRenderer : ElementRenderer<TextElement>
         {
             return;
         }
-        // The glyphs draw on their baseline, the bottom-left corner meeting the position.
-        _ = element.RotationSteps;
+        // The glyphs draw on their baseline, the bottom-left corner meeting the position, turned
+        // about it by the element's quarter turns.
         renderer.DrawText(
             element.Text,
             element.Position,
-            new TextSpec(element.HeightMm, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: false));
+            new TextSpec(element.HeightMm, TextAnchor.LeftBaseline, RenderInk.Ink, Bold: false)
+            { RotationSteps = element.RotationSteps });
     }
 }

@@ -144,4 +144,19 @@ public class ExportJobTests : IDisposable
         Assert.True(moves[0] < anchor - 1);
         Assert.Equal(anchor, moves[0] + moves[1], 2);
     }
+
+    [Fact]
+    public void ExportPdf_TurnsATextElementByItsRotation()
+    {
+        var board = new Board();
+        board.Run(new AddTextCommand(board.Page1, new Point2D(100, 100), "NOTE", 3.5, rotationSteps: 1));
+        var path = PathOf("turned.pdf");
+
+        ProjectPdfExporter.Export(board.Project, board.Project.Pages, path);
+
+        using var pdf = PdfReader.Open(path, PdfDocumentOpenMode.Modify);
+        var content = System.Text.Encoding.ASCII.GetString(pdf.Pages[0].Contents.CreateSingleContent().Stream.UnfilteredValue);
+        // PDF's y axis points up, so a clockwise quarter turn sends the text's x axis to −y.
+        Assert.Matches(@"(?m)^0 -1 1 0 [\d.]+ -?[\d.]+ cm$", content);
+    }
 }
