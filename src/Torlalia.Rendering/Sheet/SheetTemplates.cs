@@ -37,11 +37,11 @@ public static class SheetTemplates
             RevColumn(15), DescriptionColumn(55), DateColumn(30), ByColumn(20),
         ]));
 
-    /// <summary>The A4 default: the same 180 mm block with 10 mm rows, narrower cells and a
-    /// finer grid reference frame. It suits both A4 orientations.</summary>
+    /// <summary>The A4 default: a 123.6 mm block, the sum of its narrower cells, with the same
+    /// 10 mm rows and a finer grid reference frame. It suits both A4 orientations.</summary>
     public static readonly SheetTemplate A4 = new(
         Papers: [PageSize.A4],
-        TitleBlockWidthMm: 180.0,
+        TitleBlockWidthMm: 123.6,
         TitleBlockRowHeightMm: RowHeightMm,
         TitleRows:
         [

@@ -3,6 +3,7 @@ using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Torlalia.Core.Commands.Edits;
+using Torlalia.Core.Documents;
 using Torlalia.Core.Geometry;
 using Torlalia.Core.Symbols;
 using Torlalia.Engine.Reports;
@@ -10,6 +11,7 @@ using Torlalia.Engine.Terminals;
 using Torlalia.Export.Csv;
 using Torlalia.Export.Pdf;
 using Torlalia.Rendering;
+using Torlalia.Rendering.Sheet;
 using Torlalia.Tests.Engine;
 
 namespace Torlalia.Tests.Export;
@@ -158,5 +160,20 @@ public class ExportJobTests : IDisposable
         var content = System.Text.Encoding.ASCII.GetString(pdf.Pages[0].Contents.CreateSingleContent().Stream.UnfilteredValue);
         // PDF's y axis points up, so a clockwise quarter turn sends the text's x axis to −y.
         Assert.Matches(@"(?m)^0 -1 1 0 [\d.]+ -?[\d.]+ cm$", content);
+    }
+
+    [Fact]
+    public void A4PortraitSheet_HoldsItsTitleBlock_AndEveryRowFillsTheBlock()
+    {
+        var board = new Board();
+        var page = board.Project.Pages[0];
+        board.Run(new SetPageSetupCommand(page.Id, PageSize.A4, PageOrientation.Portrait, page.GridRef,
+            SheetTemplates.A4PortraitDefaultId));
+
+        var template = SheetTemplates.For(page);
+
+        Assert.True(template.Suits(page));
+        Assert.All(template.TitleRows,
+            row => Assert.Equal(template.TitleBlockWidthMm, row.Cells.Sum(cell => cell.WidthMm), 6));
     }
 }
